@@ -10,18 +10,18 @@ namespace DAL
 	/// <summary>
 	/// Sql Server Data access Tier
 	/// </summary>
-    public class MSDataTier1
+    public class MSDataTier
 	{
         public string Err;
         
         private SqlConnection conSQL = new SqlConnection();  // make a SQL connection object
-        private string ConnString = "server=203.0.113.10\\Sql2012dbserver;database=dbeasypay_sydavik;uid=sa;pwd=<password>";
+        private string ConnString = "server=" + EasyPay.AppManager.ServerName + ";database=" + EasyPay.AppManager.DatabaseName + ";uid=" + EasyPay.AppManager.DbUser + ";pwd=" + EasyPay.AppManager.DbPass;
         
        
 		/// <summary>
 		/// Using the default initialization
 		/// </summary>
-        public MSDataTier1()
+        public MSDataTier()
 		{
 		}
 
@@ -29,7 +29,7 @@ namespace DAL
 		/// Using the initialization with the connection string, in order to utilize different connection string.
 		/// </summary>
 		/// <param name="cString"></param>
-        public MSDataTier1(string cString)
+        public MSDataTier(string cString)
 		{
 			ConnString = cString;
 		}
@@ -37,7 +37,7 @@ namespace DAL
 		/// <summary>
 		/// this is the destructor for the object, it would be called when the object is destroyed.
 		/// </summary>
-        ~MSDataTier1()
+        ~MSDataTier()
 		{
 			if (conSQL.State != System.Data.ConnectionState.Closed || conSQL.State != System.Data.ConnectionState.Broken)
 				conSQL.Close();

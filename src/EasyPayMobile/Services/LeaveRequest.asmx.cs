@@ -11,6 +11,7 @@ using System.IO;
 using System.Collections.Specialized;
 using EasyPay;
 using EasyPay.Model;
+using DAO = EasyPay.Model.DAO;
 using EasyPay.Utils;
 using EasyPay.Model.DAO;
 using Conversion;

@@ -1,0 +1,1 @@
+<%@ Application Inherits="EasyPayMobile.Global" Language="C#" %>
