@@ -1503,7 +1503,7 @@ namespace EasyPayMobile.Services
                         {
                             string filetype = filename.Substring(filename.LastIndexOf('.'));
                             string strholder = "";
-                            string paths = HttpRuntime.AppDomainAppPath + "view\\temp\\" + filename.Replace(filetype, "") + Guid.NewGuid().ToString().Replace("-","") + filetype;
+                            string paths = HttpRuntime.AppDomainAppPath + "view/temp/" + filename.Replace(filetype, "") + Guid.NewGuid().ToString().Replace("-","") + filetype;
                             strholder = paths;
                             System.IO.File.WriteAllBytes(strholder, bytes);
                             strholder = Path.GetFileName(strholder);
