@@ -23,12 +23,302 @@ GO
 CREATE TABLE tbl_company (
     company_pid int IDENTITY(1,1) PRIMARY KEY,
     companycode nvarchar(20) NOT NULL,
-    companyname nvarchar(200) NULL
+    companyname nvarchar(200) NULL,
+    companygroup nvarchar(50) NULL
 )
-INSERT INTO tbl_company (companycode, companyname) VALUES ('evtevo', 'Evnolix Technologies')
+INSERT INTO tbl_company (companycode, companyname, companygroup) VALUES ('evtevo', 'Evnolix Technologies', 'EVT')
 GO
 
 -- == Login, employees and menus ==
+-- Seed logins of company evtevo (tbl_users; passwords plain, as M_Login compares them):
+--   00100 / mgr100     Rajesh Sharma, manager (Head Office, Software): prime reporting person of 00110, 00120 and 00130
+--   00110 / emp110     Asha Nair, ordinary employee (Head Office, Software)
+--   00120 / emp120     Vikram Patil, ordinary employee (Pune Branch, Accounts); UNIT_MASTER applies to his branch only
+--   00130 / emp130     Meera Joshi, ordinary employee kept for the password-change tests (other tests: don't use her)
+--   superadmin / super123   super-admin user (no employee, no company): LoginMain.aspx lists the companies
+-- Application resources that set the session flags (EasyPay.Users) when active for the company and applicable
+-- to the employee (tbl_utilityrights criteria): UNIT_MASTER, RESTRICT_MSS_ATTENDANCE, RESTRICT_OD_DAYBASIS,
+-- RESTRICT_OD_HOURBASIS, DATE_ATTENDANCE, MOBILE_APP_LOCATION.
+CREATE TABLE tbl_region (
+    region_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    regionname nvarchar(100) NULL
+)
+CREATE TABLE tbl_branch (
+    branch_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    region_fid int NULL,
+    branchname nvarchar(100) NULL
+)
+CREATE TABLE tbl_department (
+    department_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    departmentname nvarchar(100) NULL
+)
+CREATE TABLE tbl_grade (
+    grade_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    gradename nvarchar(100) NULL,
+    gradewisestructure bit NULL DEFAULT 0
+)
+CREATE TABLE tbl_designation (
+    designation_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    designationname nvarchar(100) NULL
+)
+CREATE TABLE tbl_unit (
+    unit_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    unitname nvarchar(100) NULL
+)
+CREATE TABLE tbl_employeecategory (
+    employeecategory_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    employeecategoryname nvarchar(100) NULL
+)
+CREATE TABLE tbl_division (
+    division_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    divisionname nvarchar(100) NULL
+)
+CREATE TABLE tbl_project (
+    project_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    projectname nvarchar(100) NULL
+)
+CREATE TABLE tbl_employee (
+    employee_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employeecode nvarchar(20) NOT NULL,
+    title nvarchar(10) NULL,
+    fname nvarchar(50) NULL,
+    mname nvarchar(50) NULL,
+    lname nvarchar(50) NULL,
+    gender nvarchar(1) NULL,
+    email nvarchar(100) NULL,
+    mobile nvarchar(20) NULL,
+    pan nvarchar(20) NULL,
+    dateofbirth datetime NULL,
+    dateofjoining datetime NULL,
+    branch_fid int NULL,
+    department_fid int NULL,
+    grade_fid int NULL,
+    designation_fid int NULL,
+    unit_fid int NULL,
+    employeecategory_fid int NULL,
+    division_fid int NULL,
+    project_fid int NULL,
+    ct_fid int NULL,
+    employeenonactive bit NULL DEFAULT 0,
+    deactivated bit NULL DEFAULT 0,
+    mobileapp_deviceid nvarchar(200) NULL,
+    mobileapp_registrationtokenid nvarchar(500) NULL
+)
+CREATE TABLE tbl_users (
+    user_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    employee_fid int NULL,
+    loginname nvarchar(50) NOT NULL,
+    loginpassword nvarchar(100) NULL,
+    usertype nvarchar(1) NULL,
+    deactivated bit NULL DEFAULT 0
+)
+CREATE TABLE tbl_employeereportingtype (
+    reportingtype_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    reportingname nvarchar(100) NULL
+)
+CREATE TABLE tbl_employeereporting (
+    employeereporting_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    targetemployee_fid int NOT NULL,
+    targetreportingto_fid int NOT NULL,
+    reportingtype_fid int NULL,
+    primereporting bit NULL DEFAULT 0,
+    fromdate datetime NULL,
+    todate datetime NULL
+)
+CREATE TABLE tbl_employeeimage (
+    employeeimage_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    employee_fid int NOT NULL,
+    employeeimage varbinary(max) NULL,
+    employeeimagedefault bit NULL DEFAULT 0,
+    modifieddate datetime NULL
+)
+CREATE TABLE tbl_utilityrights (
+    rights_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    applicablebranch nvarchar(500) NULL,
+    applicabledepartment nvarchar(500) NULL,
+    applicablegrade nvarchar(500) NULL,
+    applicabledesignation nvarchar(500) NULL,
+    applicableemployee nvarchar(500) NULL
+)
+CREATE TABLE tbl_ApplicationResources (
+    res_pid nvarchar(50) NOT NULL PRIMARY KEY,
+    resourcename nvarchar(200) NULL,
+    moduleEP bit NULL DEFAULT 0,
+    deactivated bit NULL DEFAULT 0
+)
+CREATE TABLE tbl_ApplicationResources_Company (
+    appresourcecompany_pid int IDENTITY(1,1) PRIMARY KEY,
+    res_fid nvarchar(50) NOT NULL,
+    company_fid int NOT NULL,
+    rights_fid int NULL,
+    deactivatedbyclient bit NULL DEFAULT 0
+)
+CREATE TABLE tbl_pages (
+    page_id nvarchar(50) NOT NULL PRIMARY KEY,
+    pagetitle nvarchar(200) NULL,
+    pageurl nvarchar(200) NULL,
+    res_fid nvarchar(50) NULL,
+    sortorder int NULL
+)
+CREATE TABLE tbl_customdata (
+    customdata_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NULL,
+    datakey nvarchar(100) NULL,
+    datavalue nvarchar(500) NULL
+)
+CREATE TABLE tbl_app_menus (
+    menucode nvarchar(50) NOT NULL PRIMARY KEY,
+    menutitle nvarchar(200) NULL,
+    url nvarchar(200) NULL,
+    image_source nvarchar(200) NULL,
+    resource_fid nvarchar(50) NULL,
+    enable bit NULL DEFAULT 0,
+    sortorder decimal(6,2) NULL
+)
+CREATE TABLE tbl_appmenus (
+    appmenu_pid nvarchar(50) NOT NULL PRIMARY KEY,
+    menutitle nvarchar(200) NULL,
+    url nvarchar(200) NULL,
+    isparent bit NULL,
+    parentid nvarchar(50) NULL,
+    querystring nvarchar(200) NULL,
+    menudisable bit NULL,
+    sortorder decimal(6,2) NULL,
+    imagesource nvarchar(200) NULL,
+    resource_fid nvarchar(50) NULL
+)
+GO
+
+INSERT INTO tbl_region (company_fid, regionname) VALUES (1, 'West')
+INSERT INTO tbl_branch (company_fid, region_fid, branchname) VALUES (1, 1, 'Head Office')
+INSERT INTO tbl_branch (company_fid, region_fid, branchname) VALUES (1, 1, 'Pune Branch')
+INSERT INTO tbl_department (company_fid, departmentname) VALUES (1, 'Software')
+INSERT INTO tbl_department (company_fid, departmentname) VALUES (1, 'Accounts')
+INSERT INTO tbl_grade (company_fid, gradename, gradewisestructure) VALUES (1, 'Manager Grade', 0)
+INSERT INTO tbl_grade (company_fid, gradename, gradewisestructure) VALUES (1, 'Staff Grade', 0)
+INSERT INTO tbl_designation (company_fid, designationname) VALUES (1, 'Project Manager')
+INSERT INTO tbl_designation (company_fid, designationname) VALUES (1, 'Software Engineer')
+INSERT INTO tbl_designation (company_fid, designationname) VALUES (1, 'Accountant')
+INSERT INTO tbl_unit (company_fid, unitname) VALUES (1, 'Unit Pune')
+INSERT INTO tbl_employeecategory (company_fid, employeecategoryname) VALUES (1, 'Permanent')
+INSERT INTO tbl_division (company_fid, divisionname) VALUES (1, 'Services')
+INSERT INTO tbl_project (company_fid, projectname) VALUES (1, 'Payroll Suite')
+
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00100', NULL, 'Rajesh', 'K', 'Sharma', 'M', 'rajesh.sharma@evnolix.example', '9800000100', 'ABCPS1000A', '1980-04-12', '2010-06-01',
+    1, 1, 1, 1, NULL, 1, 1, 1, 0, 0)
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00110', NULL, 'Asha', '', 'Nair', 'F', 'asha.nair@evnolix.example', '9800000110', 'ABCPN1100B', '1992-08-15', '2018-01-02',
+    1, 1, 2, 2, NULL, 1, 1, 1, 0, 0)
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00120', NULL, 'Vikram', 'S', 'Patil', 'M', 'vikram.patil@evnolix.example', '9800000120', NULL, '1990-11-20', '2016-07-11',
+    2, 2, 2, 3, 1, 1, 1, 1, 0, 0)
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00130', NULL, 'Meera', '', 'Joshi', 'F', NULL, '9800000130', NULL, '1995-02-03', '2021-03-15',
+    1, 2, 2, 3, NULL, 1, 1, 1, 0, 0)
+
+INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated) VALUES (1, 1, '00100', 'mgr100', 'E', 0)
+INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated) VALUES (1, 2, '00110', 'emp110', 'E', 0)
+INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated) VALUES (1, 3, '00120', 'emp120', 'E', 0)
+INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated) VALUES (1, 4, '00130', 'emp130', 'E', 0)
+INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated) VALUES (NULL, NULL, 'superadmin', 'super123', 'S', 0)
+
+INSERT INTO tbl_employeereportingtype (company_fid, reportingname) VALUES (1, 'Reporting Manager')
+INSERT INTO tbl_employeereporting (company_fid, targetemployee_fid, targetreportingto_fid, reportingtype_fid, primereporting, fromdate) VALUES (1, 2, 1, 1, 1, '2018-01-02')
+INSERT INTO tbl_employeereporting (company_fid, targetemployee_fid, targetreportingto_fid, reportingtype_fid, primereporting, fromdate) VALUES (1, 3, 1, 1, 1, '2016-07-11')
+INSERT INTO tbl_employeereporting (company_fid, targetemployee_fid, targetreportingto_fid, reportingtype_fid, primereporting, fromdate) VALUES (1, 4, 1, 1, 1, '2021-03-15')
+
+INSERT INTO tbl_employeeimage (company_fid, employee_fid, employeeimage, employeeimagedefault, modifieddate)
+VALUES (1, 2, 0x89504E470D0A1A0A0000000D49484452000000080000000808020000004B6D29DC000000114944415478DA6390AB388115310C2D0900064657816D2C131F0000000049454E44AE426082, 1, '2024-01-15')
+
+INSERT INTO tbl_utilityrights (company_fid, applicablebranch, applicabledepartment, applicablegrade, applicabledesignation, applicableemployee) VALUES (1, '2', '', '', '', '')
+
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('MOBILE_APP', 'Mobile app', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('MOBILE_APP_INOUT', 'Mobile app mark in / out', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('MOBILE_APP_LOCATION', 'Mobile app location service', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('MOBILE_APP_COSTCENTERAPPLICABLE', 'Mobile app cost centers', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_LEAVE', 'Leave workflow', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_REIMBURSEMENT', 'Reimbursement workflow', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_CD', 'Documents', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_NEWS', 'News', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_ANN', 'Announcements', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_SUR', 'Survey', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('WF_POLL', 'Poll', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('UNIT_MASTER', 'Unit, category, project and division masters', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('RESTRICT_MSS_ATTENDANCE', 'Managers do not see themselves in MSS attendance', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('RESTRICT_OD_DAYBASIS', 'Restrict OD on day basis', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('RESTRICT_OD_HOURBASIS', 'Restrict OD on hour basis', 1, 0)
+INSERT INTO tbl_ApplicationResources (res_pid, resourcename, moduleEP, deactivated) VALUES ('DATE_ATTENDANCE', 'Date wise attendance', 1, 0)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('MOBILE_APP', 1, NULL, 0)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('MOBILE_APP_INOUT', 1, NULL, 0)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('MOBILE_APP_LOCATION', 1, NULL, 0)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('WF_LEAVE', 1, NULL, 0)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('WF_REIMBURSEMENT', 1, NULL, 0)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('WF_NEWS', 1, NULL, 1)
+INSERT INTO tbl_ApplicationResources_Company (res_fid, company_fid, rights_fid, deactivatedbyclient) VALUES ('UNIT_MASTER', 1, 1, 0)
+
+INSERT INTO tbl_pages (page_id, pagetitle, pageurl, res_fid, sortorder) VALUES ('EMPPROFILE', 'Employee Profile', 'EmployeeProfile.htm', NULL, 1)
+INSERT INTO tbl_pages (page_id, pagetitle, pageurl, res_fid, sortorder) VALUES ('WF_LA', 'Leave Application', 'WF_LA.aspx', 'WF_LEAVE', 2)
+INSERT INTO tbl_pages (page_id, pagetitle, pageurl, res_fid, sortorder) VALUES ('NEWS', 'News', 'News.aspx', 'WF_NEWS', 3)
+INSERT INTO tbl_pages (page_id, pagetitle, pageurl, res_fid, sortorder) VALUES ('MOBILETEST', 'Employee Details', 'MobileTest.aspx', NULL, 4)
+
+INSERT INTO tbl_customdata (company_fid, datakey, datavalue) VALUES (1, 'EmployeeCodeCaption', 'Employee Code')
+
+INSERT INTO tbl_app_menus (menucode, menutitle, url, image_source, resource_fid, enable, sortorder) VALUES ('DASHBOARD', 'Home', 'dashboard.html', 'Home_F.png', NULL, 1, 1)
+INSERT INTO tbl_app_menus (menucode, menutitle, url, image_source, resource_fid, enable, sortorder) VALUES ('USER', 'My Profile', 'UserProfile.html', 'User_F.png', NULL, 1, 2)
+INSERT INTO tbl_app_menus (menucode, menutitle, url, image_source, resource_fid, enable, sortorder) VALUES ('MARKATT', 'Mark Attendance', 'MarkAttendance.html', 'Attendance_F.png', 'MOBILE_APP_INOUT', 1, 3)
+INSERT INTO tbl_app_menus (menucode, menutitle, url, image_source, resource_fid, enable, sortorder) VALUES ('APPLEAVE', 'Apply Leave', 'TestLeaveApplication.html', 'ApplyLeave_F.png', 'WF_LEAVE', 1, 4)
+INSERT INTO tbl_app_menus (menucode, menutitle, url, image_source, resource_fid, enable, sortorder) VALUES ('NEWS', 'News', 'News.html', 'News_F.png', 'WF_NEWS', 1, 5)
+INSERT INTO tbl_app_menus (menucode, menutitle, url, image_source, resource_fid, enable, sortorder) VALUES ('PAYSLIP', 'Pay Slip', 'PaySlipHistory.html', 'Payslip_F.png', NULL, 0, 6)
+-- the grouped menus of app version 3 (the same rows that Login.asmx menus_sql adds when missing)
+INSERT INTO tbl_appmenus VALUES ('PERSONAL', 'Personal', '', 1, '', '', 0, 1, '', '')
+INSERT INTO tbl_appmenus VALUES ('ATTENDANCE', 'Attendance', '', 1, '', '', 0, 2, '', '')
+INSERT INTO tbl_appmenus VALUES ('LEAVE', 'Leave Applications', '', 1, '', '', 0, 3, '', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('ATTREG', 'Attendance Regularisation', '', 1, '', '', 0, 4, '', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('REIM', 'Reimbursement', '', 1, '', '', 0, 5, '', 'WF_REIMBURSEMENT')
+INSERT INTO tbl_appmenus VALUES ('NOTIFY', 'Notification', '', 1, '', '', 0, 6, '', '')
+INSERT INTO tbl_appmenus VALUES ('DASHBOARD', 'Home', 'dashboard.html', 0, 'PERSONAL', '', 0, 1.1, 'Home_F.png', '')
+INSERT INTO tbl_appmenus VALUES ('USER', 'My Profile', 'UserProfile.html', 0, 'PERSONAL', '', 0, 1.2, 'User_F.png', '')
+INSERT INTO tbl_appmenus VALUES ('PAYSLIPD', 'Pay Slip', 'PaySlipHistory.html', 0, 'SALARY', '', 0, 1, 'Payslip_F.png', '')
+INSERT INTO tbl_appmenus VALUES ('DOCUMENT', 'Documents', '', 0, 'PERSONAL', '', 0, 1.3, 'Document_F.png', 'WF_CD')
+INSERT INTO tbl_appmenus VALUES ('SUGGESTION', 'Suggestions', 'Suggestion.html', 0, 'NOTIFY', '', 0, 6.2, 'Suggestion_F.png', '')
+INSERT INTO tbl_appmenus VALUES ('MARKATT', 'Mark Attendance', '', 0, 'ATTENDANCE', '', 0, 2.1, 'Attendance_F.png', 'MOBILE_APP_INOUT')
+INSERT INTO tbl_appmenus VALUES ('APPLEAVE', 'Apply Leave', 'TestLeaveApplication.html', 0, 'LEAVE', '', 0, 3.1, 'ApplyLeave_F.png', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('MYLEAVE', 'My Leaves', 'MyLeaves.html', 0, 'LEAVE', '', 0, 3.2, 'MyLeave_F.png', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('APPROVELEAVE', 'Approve Leaves', 'ApproveLeaves.html', 0, 'LEAVE', '', 0, 3.3, 'ApproveLeave_F.png', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('APPATTREG', 'Apply Att Reg', 'AttendanceRegularization.html', 0, 'ATTREG', '', 0, 4.1, 'ApplyLeave_F.png', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('MYATTREG', 'My Att Reg', 'MyAttendanceRegularization.html', 0, 'ATTREG', '', 0, 4.2, 'MyLeave_F.png', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('APPROVEATTREG', 'Approve Att Reg', 'ApproveAttendanceRegularization.html', 0, 'ATTREG', '', 0, 4.3, 'ApproveLeave_F.png', 'WF_LEAVE')
+INSERT INTO tbl_appmenus VALUES ('REQREIM', 'Apply Reimbursement', 'Conveyance.html', 0, 'REIM', '', 0, 5.1, 'ApplyLeave_F.png', 'WF_REIMBURSEMENT')
+INSERT INTO tbl_appmenus VALUES ('MYREIM', 'My Reimbursement', 'MyReimbursement.html', 0, 'REIM', '', 0, 5.2, 'MyLeave_F.png', 'WF_REIMBURSEMENT')
+INSERT INTO tbl_appmenus VALUES ('APPREIM', 'Approve Reimbursement', 'ApproveReimbursement.html', 0, 'REIM', '', 0, 5.3, 'ApproveLeave_F.png', 'WF_REIMBURSEMENT')
+INSERT INTO tbl_appmenus VALUES ('BDNOTIFY', 'Birthday / Anniversary', 'NotificationList.html', 0, 'NOTIFY', '', 0, 6.1, 'Birthday_F.png', '')
+INSERT INTO tbl_appmenus VALUES ('NEWS', 'News', '', 0, 'PERSONAL', '', 0, 1.4, 'News_F.png', 'WF_NEWS')
+INSERT INTO tbl_appmenus VALUES ('SALARY', 'Salary Details', '', 1, '', '', 0, 5.1, '', '')
+INSERT INTO tbl_appmenus VALUES ('ANNOUNCEMENT', 'Announcements', 'testXML.html', 0, 'PERSONAL', '', 0, 1.5, 'Announcement_F.png', 'WF_ANN')
+INSERT INTO tbl_appmenus VALUES ('SURVEY', 'Survey', 'NewSurvey.html', 0, 'PERSONAL', '', 0, 1.6, 'Survey_F.png', 'WF_SUR')
+INSERT INTO tbl_appmenus VALUES ('POLL', 'Poll', 'Poll.html', 0, 'PERSONAL', '', 0, 1.7, 'Poll_F.png', 'WF_POLL')
+INSERT INTO tbl_appmenus VALUES ('CHANGEPWD', 'Change Password', 'ChangePassword.html', 0, 'PERSONAL', '', 0, 1.8, 'ChangePassword_F.png', NULL)
+INSERT INTO tbl_appmenus VALUES ('MYCALENDER', 'My Calender (Beta 1.0)', NULL, NULL, 'PERSONAL', NULL, NULL, 1.21, 'Calendar.png', NULL)
 GO
 
 -- == Employee profile ==
