@@ -478,6 +478,8 @@ INSERT INTO tbl_attendancecategory (company_fid, attendancecategorydisplayname, 
 INSERT INTO tbl_attendancecategory (company_fid, attendancecategorydisplayname, isleave, isOnDuty, restrict_hourbasis) VALUES (@c, 'On Duty', 0, 1, 1)
 INSERT INTO tbl_attendancecategory (company_fid, attendancecategorydisplayname, isleave) VALUES (@c, 'Missed Punch', 0)
 INSERT INTO tbl_attendancecategory (company_fid, attendancecategorydisplayname, isleave, isshifttype) VALUES (@c, 'Shift Change', 0, 1)
+INSERT INTO tbl_attendancecategory (company_fid, attendancecategorydisplayname, isleave, isCompensatory) VALUES (@c, 'Compensatory Off', 1, 1)
+INSERT INTO tbl_attendancecategory (company_fid, attendancecategorydisplayname, isleave, iscompensatorywork) VALUES (@c, 'Worked on Holiday', 0, 1)
 INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'CL', 'Casual Leave' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Casual Leave'
 INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'SL', 'Sick Leave' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Sick Leave'
 INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'LWP', 'Leave Without Pay' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Leave Without Pay'
@@ -485,6 +487,15 @@ INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, atte
 INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'OD', 'On Duty' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'On Duty'
 INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'MP', 'Missed Punch' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Missed Punch'
 INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'SC', 'Shift Change' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Shift Change'
+INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'CO', 'Compensatory Off' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Compensatory Off'
+INSERT INTO tbl_attendancetype (attendancecategory_fid, attendancetypecode, attendancetypedisplayname) SELECT attendancecategory_pid, 'WH', 'Worked on Holiday' FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Worked on Holiday'
+INSERT INTO tbl_attendancepolicy (company_fid, ApplicabletoCompany, attendancecategory_fid, grade_fid, attendancepolicyxml)
+    SELECT @c, 1, attendancecategory_pid, (select grade_fid from tbl_employee where employeecode = '00110'),
+    '<AttendancePolicy><IsCompensatoryOffUtilisation value="true" /><RestrictUtlistationTo>days</RestrictUtlistationTo><RestrictUtlistationValue>60</RestrictUtlistationValue></AttendancePolicy>'
+    FROM tbl_attendancecategory WHERE attendancecategorydisplayname = 'Compensatory Off'
+INSERT INTO tbl_monthval (monthval, monthstartdate, monthenddate) VALUES (202611, '2026-11-01', '2026-11-30')
+INSERT INTO tbl_monthval (monthval, monthstartdate, monthenddate) VALUES (202612, '2026-12-01', '2026-12-31')
+INSERT INTO tbl_monthval (monthval, monthstartdate, monthenddate) VALUES (202701, '2027-01-01', '2027-01-31')
 INSERT INTO tbl_holiday (company_fid, holidayname, holidaydate, isoptional) VALUES (@c, 'Founders Day', dateadd(day, 10, getdate()), 1)
 INSERT INTO tbl_holiday (company_fid, holidayname, holidaydate, isoptional) VALUES (@c, 'Company Day', dateadd(day, 12, getdate()), 0)
 INSERT INTO tbl_attendancelock (company_fid, [None], checkSelfServiceManualLockDate, SelfServiceManualLockDate) VALUES (@c, 0, 1, '2024-01-01')
@@ -502,7 +513,8 @@ INSERT INTO tbl_monthvalpart (company_fid, monthvalpartno, monthvalpartstartdate
 INSERT INTO tbl_monthvalpart (company_fid, monthvalpartno, monthvalpartstartdate, monthvalpartenddate) VALUES (@c, 12, '01/12/2000', '31/12/2000')
 GO
 
--- Balances and applications of employee 00110, who reports to his manager: one pending, one accepted, one rejected.
+-- Balances and applications of employee 00110, who reports to his manager: one pending, one accepted, one rejected,
+-- and an accepted day worked on a holiday two weeks ago (open for a compensatory off).
 declare @c int
 declare @e int
 declare @m int
@@ -534,6 +546,14 @@ INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, sub
 INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate) VALUES (@la, @m, @e, 'SUBMIT', 'RECEIVE', 1, dateadd(day, -6, getdate()))
 INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate, remarks) VALUES (@la, @m, @e, 'REJECT', 'SEND', 1, dateadd(day, -5, getdate()), N'Release week')
 INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate, remarks) VALUES (@la, @e, @m, 'REJECT', 'RECEIVE', 1, dateadd(day, -5, getdate()), N'Release week')
+INSERT INTO tbl_la (company_fid, employee_fid, ladate, attendancetype_fid, leaveapptype, fromdate, todate, totaldays, leavereason, level, status)
+    VALUES (@c, @e, dateadd(day, -13, getdate()), (select attendancetype_pid from tbl_attendancetype where attendancetypecode = 'WH'), 4,
+    dateadd(day, -14, convert(date, getdate())), dateadd(day, -14, convert(date, getdate())), 1, N'Release on holiday', 1, 'A')
+set @la = @@identity
+INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate) VALUES (@la, @e, @m, 'SUBMIT', 'SEND', 1, dateadd(day, -13, getdate()))
+INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate) VALUES (@la, @m, @e, 'SUBMIT', 'RECEIVE', 1, dateadd(day, -13, getdate()))
+INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate) VALUES (@la, @m, @e, 'ACCEPT', 'SEND', 1, dateadd(day, -12, getdate()))
+INSERT INTO tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate) VALUES (@la, @e, @m, 'ACCEPT', 'RECEIVE', 1, dateadd(day, -12, getdate()))
 GO
 
 -- == Reimbursement ==

@@ -1,0 +1,188 @@
+using System.Text.Json;
+
+namespace EasyPay.Tests;
+
+/// <summary>Leave service (LeaveRequest.asmx): lists, leave types, applying, accepting/rejecting, attachments.
+/// Employee 00110 reports to the manager; each test applies on its own random far-future dates.</summary>
+public class LeaveTests
+{
+    const string Svc = "Services/LeaveRequest.asmx/";
+    const string Employee = "00110", Manager = "00100";
+    static readonly Dictionary<string, string> Passwords = new() { ["00110"] = "emp110", ["00100"] = "mgr100" };
+
+    static async Task<Client> Login(string code)
+    {
+        var c = new Client();
+        string body = await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", "\"evtevo\""), ("loginuserid", "\"" + code + "\""),
+            ("pswd", "\"" + Passwords[code] + "\""), ("dbname", "\"dbeasypay_evnolix\""));
+        Assert.True(Client.Json(body).GetProperty("IsSuccess").GetBoolean(), body);
+        return c;
+    }
+
+    static string J(object o) => JsonSerializer.Serialize(o);
+
+    static async Task<JsonElement> Call(Client c, string method, params (string, string)[] args) => Client.Json(await c.Get(Svc + method, args));
+
+    static async Task<JsonElement> List(Client c, string mode) =>
+        await Call(c, "GetLeaveList", ("AppTypeInfo", J(new { RequestType = "Leave", Mode = mode })));
+
+    static JsonElement? Find(JsonElement list, string heading, string reason) =>
+        list.GetProperty(heading).EnumerateArray().Cast<JsonElement?>().FirstOrDefault(i => i!.Value.GetProperty("Reason").GetString() == reason);
+
+    static async Task<double> Balance(Client c, string type)
+    {
+        var types = await Call(c, "LoadLeaveTypes", ("LeaveInfo", J(new { CategoryType = "leave", EmpID = "0" })));
+        return types.GetProperty("LeaveTypes").EnumerateArray().First(t => t.GetProperty("LeaveTypeCode").GetString() == type).GetProperty("LeaveBalance").GetDouble();
+    }
+
+    static async Task<int> LeaveTypeId(Client c, string code)
+    {
+        var types = await Call(c, "LoadLeaveTypes", ("LeaveInfo", J(new { CategoryType = "leave", EmpID = "0" })));
+        return types.GetProperty("LeaveTypes").EnumerateArray().First(t => t.GetProperty("LeaveTypeCode").GetString() == code).GetProperty("LeaveID").GetInt32();
+    }
+
+    static DateTime FarDate() => new DateTime(2030, 1, 1).AddDays(Random.Shared.Next(0, 300000));
+
+    /// <summary>Applies (LoadLeaveTypes first, as the app does, then the staged documents); answers the InsertLeave result.</summary>
+    static async Task<JsonElement> Apply(Client c, string code, DateTime from, int days, string reason, params string[] docs)
+    {
+        int typeId = await LeaveTypeId(c, code);
+        foreach (string d in docs)
+            await c.Get(Svc + "SaveDocuments", ("DocData", J(new { AttID = 0, FileArray = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(d)),
+                FileName = d + ".txt", ActualFileName = d + ".txt", FileDesc = "doc " + d })));
+        return await Call(c, "InsertLeave", ("laData", J(new { RequestType = "Leave", LeaveTypeID = typeId, LeaveType = code,
+            LeaveFrom = from.ToString("yyyy-MM-dd"), LeaveTo = from.AddDays(days - 1).ToString("yyyy-MM-dd"), LeaveReason = reason,
+            LeaveRemarks = "", FromDateHalf = false, ToDateHalf = false, AttachPolicyDays = 0 })));
+    }
+
+    static async Task<JsonElement> Decide(Client m, JsonElement item, string action) =>
+        await Call(m, "UpdateLeave", ("laData", J(new { LAID = item.GetProperty("LAID").GetInt32(), Action = action, Remarks = "ok",
+            LeaveTypeID = item.GetProperty("LeaveTypeID").GetInt32(), Applevel = item.GetProperty("Level").GetInt32(),
+            LeaveFrom = "2030-01-01", LeaveTo = "2030-01-01", RequestType = "Leave" })));
+
+    [Theory]
+    [InlineData("my", "Family function", "Fever", "Trip")]
+    [InlineData("manager", "Family function", "Fever", "Trip")]
+    public async Task GetLeaveList_sorts_seeded_applications_under_their_headings(string mode, string pending, string approved, string rejected)
+    {
+        var list = await List(await Login(mode == "my" ? Employee : Manager), mode);
+        Assert.NotNull(Find(list, "Pending", pending));
+        Assert.NotNull(Find(list, "Approved", approved));
+        Assert.NotNull(Find(list, "Rejected", rejected));
+        Assert.Null(Find(list, "Pending", approved));
+    }
+
+    [Theory]
+    [InlineData("leave", "CL", "MP")]
+    [InlineData("attendance", "MP", "CL")]
+    public async Task LoadLeaveTypes_lists_the_types_of_the_category(string category, string listed, string notListed)
+    {
+        var res = await Call(await Login(Employee), "LoadLeaveTypes", ("LeaveInfo", J(new { CategoryType = category, EmpID = "0" })));
+        var codes = res.GetProperty("LeaveTypes").EnumerateArray().Select(t => t.GetProperty("LeaveTypeCode").GetString()).ToList();
+        Assert.Contains(listed, codes);
+        Assert.DoesNotContain(notListed, codes);
+        Assert.DoesNotContain("SC", codes); // shift types are neither
+        Assert.Contains(res.GetProperty("OptionalData").EnumerateArray(), o => o.GetProperty("OptionalLeave").GetString()!.StartsWith("Founders Day"));
+        if (category == "leave")
+            Assert.Equal(5, res.GetProperty("LeaveTypes").EnumerateArray().First(t => t.GetProperty("LeaveTypeCode").GetString() == "SL").GetProperty("LeaveBalance").GetDouble());
+    }
+
+    [Fact]
+    public async Task LoadLeave_answers_the_one_application()
+    {
+        var c = await Login(Employee);
+        var item = Find(await List(c, "my"), "Approved", "Fever")!.Value;
+        string body = await c.Get(Svc + "LoadLeave", ("LAID", item.GetProperty("LAID").GetInt32().ToString()), ("empid", "0"), ("allowUtilization", "false"));
+        var one = Client.Json(body).GetProperty("LeaveItem")[0];
+        Assert.Equal("Sick Leave", one.GetProperty("LeaveType").GetString());
+        Assert.Equal(2, one.GetProperty("TotalDays").GetDouble());
+    }
+
+    [Fact]
+    public async Task Apply_shows_pending_for_both_then_accept_approves_and_takes_the_balance()
+    {
+        var e = await Login(Employee);
+        var m = await Login(Manager);
+        double before = await Balance(e, "CL");
+        string reason = "accept" + Guid.NewGuid().ToString("N");
+        var res = await Apply(e, "CL", FarDate(), 1, reason);
+        Assert.True(res.GetProperty("IsSuccess").GetBoolean(), res.ToString());
+        Assert.NotNull(Find(await List(e, "my"), "Pending", reason));
+        var item = Find(await List(m, "manager"), "Pending", reason)!.Value;
+
+        var up = await Decide(m, item, "A");
+        Assert.True(up.GetProperty("IsSuccess").GetBoolean(), up.ToString());
+        Assert.NotNull(Find(await List(e, "my"), "Approved", reason));
+        Assert.NotNull(Find(await List(m, "manager"), "Approved", reason));
+        Assert.Equal(before - 1, await Balance(e, "CL"));
+
+        var again = await Decide(m, item, "A"); // no longer pending with the manager
+        Assert.False(again.GetProperty("IsSuccess").GetBoolean());
+    }
+
+    [Fact]
+    public async Task MultipleLeaveUpdate_rejects_and_accepts_a_list()
+    {
+        var e = await Login(Employee);
+        var m = await Login(Manager);
+        string r1 = "multi" + Guid.NewGuid().ToString("N"), r2 = "multi" + Guid.NewGuid().ToString("N");
+        Assert.True((await Apply(e, "LWP", FarDate(), 2, r1)).GetProperty("IsSuccess").GetBoolean());
+        Assert.True((await Apply(e, "LWP", FarDate(), 1, r2)).GetProperty("IsSuccess").GetBoolean());
+        var list = await List(m, "manager");
+        var items = new[] { (Find(list, "Pending", r1)!.Value, "R"), (Find(list, "Pending", r2)!.Value, "A") }.Select(x => new
+        {
+            LAID = x.Item1.GetProperty("LAID").GetInt32(), EmpName = "Emp", LeaveTypeID = x.Item1.GetProperty("LeaveTypeID").GetInt32(),
+            LeaveFrom = "2030-01-01T00:00:00", LeaveTo = "2030-01-01T00:00:00", Applevel = 1, Action = x.Item2
+        });
+        var res = await Call(m, "MultipleLeaveUpdate", ("laData", J(items)), ("remarks", "bulk"));
+        Assert.Contains("Emp - Leave application accepted successfully.", res.GetProperty("Message").GetString());
+        var mine = await List(e, "my");
+        Assert.NotNull(Find(mine, "Rejected", r1));
+        Assert.NotNull(Find(mine, "Approved", r2));
+    }
+
+    [Theory]
+    [InlineData("lock", "Attendance Data is locked upto 01/01/2024.")]
+    [InlineData("balance", "Insufficient balance for Sick Leave")]
+    [InlineData("overlap", "An application already exists")]
+    public async Task InsertLeave_refuses(string rule, string message)
+    {
+        var e = await Login(Employee);
+        var res = rule switch
+        {
+            "lock" => await Apply(e, "LWP", new DateTime(2023, 12, 20), 1, "locked"),
+            "balance" => await Apply(e, "SL", FarDate(), 6, "toolong"),
+            _ => await Apply(e, "LWP", new DateTime(2026, 1, 19), 3, "overlap"), // over the seeded pending 20 Jan
+        };
+        Assert.False(res.GetProperty("IsSuccess").GetBoolean());
+        Assert.StartsWith(message, res.GetProperty("Message").GetString());
+    }
+
+    [Fact]
+    public async Task Attachments_are_listed_approved_and_downloaded()
+    {
+        var e = await Login(Employee);
+        var m = await Login(Manager);
+        string reason = "attach" + Guid.NewGuid().ToString("N");
+        Assert.True((await Apply(e, "LWP", FarDate(), 1, reason, "first", "second")).GetProperty("IsSuccess").GetBoolean());
+        var item = Find(await List(m, "manager"), "Pending", reason)!.Value;
+        int la = item.GetProperty("LAID").GetInt32();
+        Assert.Equal(2, item.GetProperty("AttachmentCount").GetInt32());
+
+        var docs = (await Call(m, "GetAttachmentList", ("atchInfo", J(new { ID = la.ToString() })))).GetProperty("AttachmentList");
+        Assert.Equal(new[] { "first.txt", "second.txt" }, docs.EnumerateArray().Select(d => d.GetProperty("AttachName").GetString()));
+        int first = docs[0].GetProperty("AttachmentID").GetInt32();
+
+        string data = "{\"LaID\":\"" + la + "\",\"" + la + "\":{\"0\":{\"AttachmentPid\":" + first + ",\"Action\":\"A\"}}}";
+        Assert.True((await Call(m, "AttachmentAuthorisation", ("AttachmentData", data))).GetProperty("IsSuccess").GetBoolean());
+        docs = (await Call(m, "GetAttachmentList", ("atchInfo", J(new { ID = la.ToString() })))).GetProperty("AttachmentList");
+        Assert.Equal("Approved", docs[0].GetProperty("Status").GetString());
+        Assert.Equal("Not Approved", docs[1].GetProperty("Status").GetString());
+
+        var dl = await Call(m, "DownloadAttachment", ("docInfo", J(new { ID = first.ToString(), DocType = "LA" })));
+        Assert.True(dl.GetProperty("Success").GetBoolean(), dl.ToString());
+        Assert.Equal("first", await m.Get("view/temp/" + dl.GetProperty("DownloadPath").GetString()));
+        var none = await Call(m, "DownloadAttachment", ("docInfo", J(new { ID = "999999", DocType = "LA" })));
+        Assert.Equal("File not found.", none.GetProperty("Error").GetString());
+    }
+}
