@@ -427,12 +427,10 @@ namespace EasyPay.Model
 
             try
             {
+                SmtpSection smtpSection = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
                 MailMessage mail = new MailMessage();
                 if (mail.From == null)
-                {
-                    SmtpSection smtpSection = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
                     mail.From = new MailAddress(smtpSection.From);
-                }
                 mail.To.Add(C.Str(user["email"]));
                 mail.Subject = "EasyPay login details";
                 mail.Body = "Dear " + C.Str(user["employeename"]).Trim() + ",\r\n\r\n"
@@ -441,12 +439,16 @@ namespace EasyPay.Model
                     + "User name: " + C.Str(user["loginname"]) + "\r\n"
                     + "Password: " + C.Str(user["loginpassword"]) + "\r\n";
 
+                // Mono's SmtpClient does not read the pickup folder from the settings; a relative folder is under the web root.
                 SmtpClient smtp = new SmtpClient();
-                if (smtp.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                if (smtpSection.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
                 {
-                    if (!Path.IsPathRooted(smtp.PickupDirectoryLocation))
-                        smtp.PickupDirectoryLocation = Path.Combine(HttpRuntime.AppDomainAppPath, smtp.PickupDirectoryLocation);
-                    Directory.CreateDirectory(smtp.PickupDirectoryLocation);
+                    string folder = smtpSection.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                    if (!Path.IsPathRooted(folder))
+                        folder = Path.Combine(HttpRuntime.AppDomainAppPath, folder);
+                    Directory.CreateDirectory(folder);
+                    smtp.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                    smtp.PickupDirectoryLocation = folder;
                 }
                 smtp.Send(mail);
             }
