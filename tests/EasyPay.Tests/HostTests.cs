@@ -1,3 +1,4 @@
+using Xunit;
 namespace EasyPay.Tests;
 
 public class HostTests
