@@ -204,7 +204,7 @@ namespace EasyPay.Model
             Users.LoginPassword = C.Str(hash["LoginPassword"]);
             Users.ModuleName = C.Str(hash["ModuleName"]);
             Users.LoginEmployeeCode = "";
-            Users.LoginEmployeeFullName = C.Str(company["companyname"]);
+            Users.LoginEmployeeFullName = "";
             Users.ESSManager = false;
             Users.LoginTried = 0;
             SetResourceFlags(ds.Tables[1]);
