@@ -13,8 +13,8 @@ public class LeaveTests
     static async Task<Client> Login(string code)
     {
         var c = new Client();
-        string body = await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", "\"evtevo\""), ("loginuserid", "\"" + code + "\""),
-            ("pswd", "\"" + Passwords[code] + "\""), ("dbname", "\"dbeasypay_evnolix\""));
+        string body = await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", "evtevo"), ("loginuserid", code),
+            ("pswd", Passwords[code]), ("dbname", "dbeasypay_evnolix"));
         Assert.True(Client.Json(body).GetProperty("IsSuccess").GetBoolean(), body);
         return c;
     }
