@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Xunit;
 
 namespace EasyPay.Tests;
 
@@ -83,8 +84,23 @@ public class LeaveTests
         Assert.DoesNotContain(notListed, codes);
         Assert.DoesNotContain("SC", codes); // shift types are neither
         Assert.Contains(res.GetProperty("OptionalData").EnumerateArray(), o => o.GetProperty("OptionalLeave").GetString()!.StartsWith("Founders Day"));
-        if (category == "leave")
+        if (category == "leave") // the seeded worked holiday is open for a compensatory off; SL balance is seeded and never taken
+        {
+            Assert.Single(res.GetProperty("CompensaotryData").EnumerateArray());
             Assert.Equal(5, res.GetProperty("LeaveTypes").EnumerateArray().First(t => t.GetProperty("LeaveTypeCode").GetString() == "SL").GetProperty("LeaveBalance").GetDouble());
+        }
+    }
+
+    [Theory]
+    [InlineData(Employee, "MyLeaveStatus", "Sick Leave request accepted from ")]
+    [InlineData(Manager, "RequestReceived", "Asha Nair [00110] has made a Casual Leave request for ")]
+    public async Task LeaveNotification_answers_requests_received_and_my_status(string code, string list, string msg)
+    {
+        var login = Client.Json(await new Client().Get("Services/Login.asmx/EmployeeLogin", ("companycode", "evtevo"), ("loginuserid", code),
+            ("pswd", Passwords[code]), ("dbname", "dbeasypay_evnolix")));
+        string body = await new Client().Get(Svc + "LeaveNotification", ("nfyData", J(new { UserID = login.GetProperty("UserID").ToString(),
+            CompanyID = login.GetProperty("CompanyID").ToString(), EmployeeID = login.GetProperty("EmployeeID").ToString(), DB = "dbeasypay_evnolix" })));
+        Assert.Contains(Client.Json(body).GetProperty(list).EnumerateArray(), n => n.GetProperty("Msg").GetString()!.StartsWith(msg));
     }
 
     [Fact]
