@@ -322,6 +322,33 @@ INSERT INTO tbl_appmenus VALUES ('MYCALENDER', 'My Calender (Beta 1.0)', NULL, N
 GO
 
 -- == Employee profile ==
+-- KYC numbers (Kyc_Type 'A': Aadhaar) that GetMyProfile shows, and more employees of company 1 for the
+-- pages of the GetEmployees list: 00140 and 00150 active, 00160 left (employeenonactive, not listed).
+CREATE TABLE tbl_employee_kyc (
+    employee_kyc_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    Kyc_Type nvarchar(5) NOT NULL,
+    Kyc_Number nvarchar(50) NULL
+)
+INSERT INTO tbl_employee_kyc (company_fid, employee_fid, Kyc_Type, Kyc_Number)
+    SELECT 1, employee_pid, 'A', '4321 8765 1100' FROM tbl_employee WHERE employeecode = '00110'
+INSERT INTO tbl_employee_kyc (company_fid, employee_fid, Kyc_Type, Kyc_Number)
+    SELECT 1, employee_pid, 'P', 'ABCPN1100B' FROM tbl_employee WHERE employeecode = '00110'
+INSERT INTO tbl_employee_kyc (company_fid, employee_fid, Kyc_Type, Kyc_Number)
+    SELECT 1, employee_pid, 'A', '4321 8765 1200' FROM tbl_employee WHERE employeecode = '00120'
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00140', NULL, 'Priya', '', 'Menon', 'F', 'priya.menon@evnolix.example', '9800000140', NULL, '1994-06-30', '2022-09-01',
+    2, 2, 2, 3, 1, 1, 1, 1, 0, 0)
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00150', NULL, 'Arjun', '', 'Rao', 'M', NULL, '9800000150', NULL, '1988-12-05', '2019-04-15',
+    1, 1, 2, 2, NULL, 1, 1, 1, 0, 0)
+INSERT INTO tbl_employee (company_fid, employeecode, title, fname, mname, lname, gender, email, mobile, pan, dateofbirth, dateofjoining,
+    branch_fid, department_fid, grade_fid, designation_fid, unit_fid, employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated)
+VALUES (1, '00160', NULL, 'Kiran', '', 'Desai', 'M', NULL, NULL, NULL, '1985-01-25', '2012-02-01',
+    1, 1, 2, 2, NULL, 1, 1, 1, 1, 0)
 GO
 
 -- == Leave ==
@@ -334,4 +361,44 @@ GO
 GO
 
 -- == Loan ==
+CREATE TABLE tbl_loan (
+    loan_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    loan_description nvarchar(200) NOT NULL
+)
+CREATE TABLE tbl_loanrelease (
+    loanrelease_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    loan_fid int NOT NULL,
+    dateofrelease datetime NOT NULL,
+    loanamount decimal(18,2) NOT NULL,
+    loaninstallment decimal(18,2) NOT NULL,
+    interesttype nvarchar(50) NULL,
+    interestrate decimal(9,2) NULL,
+    loanaccnumber nvarchar(50) NULL
+)
+CREATE TABLE tbl_loanledgerdetails (
+    loanledgerdetails_pid int IDENTITY(1,1) PRIMARY KEY,
+    loanrelease_fid int NOT NULL,
+    ledgerdate datetime NOT NULL,
+    loanamountrecover decimal(18,2) NOT NULL,
+    loaninterestrecover decimal(18,2) NOT NULL
+)
+INSERT INTO tbl_loan (company_fid, loan_description) VALUES (1, 'Housing Loan')
+INSERT INTO tbl_loan (company_fid, loan_description) VALUES (1, 'Vehicle Loan')
+INSERT INTO tbl_loanrelease (company_fid, employee_fid, loan_fid, dateofrelease, loanamount, loaninstallment, interesttype, interestrate, loanaccnumber)
+    SELECT 1, employee_pid, 1, '2026-01-15', 120000, 10000, 'Reducing', 7.5, 'HL-00110-01' FROM tbl_employee WHERE employeecode = '00110'
+INSERT INTO tbl_loanrelease (company_fid, employee_fid, loan_fid, dateofrelease, loanamount, loaninstallment, interesttype, interestrate, loanaccnumber)
+    SELECT 1, employee_pid, 2, '2026-04-01', 50000, 5000, 'Flat', 9.25, 'VL-00110-02' FROM tbl_employee WHERE employeecode = '00110'
+INSERT INTO tbl_loanledgerdetails (loanrelease_fid, ledgerdate, loanamountrecover, loaninterestrecover)
+    SELECT loanrelease_pid, '2026-02-28', 10000, 750 FROM tbl_loanrelease WHERE loanaccnumber = 'HL-00110-01'
+INSERT INTO tbl_loanledgerdetails (loanrelease_fid, ledgerdate, loanamountrecover, loaninterestrecover)
+    SELECT loanrelease_pid, '2026-03-31', 10000, 687.5 FROM tbl_loanrelease WHERE loanaccnumber = 'HL-00110-01'
+INSERT INTO tbl_loanledgerdetails (loanrelease_fid, ledgerdate, loanamountrecover, loaninterestrecover)
+    SELECT loanrelease_pid, '2026-04-30', 5000, 385.42 FROM tbl_loanrelease WHERE loanaccnumber = 'VL-00110-02'
+INSERT INTO tbl_loanrelease (company_fid, employee_fid, loan_fid, dateofrelease, loanamount, loaninstallment, interesttype, interestrate, loanaccnumber)
+    SELECT 1, employee_pid, 2, '2025-10-10', 80000, 4000, 'Flat', 8, 'VL-00100-01' FROM tbl_employee WHERE employeecode = '00100'
+INSERT INTO tbl_loanledgerdetails (loanrelease_fid, ledgerdate, loanamountrecover, loaninterestrecover)
+    SELECT loanrelease_pid, '2025-11-30', 4000, 533.33 FROM tbl_loanrelease WHERE loanaccnumber = 'VL-00100-01'
 GO
