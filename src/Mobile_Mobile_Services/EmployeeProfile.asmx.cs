@@ -274,7 +274,7 @@ namespace EasyPayMobile.Services
                             img = "m_profile.png";
                         else
                             img = "f_profile.png";
-                        string path = HttpContext.Current.Request.MapPath("").Replace("Services","") + @"images\" + img;
+                        string path = HttpContext.Current.Request.MapPath("").Replace("Services","") + "images/" + img;
                         System.Drawing.Image imageIn = System.Drawing.Image.FromFile(path);
                         byte[] binImg;
 
@@ -314,6 +314,7 @@ namespace EasyPayMobile.Services
             int rowSize = Conversion.C.Int(HttpContext.Current.Request.Params["rows"]);
             string sortField = HttpContext.Current.Request.Params["sidx"];
             string sortOrder = HttpContext.Current.Request.Params["sord"];
+            if (System.Text.RegularExpressions.Regex.IsMatch(sortField ?? "", "^[A-Za-z_]+$")) EasyPay.Users.QuerySortStatement = " order by " + sortField + (sortOrder == "desc" ? " desc" : " asc");
 
             var _search = true;
             var filters = HttpContext.Current.Request.Params["filters"];
