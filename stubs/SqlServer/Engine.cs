@@ -157,6 +157,11 @@ public sealed class Session : IDisposable
                     var tr = new Translator(re, V);
                     var sev = System.Convert.ToInt32(Scalar("select " + tr.R(re.SecondParameter)) ?? 16);
                     var msg = System.Convert.ToString(Scalar("select cast(" + tr.R(re.FirstParameter) + " as text)"), CI);
+                    foreach (var a in re.OptionalParameters) // printf-style %s / %d arguments
+                    {
+                        var m = System.Text.RegularExpressions.Regex.Match(msg, @"%[-+ 0#]*\d*[sdiu]");
+                        if (m.Success) msg = msg[..m.Index] + System.Convert.ToString(Scalar("select cast(" + tr.R(a) + " as text)"), CI) + msg[(m.Index + m.Length)..];
+                    }
                     if (sev >= 11) throw new SqlServerException(50000, msg);
                     break;
                 }
@@ -234,9 +239,10 @@ public sealed class Session : IDisposable
             DateTime d => "'" + d.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CI) + "'",
             bool b => b ? "1" : "0",
             byte[] b => "'\\x" + System.Convert.ToHexString(b) + "'",
+            DateOnly d => "'" + d.ToString("yyyy-MM-dd", CI) + "'",
+            TimeOnly t => "'" + t.ToString("HH:mm:ss.ffffff", CI) + "'",
             TimeSpan t => "'" + t.ToString("c", CI) + "'",
-            Guid g => "'" + g + "'",
-            IFormattable f => f.ToString(null, CI),
+            int or long or short or decimal or double or float or byte or uint => ((IFormattable)v).ToString(null, CI),
             _ => "'" + v.ToString().Replace("'", "''") + "'",
         };
         return $"cast({s} as {type})";
@@ -261,7 +267,13 @@ public sealed class Session : IDisposable
         }
         var sql = tr.R(sel);
         if (rowLimit > 0 && qs == null) sql += " limit " + rowLimit;
-        if (sel.Into != null) { tables.Clear(); Count(NonQuery(sql)); return; }
+        if (sel.Into != null)
+        {
+            tables.Clear();
+            NonQuery(sql);
+            Count(System.Convert.ToInt64(Scalar("select count(*) from " + Translator.Table(sel.Into))));
+            return;
+        }
         var res = Query(sql, Names(sel.QueryExpression));
         rowcount = res.Rows.Count;
         res.RowCount = nocount ? -1 : res.Rows.Count;
@@ -573,7 +585,12 @@ public sealed class Session : IDisposable
         if (t == typeof(DateOnly)) return (typeof(DateTime), v => ((DateOnly)v).ToDateTime(TimeOnly.MinValue));
         if (t == typeof(DateTimeOffset)) return (typeof(DateTime), v => ((DateTimeOffset)v).LocalDateTime);
         if (t == typeof(uint) || t == typeof(byte) || t == typeof(sbyte)) return (typeof(long), v => System.Convert.ToInt64(v));
-        return (typeof(string), v => v is TimeSpan ts ? ts.ToString(@"hh\:mm\:ss", CI) : System.Convert.ToString(v, CI));
+        return (typeof(string), v => v switch
+        {
+            TimeSpan ts => ts.ToString(@"hh\:mm\:ss", CI),
+            TimeOnly to => to.ToString("HH:mm:ss", CI),
+            _ => System.Convert.ToString(v, CI),
+        });
     }
 
     static SqlServerException Map(PostgresException e) => new(e.SqlState switch
