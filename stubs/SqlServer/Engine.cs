@@ -62,6 +62,7 @@ public sealed class Session : IDisposable
                 : $"Database '{db}' does not exist. Make sure that the name is entered correctly.");
         Raw($"set search_path to {Translator.Q(schema)}, public");
         Database = db;
+        tables.Clear();
     }
 
     public void Begin() { if (depth++ == 0) tran = conn.BeginTransaction(); }
@@ -593,10 +594,21 @@ public sealed class Session : IDisposable
         });
     }
 
-    static SqlServerException Map(PostgresException e) => new(e.SqlState switch
+    static SqlServerException Map(PostgresException e)
     {
-        "23505" => 2627, "42P01" => 208, "42703" => 207, "22P02" or "22007" or "22008" => 245, "23502" => 515,
-        "22001" => 8152, "22012" => 8134, "42883" => 195, "42P07" or "42P06" => 2714, "42701" => 2705,
-        "21000" => 512, "23503" => 547, "42601" => 102, "42702" => 209, "3F000" => 911, _ => 50000,
-    }, e.MessageText);
+        string Quoted() => System.Text.RegularExpressions.Regex.Match(e.MessageText, "\"([^\"]*)\"").Groups[1].Value;
+        return e.SqlState switch
+        {
+            "42P01" => new(208, $"Invalid object name '{Quoted()}'."),
+            "42703" => new(207, $"Invalid column name '{Quoted()}'."),
+            "23505" => new(2627, $"Violation of {(e.ConstraintName?.EndsWith("_pkey") == true ? "PRIMARY KEY" : "UNIQUE KEY")} constraint '{e.ConstraintName}'. Cannot insert duplicate key in object '{e.TableName}'."),
+            "23502" => new(515, $"Cannot insert the value NULL into column '{e.ColumnName}', table '{e.TableName}'; column does not allow nulls."),
+            "22012" => new(8134, "Divide by zero error encountered."),
+            _ => new(e.SqlState switch
+            {
+                "22P02" or "22007" or "22008" => 245, "22001" => 8152, "42883" => 195, "42P07" or "42P06" => 2714, "42701" => 2705,
+                "21000" => 512, "23503" => 547, "42601" => 102, "42702" => 209, "3F000" => 911, _ => 50000,
+            }, e.MessageText),
+        };
+    }
 }

@@ -367,8 +367,8 @@ create or replace view sys.databases as select nspname::text as name, oid::integ
         int k = 0;
         foreach (var op in new[] { "=", "<>", "<", ">", "<=", ">=" })
         {
-            Op(op, "text", "numeric", "ss_cmp_tn" + k, $"select a::numeric {op} b", "boolean");
-            Op(op, "numeric", "text", "ss_cmp_nt" + k++, $"select a {op} b::numeric", "boolean");
+            Op(op, "text", "numeric", "ss_cmp_tn" + k, $"select coalesce(nullif(btrim(a), ''''), ''0'')::numeric {op} b", "boolean");
+            Op(op, "numeric", "text", "ss_cmp_nt" + k++, $"select a {op} coalesce(nullif(btrim(b), ''''), ''0'')::numeric", "boolean");
         }
         return sb.ToString();
     }
