@@ -62,6 +62,7 @@ public sealed class Session : IDisposable
                 : $"Database '{db}' does not exist. Make sure that the name is entered correctly.");
         Raw($"set search_path to {Translator.Q(schema)}, public");
         Database = db;
+        tables.Clear();
     }
 
     public void Begin() { if (depth++ == 0) tran = conn.BeginTransaction(); }
@@ -157,6 +158,11 @@ public sealed class Session : IDisposable
                     var tr = new Translator(re, V);
                     var sev = System.Convert.ToInt32(Scalar("select " + tr.R(re.SecondParameter)) ?? 16);
                     var msg = System.Convert.ToString(Scalar("select cast(" + tr.R(re.FirstParameter) + " as text)"), CI);
+                    foreach (var a in re.OptionalParameters) // printf-style %s / %d arguments
+                    {
+                        var m = System.Text.RegularExpressions.Regex.Match(msg, @"%[-+ 0#]*\d*[sdiu]");
+                        if (m.Success) msg = msg[..m.Index] + System.Convert.ToString(Scalar("select cast(" + tr.R(a) + " as text)"), CI) + msg[(m.Index + m.Length)..];
+                    }
                     if (sev >= 11) throw new SqlServerException(50000, msg);
                     break;
                 }
@@ -234,9 +240,10 @@ public sealed class Session : IDisposable
             DateTime d => "'" + d.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CI) + "'",
             bool b => b ? "1" : "0",
             byte[] b => "'\\x" + System.Convert.ToHexString(b) + "'",
+            DateOnly d => "'" + d.ToString("yyyy-MM-dd", CI) + "'",
+            TimeOnly t => "'" + t.ToString("HH:mm:ss.ffffff", CI) + "'",
             TimeSpan t => "'" + t.ToString("c", CI) + "'",
-            Guid g => "'" + g + "'",
-            IFormattable f => f.ToString(null, CI),
+            int or long or short or decimal or double or float or byte or uint => ((IFormattable)v).ToString(null, CI),
             _ => "'" + v.ToString().Replace("'", "''") + "'",
         };
         return $"cast({s} as {type})";
@@ -261,7 +268,13 @@ public sealed class Session : IDisposable
         }
         var sql = tr.R(sel);
         if (rowLimit > 0 && qs == null) sql += " limit " + rowLimit;
-        if (sel.Into != null) { tables.Clear(); Count(NonQuery(sql)); return; }
+        if (sel.Into != null)
+        {
+            tables.Clear();
+            NonQuery(sql);
+            Count(System.Convert.ToInt64(Scalar("select count(*) from " + Translator.Table(sel.Into))));
+            return;
+        }
         var res = Query(sql, Names(sel.QueryExpression));
         rowcount = res.Rows.Count;
         res.RowCount = nocount ? -1 : res.Rows.Count;
@@ -573,13 +586,29 @@ public sealed class Session : IDisposable
         if (t == typeof(DateOnly)) return (typeof(DateTime), v => ((DateOnly)v).ToDateTime(TimeOnly.MinValue));
         if (t == typeof(DateTimeOffset)) return (typeof(DateTime), v => ((DateTimeOffset)v).LocalDateTime);
         if (t == typeof(uint) || t == typeof(byte) || t == typeof(sbyte)) return (typeof(long), v => System.Convert.ToInt64(v));
-        return (typeof(string), v => v is TimeSpan ts ? ts.ToString(@"hh\:mm\:ss", CI) : System.Convert.ToString(v, CI));
+        return (typeof(string), v => v switch
+        {
+            TimeSpan ts => ts.ToString(@"hh\:mm\:ss", CI),
+            TimeOnly to => to.ToString("HH:mm:ss", CI),
+            _ => System.Convert.ToString(v, CI),
+        });
     }
 
-    static SqlServerException Map(PostgresException e) => new(e.SqlState switch
+    static SqlServerException Map(PostgresException e)
     {
-        "23505" => 2627, "42P01" => 208, "42703" => 207, "22P02" or "22007" or "22008" => 245, "23502" => 515,
-        "22001" => 8152, "22012" => 8134, "42883" => 195, "42P07" or "42P06" => 2714, "42701" => 2705,
-        "21000" => 512, "23503" => 547, "42601" => 102, "42702" => 209, "3F000" => 911, _ => 50000,
-    }, e.MessageText);
+        string Quoted() => System.Text.RegularExpressions.Regex.Match(e.MessageText, "\"([^\"]*)\"").Groups[1].Value;
+        return e.SqlState switch
+        {
+            "42P01" => new(208, $"Invalid object name '{Quoted()}'."),
+            "42703" => new(207, $"Invalid column name '{Quoted()}'."),
+            "23505" => new(2627, $"Violation of {(e.ConstraintName?.EndsWith("_pkey") == true ? "PRIMARY KEY" : "UNIQUE KEY")} constraint '{e.ConstraintName}'. Cannot insert duplicate key in object '{e.TableName}'."),
+            "23502" => new(515, $"Cannot insert the value NULL into column '{e.ColumnName}', table '{e.TableName}'; column does not allow nulls."),
+            "22012" => new(8134, "Divide by zero error encountered."),
+            _ => new(e.SqlState switch
+            {
+                "22P02" or "22007" or "22008" => 245, "22001" => 8152, "42883" => 195, "42P07" or "42P06" => 2714, "42701" => 2705,
+                "21000" => 512, "23503" => 547, "42601" => 102, "42702" => 209, "3F000" => 911, _ => 50000,
+            }, e.MessageText),
+        };
+    }
 }
