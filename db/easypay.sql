@@ -41,6 +41,100 @@ GO
 GO
 
 -- == Attendance ==
+-- punches of the mobile app (one row per IN or OUT), the day's attendance, hardware punches
+CREATE TABLE tbl_attendancetimerecord (
+    attendancetimerecord_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    attendance_date datetime NOT NULL,
+    intime datetime NULL,
+    outtime datetime NULL,
+    inip nvarchar(50) NULL,
+    outip nvarchar(50) NULL,
+    location nvarchar(500) NULL,
+    latitude float NULL,
+    longitude float NULL,
+    facilityno nvarchar(20) NULL,
+    recordtype nvarchar(10) NULL,
+    deviceid nvarchar(200) NULL,
+    costcenter_fid int NULL,
+    locationaccuracy nvarchar(50) NULL,
+    locationprovider nvarchar(50) NULL,
+    locationfetchtime nvarchar(50) NULL,
+    app_mark_inout_remarks varchar(300) NULL,
+    selfie nvarchar(200) NULL
+)
+CREATE TABLE tbl_attendance (
+    attendance_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    attendance_date_from datetime NOT NULL,
+    attendance_date_to datetime NULL,
+    intime datetime NULL,
+    outtime datetime NULL
+)
+CREATE TABLE tbl_ta_timelog (
+    timelog_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    logtime datetime NOT NULL,
+    logIP nvarchar(50) NULL
+)
+-- cost centres an employee may mark attendance against
+CREATE TABLE tbl_costcenter (
+    costcenter_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    costcentername nvarchar(200) NOT NULL
+)
+CREATE TABLE tbl_employeecostcenter (
+    employeecostcenter_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    costcenter_fid int NOT NULL
+)
+-- location tracking: tracks, their locations, time slots and the settings that give them to employees
+CREATE TABLE tbl_tracking (
+    tracking_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    employee_fid int NOT NULL,
+    trackdate datetime NOT NULL,
+    starttime datetime NOT NULL,
+    endtime datetime NOT NULL
+)
+CREATE TABLE tbl_trackingdetails (
+    trackingdetails_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    tracking_fid int NULL,
+    tracklatitude float NOT NULL,
+    tracklongitude float NOT NULL,
+    tracktime datetime NULL,
+    trackaddress nvarchar(500) NULL,
+    speed float NULL,
+    provider nvarchar(50) NULL,
+    hasSpeed bit NULL,
+    hasBearing bit NULL,
+    hasAltitude bit NULL,
+    hasAccuracy bit NULL,
+    bearing float NULL,
+    altitude float NULL,
+    accuracy float NULL,
+    deviceid nvarchar(200) NULL
+)
+CREATE TABLE tbl_trackingtimeslot (
+    trackingtimeslot_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    starttime datetime NOT NULL,
+    endtime datetime NOT NULL
+)
+-- trackingtimeslot_fid: comma-separated slot ids; datefilter: all, date (filtereddates: days of the month) or day
+CREATE TABLE tbl_trackingsettings (
+    trackingsettings_pid int IDENTITY(1,1) PRIMARY KEY,
+    company_fid int NOT NULL,
+    rights_fid int NULL,
+    trackingtimeslot_fid nvarchar(200) NOT NULL,
+    datefilter nvarchar(10) NOT NULL,
+    filtereddates nvarchar(200) NULL
+)
 GO
 
 -- == Loan ==

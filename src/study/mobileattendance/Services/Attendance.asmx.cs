@@ -939,14 +939,14 @@ namespace EasyPayMobile.Services
                     trackdate = trackdate.AddDays(-nodays);
 
                 string query = @" select * from tbl_tracking where 
-                            trackingdate between '" + C.Date(trackdate).ToString("yyyy-MM-dd") + @"' and '" + C.Date(hshParams["TrackDate"]).ToString("yyyy-MM-dd") + @"'
+                            trackdate between '" + C.Date(trackdate).ToString("yyyy-MM-dd") + @"' and '" + C.Date(hshParams["TrackDate"]).ToString("yyyy-MM-dd") + @"'
                             and employee_fid = " + C.Int(hshParams["EmpID"]) + @" 
                             and company_fid = " + C.Int(hshParams["CompID"]) + @"
-                            order by trackingdate;
+                            order by trackdate;
 
                             select * from tbl_trackingdetails where 
-                            tracking_pid in (select EmployeeTracking_fid from tbl_tracking)
-                            and company_fid = " + C.Int(hshParams["CompID"]) + @" order by trackingtime; ";
+                            tracking_fid in (select tracking_pid from tbl_tracking)
+                            and company_fid = " + C.Int(hshParams["CompID"]) + @" order by tracktime; ";
 
                 HybridDictionary hshPars = new HybridDictionary();
                 hshPars["Sql"] = query;
@@ -971,12 +971,13 @@ namespace EasyPayMobile.Services
                         {
                             TrackingHistory history = new TrackingHistory();
                             history.TrackID = C.Int(dt.Rows[i]["tracking_pid"]);
-                            history.StartTrackTime = C.Date(dt.Rows[i]["starttracktime"]).ToString("yyyy-MM-dd hh:mm:ss tt");
-                            history.EndTrackTime = C.Date(dt.Rows[i]["endtracktime"]).ToString("yyyy-MM-dd hh:mm:ss tt");
+                            history.StartTrackTime = C.Date(dt.Rows[i]["starttime"]).ToString("yyyy-MM-dd hh:mm:ss tt");
+                            history.EndTrackTime = C.Date(dt.Rows[i]["endtime"]).ToString("yyyy-MM-dd hh:mm:ss tt");
 
                             DataRow[] rows = dt2.Select("tracking_fid = " + C.Int(dt.Rows[i]["tracking_pid"]));
                             if (rows != null && rows.Length > 0)
                             {
+                                locations = new List<LocationItem>();
                                 for (int j = 0; j < rows.Length; j++)
                                 {
                                     LocationItem item = new LocationItem();
@@ -1063,10 +1064,10 @@ namespace EasyPayMobile.Services
                         var hist = track.Trackings[i];
                         var locations = hist.Locations;
 
-                        queryBuild.Append(" set @trackid = isnull((select top 1 tracking_pid from tbl_tracking where employee_fid = " + hist.EmpID + " and company_fid = " + hist.CompID + " and [starttime] = '" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd hh:mm:ss") + "' and [endtime] = '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd hh:mm:ss") + "'), 0) ");
+                        queryBuild.Append(" set @trackid = isnull((select top 1 tracking_pid from tbl_tracking where employee_fid = " + hist.EmpID + " and company_fid = " + hist.CompID + " and [starttime] = '" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "' and [endtime] = '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "'), 0) ");
                         queryBuild.Append(@" if @trackid <= 0 ");
-                        queryBuild.Append(" insert into [tbl_tracking] (company_fid, employee_fid, trackdate, starttime, endtime) values(" + hist.CompID + "," + hist.EmpID + ",'" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd") + "','" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd hh:mm:ss") + "', '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd hh:mm:ss") + "')");
-                        queryBuild.Append(@" set @trackid = (select @@identity)");
+                        queryBuild.Append(" insert into [tbl_tracking] (company_fid, employee_fid, trackdate, starttime, endtime) values(" + hist.CompID + "," + hist.EmpID + ",'" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd") + "','" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "')");
+                        queryBuild.Append(@" if @trackid <= 0 set @trackid = (select @@identity)");
 
                         if (locations.Count > 0)
                         {
