@@ -137,5 +137,46 @@ CREATE TABLE tbl_trackingsettings (
 )
 GO
 
+-- the app-marking right (mobileapp_markattendance): all seed employees but 00140, kept without it
+ALTER TABLE tbl_employee ADD mobileapp_markattendance bit NULL
+GO
+UPDATE tbl_employee SET mobileapp_markattendance = 1 WHERE company_fid = 1
+INSERT INTO tbl_employee (company_fid, employeecode, fname, mname, lname, gender, branch_fid, department_fid, grade_fid, designation_fid,
+    employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated, mobileapp_markattendance)
+VALUES (1, '00140', 'Kiran', '', 'Rao', 'M', 2, 2, 2, 3, 1, 1, 1, 0, 0, 0)
+INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated)
+SELECT 1, employee_pid, '00140', 'emp140', 'E', 0 FROM tbl_employee WHERE employeecode = '00140'
+
+INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Client Site Mumbai')
+INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Head Office Projects')
+INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Pune Operations')
+INSERT INTO tbl_employeecostcenter (company_fid, employee_fid, costcenter_fid)
+SELECT 1, employee_pid, costcenter_pid FROM tbl_employee, tbl_costcenter
+WHERE employeecode IN ('00100', '00110') AND costcentername IN ('Client Site Mumbai', 'Head Office Projects')
+INSERT INTO tbl_employeecostcenter (company_fid, employee_fid, costcenter_fid)
+SELECT 1, employee_pid, costcenter_pid FROM tbl_employee, tbl_costcenter
+WHERE employeecode IN ('00120', '00140') AND costcentername = 'Pune Operations'
+
+-- 2024-03-15: 00110 punched twice at the hardware and has the day's attendance; 00120 punched once
+INSERT INTO tbl_ta_timelog (company_fid, employee_fid, logtime, logIP)
+SELECT 1, employee_pid, '2024-03-15 09:02:00', '10.0.0.21' FROM tbl_employee WHERE employeecode = '00110'
+INSERT INTO tbl_ta_timelog (company_fid, employee_fid, logtime, logIP)
+SELECT 1, employee_pid, '2024-03-15 18:05:00', '10.0.0.21' FROM tbl_employee WHERE employeecode = '00110'
+INSERT INTO tbl_ta_timelog (company_fid, employee_fid, logtime, logIP)
+SELECT 1, employee_pid, '2024-03-15 09:30:00', NULL FROM tbl_employee WHERE employeecode = '00120'
+INSERT INTO tbl_attendance (company_fid, employee_fid, attendance_date_from, attendance_date_to, intime, outtime)
+SELECT 1, employee_pid, '2024-03-15', '2024-03-15', '2024-03-15 09:02:00', '2024-03-15 18:05:00' FROM tbl_employee WHERE employeecode = '00110'
+
+-- tracking: slots 09-10, 10-11, 14-15, 15-16 every day for Head Office (branch 1) employees
+INSERT INTO tbl_trackingtimeslot (company_fid, starttime, endtime) VALUES (1, '1900-01-01 09:00:00', '1900-01-01 10:00:00')
+INSERT INTO tbl_trackingtimeslot (company_fid, starttime, endtime) VALUES (1, '1900-01-01 10:00:00', '1900-01-01 11:00:00')
+INSERT INTO tbl_trackingtimeslot (company_fid, starttime, endtime) VALUES (1, '1900-01-01 14:00:00', '1900-01-01 15:00:00')
+INSERT INTO tbl_trackingtimeslot (company_fid, starttime, endtime) VALUES (1, '1900-01-01 15:00:00', '1900-01-01 16:00:00')
+INSERT INTO tbl_utilityrights (company_fid, applicablebranch, applicabledepartment, applicablegrade, applicabledesignation, applicableemployee)
+VALUES (1, '1', '', '', '', '')
+INSERT INTO tbl_trackingsettings (company_fid, rights_fid, trackingtimeslot_fid, datefilter, filtereddates)
+SELECT 1, max(rights_pid), '1,2,3,4', 'all', '' FROM tbl_utilityrights WHERE applicablebranch = '1'
+GO
+
 -- == Loan ==
 GO

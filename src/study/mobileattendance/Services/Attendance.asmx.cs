@@ -191,12 +191,12 @@ namespace EasyPayMobile.Services
                         {
                             if (!C.IsBlank(newImgName))
                             {
-                                string path = System.Web.HttpRuntime.AppDomainAppPath + "view\\selfie";
+                                string path = System.Web.HttpRuntime.AppDomainAppPath + "view" + Path.DirectorySeparatorChar + "selfie";
                                 bool exists = System.IO.Directory.Exists(path);
                                 if (!exists)
                                    System.IO.Directory.CreateDirectory(path);
                                 logmark.LogWrite("before creating file");
-                                newImgName = path + @"\" + newImgName;
+                                newImgName = path + Path.DirectorySeparatorChar + newImgName;
                                 byte[] imageBytes = Convert.FromBase64String(C.Str( hshParams["Selfie"]));
                                 using (Image image = Image.FromStream(new MemoryStream(imageBytes)))
                                 {

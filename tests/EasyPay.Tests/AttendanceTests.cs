@@ -1,0 +1,143 @@
+using Xunit;
+using System.Text.Json;
+
+namespace EasyPay.Tests;
+
+/// <summary>Attendance.asmx: marking in and out, history, branch/department views, cost centres, tracking.</summary>
+public class AttendanceTests
+{
+    const string Db = "dbeasypay_evnolix", Company = "evtevo", Svc = "Services/Attendance.asmx/";
+    // an 8x8 PNG: the service saves the selfie as a JPEG file
+    const string Selfie = "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEUlEQVR42mOQqziBFTEMLQkABkZXgW0sEx8AAAAASUVORK5CYII=";
+
+    static string J(object o) => JsonSerializer.Serialize(o);
+
+    static object Creds(string login, string pswd) => new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = login, LoginPassword = pswd };
+
+    static async Task<Client> LoggedIn(string login, string pswd)
+    {
+        var c = new Client();
+        await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", Company), ("loginuserid", login), ("pswd", pswd), ("dbname", Db));
+        return c;
+    }
+
+    static IEnumerable<JsonElement> Arr(JsonElement e, string name) => e.GetProperty(name).EnumerateArray();
+    static string S(JsonElement e, string name) => e.GetProperty(name).ToString();
+
+    [Fact]
+    public async Task Mark_in_with_session_and_out_before_login_show_as_IN_and_OUT_punches()
+    {
+        var c = await LoggedIn("00110", "emp110");
+        string tag = Guid.NewGuid().ToString("N")[..8];
+        var inRes = Client.Json(await c.Get(Svc + "AttendanceMarkInOut", ("markData", J(new { BeforeLogin = false, AttMode = "In", Location = "Gate " + tag, Latitude = 19.07, Longitude = 72.87, Remarks = "in " + tag }))));
+        Assert.True(inRes.GetProperty("IsSuccess").GetBoolean(), inRes.ToString());
+
+        var outRes = Client.Json(await c.PostJson(Svc + "AttendanceMarkInOutPost", new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", AttMode = "Out", Remarks = "out " + tag, HasSelfie = true, Selfie }));
+        Assert.True(outRes.GetProperty("IsSuccess").GetBoolean(), outRes.ToString());
+        Assert.Equal("Successfully updated", S(outRes, "Message"));
+
+        var hist = Client.Json(await c.Get(Svc + "AttendanceHistory", ("attDate", DateTime.Now.ToString("yyyy-MM-dd"))));
+        var mine = Arr(hist, "INOUT").Where(e => S(e, "Remarks").EndsWith(tag)).ToList();
+        Assert.Equal(2, mine.Count);
+        Assert.Contains(mine, e => S(e, "AttendanceType") == "IN Punch" && S(e, "Remarks") == "in " + tag && S(e, "Location") == "Gate " + tag);
+        var punchOut = Assert.Single(mine, e => S(e, "AttendanceType") == "OUT Punch");
+        Assert.EndsWith(".jpg", S(punchOut, "Selfie"));
+    }
+
+    [Theory]
+    [InlineData("00110", "wrong", "Invalid Login Credentials")]
+    [InlineData("00140", "emp140", "You do not have access to mark in or mark out.")]
+    public async Task Marking_is_refused(string login, string pswd, string message)
+    {
+        var data = J(new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = login, LoginPassword = pswd, AttMode = "In" });
+        var res = Client.Json(await new Client().Get(Svc + "AttendanceMarkInOut", ("markData", data)));
+        Assert.False(res.GetProperty("IsSuccess").GetBoolean());
+        Assert.Equal(message, S(res, "Message"));
+    }
+
+    [Theory]
+    [InlineData("emp110", "Client Site Mumbai,Head Office Projects")]
+    [InlineData("wrong", "Login fail")]
+    public async Task Cost_centres_are_the_employees_own(string pswd, string names)
+    {
+        var res = Client.Json(await new Client().Get(Svc + "GetCostCenterData", ("CenterData", J(Creds("00110", pswd)))));
+        Assert.Equal(names, string.Join(",", Arr(res, "CostList").Select(e => S(e, "CostCenterName"))));
+    }
+
+    [Fact]
+    public async Task History_lists_the_hardware_punches_of_the_day()
+    {
+        var c = await LoggedIn("00110", "emp110");
+        var hist = Client.Json(await c.Get(Svc + "AttendanceHistory", ("attDate", "2024-03-15")));
+        var hw = Arr(hist, "Hardware").Select(e => S(e, "AttendanceType") + " " + S(e, "AttendanceTime") + " " + S(e, "Location"));
+        Assert.Equal(new[] { "IN Punch 09:02 AM Log IP Address 10.0.0.21", "OUT Punch 06:05 PM Log IP Address 10.0.0.21" }, hw);
+    }
+
+    [Theory]
+    [InlineData("GetBranchwiseDetails", "BranchWiseDetails", "Head Office", "BranchwiseEmployeeDetails", "BranchId")]
+    [InlineData("GetDepartmentwiseDetails", "DepartmentWiseDetails", "Software", "DepartmentwiseEmployeeDetails", "DepartmentId")]
+    public async Task Branch_and_department_views_count_each_employee_once(string counts, string key, string name, string details, string idParam)
+    {
+        // 2024-03-15: 00110 (Head Office, Software) has two hardware punches and the day's attendance
+        var c = new Client();
+        var res = Client.Json(await c.Get(Svc + counts, ("attDate", "2024-03-15")));
+        var row = Assert.Single(Arr(res, key), e => S(e, "Name") == name);
+        Assert.Equal("1", S(row, "EmployeeCount"));
+
+        var who = Client.Json(await c.Get(Svc + details, ("attDate", "2024-03-15"), (idParam, S(row, "Id"))));
+        Assert.Equal("Asha  Nair", S(Assert.Single(Arr(who, "data")), "Name"));
+    }
+
+    [Fact]
+    public async Task Uploaded_track_comes_back_with_its_locations_once()
+    {
+        var c = new Client();
+        int emp = 2, cmp = 1;   // 00110 in the login seed
+        var loc = (double lat, double lng, string at) => new { Latitude = lat, Longitude = lng, Address = "Road", RecordTime = at, Speed = 1.5, Provider = "gps", HasSpeed = true };
+        var track = new
+        {
+            BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", DeviceID = "dev-1",
+            Trackings = new[] { new { EmpID = emp, CompID = cmp, StartTrackTime = "2024-04-10 13:00:00", EndTrackTime = "2024-04-10 15:30:00",
+                Locations = new[] { loc(19.0761, 72.8775, "2024-04-10 13:05:00"), loc(19.0800, 72.8800, "2024-04-10 13:20:00") } } }
+        };
+        for (int i = 0; i < 2; i++)
+        {
+            var up = Client.Json(await c.PostJson(Svc + "UpdateTracking", track));
+            Assert.True(up.GetProperty("success").GetBoolean(), up.ToString());
+        }
+
+        var hist = Client.Json(await c.PostJson(Svc + "AttendanceTrackingHistory", new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", EmpID = emp, CompID = cmp, TrackDate = "2024-04-10", NoOfDays = 0 }));
+        var t = Assert.Single(Arr(hist, "data"));
+        Assert.Equal("2024-04-10 01:00:00 PM", S(t, "StartTrackTime"));
+        Assert.Equal(new[] { "19.0761", "19.08" }, Arr(t, "Locations").Select(l => S(l, "Latitude")));
+    }
+
+    [Theory]
+    [InlineData("00110", "emp110", true)]
+    [InlineData("00120", "emp120", false)]
+    public async Task Time_slots_merge_adjacent_slots_for_employees_the_rights_apply_to(string login, string pswd, bool applies)
+    {
+        var res = Client.Json(await new Client().PostJson(Svc + "TrackingTimeSlots", Creds(login, pswd)));
+        Assert.Equal(applies, res.GetProperty("success").GetBoolean());
+        if (!applies)
+        {
+            Assert.Equal("Tracking Time slot is not available for this emoployee.", S(res, "message"));
+            return;
+        }
+        string day = DateTime.Now.ToString("yyyy-MM-dd");
+        var day0 = Assert.Single(Arr(res, "data"));
+        Assert.Equal(day, S(day0, "TrackDate"));
+        Assert.Equal(new[] { day + " 09:00:00 AM-" + day + " 11:00:00 AM", day + " 02:00:00 PM-" + day + " 04:00:00 PM" },
+            Arr(day0, "TrackTimeSlot").Select(s => S(s, "StartTrackTime") + "-" + S(s, "EndTrackTime")));
+    }
+
+    [Theory]
+    [InlineData("AttendanceTrackingHistory")]
+    [InlineData("TrackingTimeSlots")]
+    public async Task Tracking_with_a_wrong_password_answers_the_login_failure(string method)
+    {
+        var res = Client.Json(await new Client().PostJson(Svc + method, Creds("00110", "wrong")));
+        Assert.False(res.GetProperty("success").GetBoolean());
+        Assert.False(string.IsNullOrEmpty(S(res, "message")));
+    }
+}
