@@ -647,7 +647,7 @@ namespace EasyPayMobile.Services
 
                         if(!C.IsBlank( dr["selfie"]))
                         {
-                            newImg = Context.Request.Url.Scheme + "://" + Context.Request.Url.Host + serverName.Substring(serverName.LastIndexOf('\\')).Replace('\\','/') +  "/view/selfie/" + C.Str( dr["selfie"]);
+                            newImg = Context.Request.Url.Scheme + "://" + Context.Request.Url.Host + serverName.Substring(serverName.LastIndexOfAny(new[] { '\\', '/' })).Replace('\\','/') +  "/view/selfie/" + C.Str( dr["selfie"]);
                         }
                         attlist.ShowRemarks = false;
                         attlist.Selfie = newImg;
