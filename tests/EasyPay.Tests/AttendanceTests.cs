@@ -12,6 +12,13 @@ public class AttendanceTests
 
     static string J(object o) => JsonSerializer.Serialize(o);
 
+    // a JSON POST to a void method also gets ASP.NET's own {"d":null} after what the method wrote
+    static async Task<JsonElement> Post(Client c, string method, object body)
+    {
+        string res = await c.PostJson(Svc + method, body);
+        return Client.Json(res.EndsWith("{\"d\":null}") ? res[..^10] : res);
+    }
+
     static object Creds(string login, string pswd) => new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = login, LoginPassword = pswd };
 
     static async Task<Client> LoggedIn(string login, string pswd)
@@ -32,7 +39,7 @@ public class AttendanceTests
         var inRes = Client.Json(await c.Get(Svc + "AttendanceMarkInOut", ("markData", J(new { BeforeLogin = false, AttMode = "In", Location = "Gate " + tag, Latitude = 19.07, Longitude = 72.87, Remarks = "in " + tag }))));
         Assert.True(inRes.GetProperty("IsSuccess").GetBoolean(), inRes.ToString());
 
-        var outRes = Client.Json(await c.PostJson(Svc + "AttendanceMarkInOutPost", new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", AttMode = "Out", Remarks = "out " + tag, HasSelfie = true, Selfie }));
+        var outRes = await Post(c, "AttendanceMarkInOutPost", new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", AttMode = "Out", Remarks = "out " + tag, HasSelfie = true, Selfie });
         Assert.True(outRes.GetProperty("IsSuccess").GetBoolean(), outRes.ToString());
         Assert.Equal("Successfully updated", S(outRes, "Message"));
 
@@ -102,11 +109,11 @@ public class AttendanceTests
         };
         for (int i = 0; i < 2; i++)
         {
-            var up = Client.Json(await c.PostJson(Svc + "UpdateTracking", track));
+            var up = await Post(c, "UpdateTracking", track);
             Assert.True(up.GetProperty("success").GetBoolean(), up.ToString());
         }
 
-        var hist = Client.Json(await c.PostJson(Svc + "AttendanceTrackingHistory", new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", EmpID = emp, CompID = cmp, TrackDate = "2024-04-10", NoOfDays = 0 }));
+        var hist = await Post(c, "AttendanceTrackingHistory", new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00110", LoginPassword = "emp110", EmpID = emp, CompID = cmp, TrackDate = "2024-04-10", NoOfDays = 0 });
         var t = Assert.Single(Arr(hist, "data"));
         Assert.Equal("2024-04-10 01:00:00 PM", S(t, "StartTrackTime"));
         Assert.Equal(new[] { "19.0761", "19.08" }, Arr(t, "Locations").Select(l => S(l, "Latitude")));
@@ -117,7 +124,7 @@ public class AttendanceTests
     [InlineData("00120", "emp120", false)]
     public async Task Time_slots_merge_adjacent_slots_for_employees_the_rights_apply_to(string login, string pswd, bool applies)
     {
-        var res = Client.Json(await new Client().PostJson(Svc + "TrackingTimeSlots", Creds(login, pswd)));
+        var res = await Post(new Client(), "TrackingTimeSlots", Creds(login, pswd));
         Assert.Equal(applies, res.GetProperty("success").GetBoolean());
         if (!applies)
         {
@@ -136,7 +143,7 @@ public class AttendanceTests
     [InlineData("TrackingTimeSlots")]
     public async Task Tracking_with_a_wrong_password_answers_the_login_failure(string method)
     {
-        var res = Client.Json(await new Client().PostJson(Svc + method, Creds("00110", "wrong")));
+        var res = await Post(new Client(), method, Creds("00110", "wrong"));
         Assert.False(res.GetProperty("success").GetBoolean());
         Assert.False(string.IsNullOrEmpty(S(res, "message")));
     }
