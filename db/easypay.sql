@@ -454,15 +454,15 @@ CREATE TABLE tbl_trackingsettings (
 )
 GO
 
--- the app-marking right (mobileapp_markattendance): all seed employees but 00140, kept without it
+-- the app-marking right (mobileapp_markattendance): all seed employees but 00190, kept without it
 ALTER TABLE tbl_employee ADD mobileapp_markattendance bit NULL
 GO
 UPDATE tbl_employee SET mobileapp_markattendance = 1 WHERE company_fid = 1
 INSERT INTO tbl_employee (company_fid, employeecode, fname, mname, lname, gender, branch_fid, department_fid, grade_fid, designation_fid,
     employeecategory_fid, division_fid, project_fid, employeenonactive, deactivated, mobileapp_markattendance)
-VALUES (1, '00140', 'Kiran', '', 'Rao', 'M', 2, 2, 2, 3, 1, 1, 1, 0, 0, 0)
+VALUES (1, '00190', 'Nikhil', '', 'Kulkarni', 'M', 2, 2, 2, 3, 1, 1, 1, 0, 0, 0)
 INSERT INTO tbl_users (company_fid, employee_fid, loginname, loginpassword, usertype, deactivated)
-SELECT 1, employee_pid, '00140', 'emp140', 'E', 0 FROM tbl_employee WHERE employeecode = '00140'
+SELECT 1, employee_pid, '00190', 'emp190', 'E', 0 FROM tbl_employee WHERE employeecode = '00190'
 
 INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Client Site Mumbai')
 INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Head Office Projects')
@@ -472,7 +472,7 @@ SELECT 1, employee_pid, costcenter_pid FROM tbl_employee, tbl_costcenter
 WHERE employeecode IN ('00100', '00110') AND costcentername IN ('Client Site Mumbai', 'Head Office Projects')
 INSERT INTO tbl_employeecostcenter (company_fid, employee_fid, costcenter_fid)
 SELECT 1, employee_pid, costcenter_pid FROM tbl_employee, tbl_costcenter
-WHERE employeecode IN ('00120', '00140') AND costcentername = 'Pune Operations'
+WHERE employeecode IN ('00120', '00190') AND costcentername = 'Pune Operations'
 
 -- 2024-03-15: 00110 punched twice at the hardware and has the day's attendance; 00120 punched once
 INSERT INTO tbl_ta_timelog (company_fid, employee_fid, logtime, logIP)

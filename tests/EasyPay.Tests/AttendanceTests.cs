@@ -53,7 +53,7 @@ public class AttendanceTests
 
     [Theory]
     [InlineData("00110", "wrong", "Invalid Login Credentials")]
-    [InlineData("00140", "emp140", "You do not have access to mark in or mark out.")]
+    [InlineData("00190", "emp190", "You do not have access to mark in or mark out.")]
     public async Task Marking_is_refused(string login, string pswd, string message)
     {
         var data = J(new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = login, LoginPassword = pswd, AttMode = "In" });
