@@ -388,8 +388,8 @@ namespace EasyPayMobile.Services
             JavaScriptSerializer js = new JavaScriptSerializer();
             HybridDictionary htOut = js.Deserialize<HybridDictionary>(DocData);
             DataTable DtRemAttach = null;
-            if (SessionValue.GetSessionValue("RemAttachment") is DataTable)
-                DtRemAttach = (DataTable)SessionValue.GetSessionValue("RemAttachment");
+            if (SessionValue.GetSessionValue("DtRemAttach") is DataTable)
+                DtRemAttach = (DataTable)SessionValue.GetSessionValue("DtRemAttach");
 
             if (DtRemAttach == null)
             {
@@ -429,7 +429,7 @@ namespace EasyPayMobile.Services
             {
                 result = "mycallback('" + ex.Message.ToString() + "')";
             }
-            SessionValue.SetSessionValue("RemAttachment", DtRemAttach);
+            SessionValue.SetSessionValue("DtRemAttach", DtRemAttach);
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
             HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
@@ -444,8 +444,8 @@ namespace EasyPayMobile.Services
         {
             JavaScriptSerializer js = new JavaScriptSerializer();
             DataTable DtRemAttach = null;
-            if (SessionValue.GetSessionValue("RemAttachment") is DataTable)
-                DtRemAttach = (DataTable)SessionValue.GetSessionValue("RemAttachment");
+            if (SessionValue.GetSessionValue("DtRemAttach") is DataTable)
+                DtRemAttach = (DataTable)SessionValue.GetSessionValue("DtRemAttach");
 
             if (DtRemAttach == null)
             {
@@ -485,7 +485,7 @@ namespace EasyPayMobile.Services
             {
                 result = "mycallback('" + ex.Message.ToString() + "')";
             }
-            SessionValue.SetSessionValue("RemAttachment", DtRemAttach);
+            SessionValue.SetSessionValue("DtRemAttach", DtRemAttach);
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
             HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
