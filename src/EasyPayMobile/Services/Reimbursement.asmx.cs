@@ -1611,7 +1611,7 @@ namespace EasyPayMobile.Services
                         {                            
                             string fileType = FileName.Substring(FileName.LastIndexOf('.'));
                             string fileName = "";
-                            string Path = System.Web.HttpRuntime.AppDomainAppPath + "view\\temp\\" + FileName.Replace(fileType, "") + Guid.NewGuid().ToString().Replace("-", "") + fileType;
+                            string Path = System.Web.HttpRuntime.AppDomainAppPath + "view/temp/" + FileName.Replace(fileType, "") + Guid.NewGuid().ToString().Replace("-", "") + fileType;
                             fileName = Path;
                             objLog.LogWrite("download File path: " + Path);
                             File.WriteAllBytes(fileName, buffer);
