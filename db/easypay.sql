@@ -328,6 +328,9 @@ GO
 GO
 
 -- == Reimbursement ==
+-- Claims of salary heads (tbl_reimbursement), their expense lines, documents and movements (SEND for who acts,
+-- RECEIVE for the other one). Cost centres are the company's tbl_costcenter (Attendance section); the
+-- heads' cost centres are in tbl_salaryheadcostcenter.
 ALTER TABLE tbl_company ADD showreimbursementgroup bit NULL
 ALTER TABLE tbl_employee ADD employeeotherinformation1 nvarchar(200) NULL
 CREATE TABLE tbl_reimbursementgroup (
@@ -359,11 +362,6 @@ CREATE TABLE tbl_reimbursementyear (
     reimbursementyearname nvarchar(50) NOT NULL,
     reimbursementyearstartmonthval int NOT NULL,
     reimbursementyearendmonthval int NOT NULL
-)
-CREATE TABLE tbl_costcenter (
-    costcenter_pid int IDENTITY(1,1) PRIMARY KEY,
-    company_fid int NOT NULL,
-    costcentername nvarchar(100) NOT NULL
 )
 CREATE TABLE tbl_salaryheadcostcenter (
     salaryheadcostcenter_pid int IDENTITY(1,1) PRIMARY KEY,
@@ -449,8 +447,7 @@ INSERT INTO tbl_reimbursementyear (salaryhead_fid, reimbursementyearname, reimbu
 INSERT INTO tbl_reimbursementyear (salaryhead_fid, reimbursementyearname, reimbursementyearstartmonthval, reimbursementyearendmonthval) VALUES (2, '2026-27', 202604, 202703)
 INSERT INTO tbl_reimbursementyear (salaryhead_fid, reimbursementyearname, reimbursementyearstartmonthval, reimbursementyearendmonthval) VALUES (3, '2026-27', 202604, 202703)
 INSERT INTO tbl_reimbursementyear (salaryhead_fid, reimbursementyearname, reimbursementyearstartmonthval, reimbursementyearendmonthval) VALUES (4, '2026-27', 202604, 202703)
-INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Head Office')
-INSERT INTO tbl_costcenter (company_fid, costcentername) VALUES (1, 'Field Sales')
+-- cost centres 1 and 2 of the Attendance section's seed (Client Site Mumbai, Head Office Projects)
 INSERT INTO tbl_salaryheadcostcenter (salaryhead_fid, costcenter_fid) VALUES (2, 1)
 INSERT INTO tbl_salaryheadcostcenter (salaryhead_fid, costcenter_fid) VALUES (2, 2)
 INSERT INTO tbl_salaryheadcostcenter (salaryhead_fid, costcenter_fid) VALUES (3, 1)
