@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 namespace EasyPay.Model
 {
     /// <summary>
-    /// What every model answers with; a model overrides the requests (Load, Update, Create) it serves.
+    /// What every model answers with; a model overrides the requests (Load, Update, Create) it serves; a request it does not serve throws.
     /// </summary>
     public class ModelBase : IModel
     {
@@ -13,8 +13,8 @@ namespace EasyPay.Model
         public string Message { get; set; }
         public string ExceptionMsg { get; set; }
 
-        public virtual void Load(HybridDictionary hash) { throw new NotImplementedException(GetType().Name + " Load " + hash["Type"]); }
-        public virtual void Update(HybridDictionary hash) { throw new NotImplementedException(GetType().Name + " Update " + hash["Type"]); }
-        public virtual void Create(HybridDictionary hash) { throw new NotImplementedException(GetType().Name + " Create " + hash["Type"]); }
+        public virtual void Load(HybridDictionary hash) { throw new NotSupportedException(GetType().Name + " does not serve Load " + hash["Type"]); }
+        public virtual void Update(HybridDictionary hash) { throw new NotSupportedException(GetType().Name + " does not serve Update " + hash["Type"]); }
+        public virtual void Create(HybridDictionary hash) { throw new NotSupportedException(GetType().Name + " does not serve Create " + hash["Type"]); }
     }
 }

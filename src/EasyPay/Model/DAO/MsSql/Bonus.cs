@@ -1,9 +1,6 @@
-using System.Collections.Specialized;
-using System.Data;
-
 namespace EasyPay.Model.DAO.MsSql
 {
-    // Placeholder: filled by the issue that owns its jobs.
+    /// <summary>Bonus data; the attendance service creates it and calls nothing on it.</summary>
     public class Bonus : DaoBase
     {
     }
