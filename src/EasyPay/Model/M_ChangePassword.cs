@@ -83,12 +83,5 @@ namespace EasyPay.Model
             ResultType = Enums.Result.Success;
             Message = "Password changed successfully.";
         }
-
-        private void SetError(string message)
-        {
-            ResultType = Enums.Result.Error;
-            Message = message;
-            ExceptionMsg = message;
-        }
     }
 }

@@ -471,13 +471,5 @@ namespace EasyPay.Model
             IDao dao = (IDao)ObjectFactory.CreateObject("Login");
             return dao.SelectData(htIn, out error);
         }
-
-        private void SetError(string message)
-        {
-            ResultType = Enums.Result.Error;
-            Message = message;
-            ExceptionMsg = message;
-            DataSource = null;
-        }
     }
 }

@@ -16,5 +16,14 @@ namespace EasyPay.Model
         public virtual void Load(HybridDictionary hash) { throw new NotSupportedException(GetType().Name + " does not serve Load " + hash["Type"]); }
         public virtual void Update(HybridDictionary hash) { throw new NotSupportedException(GetType().Name + " does not serve Update " + hash["Type"]); }
         public virtual void Create(HybridDictionary hash) { throw new NotSupportedException(GetType().Name + " does not serve Create " + hash["Type"]); }
+
+        /// <summary>Answers an error: the message as Message and ExceptionMsg, no data.</summary>
+        protected void SetError(string message)
+        {
+            ResultType = Enums.Result.Error;
+            Message = message;
+            ExceptionMsg = message;
+            DataSource = null;
+        }
     }
 }
