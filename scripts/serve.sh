@@ -52,6 +52,7 @@ http {
   server {
     listen 127.0.0.1:$http;
     root $state/web;
+    location ~ ^/(App_Data|bin)/ { return 404; }
     location / {
       index Default.aspx;
       fastcgi_pass 127.0.0.1:$fcgi;

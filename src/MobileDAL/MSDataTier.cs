@@ -15,7 +15,8 @@ namespace DAL
         public string Err;
         
         private SqlConnection conSQL = new SqlConnection();  // make a SQL connection object
-        private string ConnString = "server=" + EasyPay.AppManager.ServerName + ";database=" + EasyPay.AppManager.DatabaseName + ";uid=" + EasyPay.AppManager.DbUser + ";pwd=" + EasyPay.AppManager.DbPass;
+        private string connString;  // null: the session's database (AppManager.ConnectionString), read when the connection opens
+        private string ConnString { get { return connString ?? EasyPay.AppManager.ConnectionString; } set { connString = value; } }
         
        
 		/// <summary>

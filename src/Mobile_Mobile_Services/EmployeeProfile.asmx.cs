@@ -314,7 +314,7 @@ namespace EasyPayMobile.Services
             int rowSize = Conversion.C.Int(HttpContext.Current.Request.Params["rows"]);
             string sortField = HttpContext.Current.Request.Params["sidx"];
             string sortOrder = HttpContext.Current.Request.Params["sord"];
-            if (System.Text.RegularExpressions.Regex.IsMatch(sortField ?? "", "^[A-Za-z_]+$")) EasyPay.Users.QuerySortStatement = " order by " + sortField + (sortOrder == "desc" ? " desc" : " asc");
+            EasyPay.Users.QuerySortStatement = System.Text.RegularExpressions.Regex.IsMatch(sortField ?? "", "^[A-Za-z_]+$") ? " order by " + sortField + (sortOrder == "desc" ? " desc" : " asc") : "";
 
             var _search = true;
             var filters = HttpContext.Current.Request.Params["filters"];
@@ -328,10 +328,11 @@ namespace EasyPayMobile.Services
             DAL.MSDataTier objDAL = new DAL.MSDataTier();
 
             int startRow = (pSize-1)*rowSize;
-            int endRow = (startRow + rowSize)<dataSize? (startRow + rowSize):dataSize;
+            int endRow = startRow + rowSize;
             
             sql = GetEmployeeSql(endRow);
             System.Data.DataTable dtResult = objDAL.ExecuteDataTable(sql, out err);
+            dataSize = dtResult.Rows.Count > 0 ? Conversion.C.Int(dtResult.Rows[0]["TotalRowCount"]) : 0;
 
             
             jqGridSearchFilter searchRule = null;
@@ -342,7 +343,7 @@ namespace EasyPayMobile.Services
             }
 
             List<EmployeeRow> finalList = new List<EmployeeRow>(rowSize);
-            for (int i = startRow; i < endRow; i++)
+            for (int i = startRow; i < endRow && i < dtResult.Rows.Count; i++)
             {
                 DataRow dr = dtResult.Rows[i];
 

@@ -49,13 +49,14 @@ public class ProfileTests
         Assert.StartsWith(imageStart, p.GetProperty("DP").GetString());
     }
 
-    static async Task<List<string>> EmployeeCodes(Client c, int page, int rows, string sord)
+    static async Task<(List<string> codes, int records, int total)> EmployeeCodes(Client c, int page, int rows, params (string, string)[] sort)
     {
         string body = await c.Get("Services/EmployeeProfile.asmx/GetEmployees",
-            ("page", page.ToString()), ("rows", rows.ToString()), ("sidx", "employeecode"), ("sord", sord), ("callback", "cb"));
+            new[] { ("page", page.ToString()), ("rows", rows.ToString()), ("callback", "cb") }.Concat(sort).ToArray());
         var d = Client.Json(body.TrimEnd(';').Replace("{d: ", "{\"d\": ")).GetProperty("d");
         Assert.Equal(page, d.GetProperty("page").GetInt32());
-        return d.GetProperty("rows").EnumerateArray().Select(r => r.GetProperty("cell")[0].GetString()).ToList();
+        return (d.GetProperty("rows").EnumerateArray().Select(r => r.GetProperty("cell")[0].GetString()!).ToList(),
+            d.GetProperty("records").GetInt32(), d.GetProperty("total").GetInt32());
     }
 
     [Theory]
@@ -64,16 +65,22 @@ public class ProfileTests
     public async Task GetEmployees_pages_active_employees_in_the_order_asked(string sord)
     {
         var c = await Login("00110", "emp110");
-        var page1 = await EmployeeCodes(c, 1, 2, sord);
-        var page2 = await EmployeeCodes(c, 2, 2, sord);
+        var page1 = (await EmployeeCodes(c, 1, 2, ("sidx", "employeecode"), ("sord", sord))).codes;
+        var page2 = (await EmployeeCodes(c, 2, 2, ("sidx", "employeecode"), ("sord", sord))).codes;
         Assert.Equal(2, page1.Count);
         Assert.Equal(2, page2.Count);
         var all = page1.Concat(page2).ToList();
         var sorted = sord == "asc" ? all.OrderBy(x => x, StringComparer.Ordinal) : all.OrderByDescending(x => x, StringComparer.Ordinal);
         Assert.Equal(sorted, all);
         Assert.Equal(4, all.Distinct().Count());
-        // the employee who left (00160) is not listed
-        Assert.DoesNotContain("00160", await EmployeeCodes(c, 1, 6, "desc"));
+        // a page that reaches past the last of the seed's 7 active employees answers the rest;
+        // the employee who left (00160) is not counted or listed
+        var last = await EmployeeCodes(c, 2, 5, ("sidx", "employeecode"), ("sord", "desc"));
+        Assert.Equal((2, 7, 2), (last.codes.Count, last.records, last.total));
+        Assert.DoesNotContain("00160", (await EmployeeCodes(c, 1, 10)).codes);
+        // a bad sort column fails its own call, not the next one of the session
+        await c.Get("Services/EmployeeProfile.asmx/GetEmployees", ("page", "1"), ("rows", "10"), ("sidx", "foo"));
+        Assert.Equal(7, (await EmployeeCodes(c, 1, 10)).codes.Count);
     }
 
     [Fact]
