@@ -78,7 +78,8 @@ public class LeaveTests
     [InlineData("attendance", "MP", "CL")]
     public async Task LoadLeaveTypes_lists_the_types_of_the_category(string category, string listed, string notListed)
     {
-        var res = await Call(await Login(Employee), "LoadLeaveTypes", ("LeaveInfo", J(new { CategoryType = category, EmpID = "0" })));
+        var e = await Login(Employee);
+        var res = await Call(e, "LoadLeaveTypes", ("LeaveInfo", J(new { CategoryType = category, EmpID = "0" })));
         var codes = res.GetProperty("LeaveTypes").EnumerateArray().Select(t => t.GetProperty("LeaveTypeCode").GetString()).ToList();
         Assert.Contains(listed, codes);
         Assert.DoesNotContain(notListed, codes);
@@ -86,8 +87,20 @@ public class LeaveTests
         Assert.Contains(res.GetProperty("OptionalData").EnumerateArray(), o => o.GetProperty("OptionalLeave").GetString()!.StartsWith("Founders Day"));
         if (category == "leave") // the seeded worked holiday is open for a compensatory off; SL balance is seeded and never taken
         {
-            Assert.Single(res.GetProperty("CompensaotryData").EnumerateArray());
+            var day = Assert.Single(res.GetProperty("CompensaotryData").EnumerateArray());
             Assert.Equal(5, res.GetProperty("LeaveTypes").EnumerateArray().First(t => t.GetProperty("LeaveTypeCode").GetString() == "SL").GetProperty("LeaveBalance").GetDouble());
+
+            // a compensatory off on that day takes it; the manager's reject gives it back
+            string reason = "compoff" + Guid.NewGuid().ToString("N"), from = FarDate().ToString("yyyy-MM-dd");
+            var applied = await Call(e, "InsertLeave", ("laData", J(new { RequestType = "Leave", LeaveTypeID = await LeaveTypeId(e, "CO"), LeaveType = "CO",
+                LeaveFrom = from, LeaveTo = from, LeaveReason = reason, LeaveRemarks = "", FromDateHalf = false, ToDateHalf = false, AttachPolicyDays = 0,
+                isCompensatory = true, AllowCompensatory = true, cboUtiData = day.GetProperty("DataValue") + "|" + day.GetProperty("WorkLeaveID") + "|false|false" })));
+            Assert.True(applied.GetProperty("IsSuccess").GetBoolean(), applied.ToString());
+            var offered = async () => (await Call(e, "LoadLeaveTypes", ("LeaveInfo", J(new { CategoryType = category, EmpID = "0" })))).GetProperty("CompensaotryData").GetArrayLength();
+            Assert.Equal(0, await offered());
+            var m = await Login(Manager);
+            Assert.True((await Decide(m, Find(await List(m, "manager"), "Pending", reason)!.Value, "R")).GetProperty("IsSuccess").GetBoolean());
+            Assert.Equal(1, await offered());
         }
     }
 

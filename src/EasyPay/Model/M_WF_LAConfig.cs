@@ -261,7 +261,8 @@ namespace EasyPay.Model
 
             if (type == "RejectLA")
             {
-                sql = Move(id, me, applicant, "REJECT", level, remarks) + " update tbl_la set status = 'R' where la_pid = " + id;
+                sql = Move(id, me, applicant, "REJECT", level, remarks) + " update tbl_la set status = 'R' where la_pid = " + id
+                    + " update tbl_la_compensatory set isdeleted = 1 where la_fid = " + id;
             }
             else
             {
