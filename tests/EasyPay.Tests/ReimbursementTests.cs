@@ -186,6 +186,8 @@ public class ReimbursementTests
         Assert.Equal(JsonValueKind.Object, Find(await List(emp, "my"), "Rejected", id).ValueKind);
         Assert.Equal(JsonValueKind.Object, Find(await List(mgr, "approve"), "Rejected", id).ValueKind);
         Assert.False(await Authorise(mgr, id, Conveyance, "Accept", "70")); // no longer pending with him
+        var again = await Call(mgr, "ReimAuthorisation", "ReimAuthData", D(null, "ID", id.ToString(), "SalaryHeadID", Conveyance, "Action", "Reject"));
+        Assert.Equal("Reimbursement application is not pending with you.", again.GetProperty("Message").GetString());
     }
 
     [Fact]

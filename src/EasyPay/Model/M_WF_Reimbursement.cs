@@ -310,7 +310,7 @@ namespace EasyPay.Model
             return dt;
         }
 
-        /// <summary>The claim hash["ID"] if it waits for the actor; else null with the refusal in "ErrorMSG".</summary>
+        /// <summary>The claim hash["ID"] if it waits for the actor; else null with the refusal in Message and "ErrorMSG".</summary>
         DataRow PendingClaim(HybridDictionary hash, int actor)
         {
             DataTable dt = Claim(hash);
@@ -318,7 +318,8 @@ namespace EasyPay.Model
             if (dt.Rows.Count == 0 || C.Str(dt.Rows[0]["status"]) != "SUBMIT" || C.Int(dt.Rows[0]["approver_fid"]) != actor)
             {
                 ResultType = Enums.Result.Error;
-                hash["ErrorMSG"] = "Reimbursement application is not pending with you.";
+                Message = "Reimbursement application is not pending with you.";
+                hash["ErrorMSG"] = Message;
                 return null;
             }
             return dt.Rows[0];
