@@ -847,6 +847,11 @@ INSERT INTO tbl_utilityrights (company_fid, applicablebranch, applicabledepartme
 VALUES (1, '1', '', '', '', '')
 INSERT INTO tbl_trackingsettings (company_fid, rights_fid, trackingtimeslot_fid, datefilter, filtereddates)
 SELECT 1, max(rights_pid), '1,2,3,4', 'all', '' FROM tbl_utilityrights WHERE applicablebranch = '1'
+-- and slots 09-10 and 14-15, with a gap between them, for 00190 alone
+INSERT INTO tbl_utilityrights (company_fid, applicablebranch, applicabledepartment, applicablegrade, applicabledesignation, applicableemployee)
+SELECT 1, '', '', '', '', CONVERT(nvarchar(10), employee_pid) FROM tbl_employee WHERE employeecode = '00190'
+INSERT INTO tbl_trackingsettings (company_fid, rights_fid, trackingtimeslot_fid, datefilter, filtereddates)
+SELECT 1, max(rights_pid), '1,3', 'all', '' FROM tbl_utilityrights WHERE applicableemployee <> ''
 GO
 
 -- == Loan ==

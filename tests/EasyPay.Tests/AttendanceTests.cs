@@ -120,13 +120,14 @@ public class AttendanceTests
     }
 
     [Theory]
-    [InlineData("00110", "emp110", true)]
-    [InlineData("00120", "emp120", false)]
-    public async Task Time_slots_merge_adjacent_slots_for_employees_the_rights_apply_to(string login, string pswd, bool applies)
+    [InlineData("00110", "emp110", "09:00:00 AM-11:00:00 AM", "02:00:00 PM-04:00:00 PM")]
+    [InlineData("00190", "emp190", "09:00:00 AM-10:00:00 AM", "02:00:00 PM-03:00:00 PM")] // slots 1 and 3: the last does not follow on
+    [InlineData("00120", "emp120")]
+    public async Task Time_slots_merge_adjacent_slots_for_employees_the_rights_apply_to(string login, string pswd, params string[] ranges)
     {
         var res = await Post(new Client(), "TrackingTimeSlots", Creds(login, pswd));
-        Assert.Equal(applies, res.GetProperty("success").GetBoolean());
-        if (!applies)
+        Assert.Equal(ranges.Length > 0, res.GetProperty("success").GetBoolean());
+        if (ranges.Length == 0)
         {
             Assert.Equal("Tracking Time slot is not available for this emoployee.", S(res, "message"));
             return;
@@ -134,7 +135,7 @@ public class AttendanceTests
         string day = DateTime.Now.ToString("yyyy-MM-dd");
         var day0 = Assert.Single(Arr(res, "data"));
         Assert.Equal(day, S(day0, "TrackDate"));
-        Assert.Equal(new[] { day + " 09:00:00 AM-" + day + " 11:00:00 AM", day + " 02:00:00 PM-" + day + " 04:00:00 PM" },
+        Assert.Equal(ranges.Select(r => day + " " + r.Replace("-", "-" + day + " ")),
             Arr(day0, "TrackTimeSlot").Select(s => S(s, "StartTrackTime") + "-" + S(s, "EndTrackTime")));
     }
 

@@ -1207,7 +1207,7 @@ namespace EasyPayMobile.Services
                                         tmp = C.Date(eachRow[0]["endtime"]);
                                         if (ids.Length == (j + 1))
                                         {
-                                            tt.StartTime = C.Date(eachRow[0]["endtime"]);
+                                            tt.EndTime = C.Date(eachRow[0]["endtime"]);
                                             times.Add(tt);
                                         }
 
@@ -1222,6 +1222,11 @@ namespace EasyPayMobile.Services
                                             tmp = C.Date(eachRow[0]["endtime"]);
                                             tt = new TrackTime();
                                             tt.StartTime = C.Date(eachRow[0]["starttime"]);
+                                            if (ids.Length == (j + 1))
+                                            {
+                                                tt.EndTime = C.Date(tmp);
+                                                times.Add(tt);
+                                            }
                                         }
                                         else
                                         {
