@@ -1,8 +1,8 @@
 // SQL Server stand-in: the shapes that pass between the TDS front (Tds.cs) and the T-SQL engine (Engine.cs).
 namespace SqlServerStandIn;
 
-/// <summary>One result column; Type is the CLR type of its values: int, long, bool (BIT), decimal,
-/// double, float, string, DateTime, byte[] or Guid.</summary>
+/// <summary>One result column; Type is the CLR type of its values: int, bool (BIT), decimal,
+/// double, string, DateTime or byte[].</summary>
 public sealed class Column
 {
     public string Name;

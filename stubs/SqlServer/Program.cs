@@ -22,12 +22,12 @@ while (true)
     new Thread(() => new TdsConnection(client.GetStream(), args[1]).Run()) { IsBackground = true }.Start();
 }
 
-static int Load(string pg, string file)
+static int Load(string pgConnectionString, string file)
 {
     var batches = Regex.Split(File.ReadAllText(file), @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
     int errors = 0;
     Session session;
-    try { session = new Session(pg, "master"); }
+    try { session = new Session(pgConnectionString, "master"); }
     catch (Exception e) { Console.Error.WriteLine(e.Message); return 1; }
     using var _ = session;
     foreach (var batch in batches)
