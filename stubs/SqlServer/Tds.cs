@@ -119,8 +119,6 @@ public sealed class TdsConnection
         loginDb = session.Database ?? loginDb;
         string newSize = (size >= 512 && size <= 32767 ? size : 4096).ToString();
         tokens.EnvChange(1, loginDb, "master");
-        tokens.EnvChangeBytes(7, Collation, Array.Empty<byte>());
-        tokens.EnvChange(2, "us_english", "");
         // LOGINACK: interface 1, TDS version (big-endian), program name, program version 12.0.2000
         var ack = new TokenWriter();
         ack.Writer.Write((byte)1);

@@ -223,12 +223,6 @@ create or replace view sys.columns as select a.attrelid::integer as object_id, a
                       $"then create operator public.{op} (leftarg = {left}, rightarg = {right}, function = public.{fn}); end if; end $$;\n");
         }
         Op("+", "text", "text", "ss_textplus", "select a || b", "text");
-        int k = 0;
-        foreach (var op in new[] { "=", "<>", "<", ">", "<=", ">=" })
-        {
-            Op(op, "text", "numeric", "ss_cmp_tn" + k, $"select coalesce(nullif(btrim(a), ''''), ''0'')::numeric {op} b", "boolean");
-            Op(op, "numeric", "text", "ss_cmp_nt" + k++, $"select a {op} coalesce(nullif(btrim(b), ''''), ''0'')::numeric", "boolean");
-        }
         return sb.ToString();
     }
 }
