@@ -106,7 +106,7 @@ public sealed class TdsConnection
 
     bool Login(byte[] data, TokenWriter tokens)
     {
-        string Str(int at) => Encoding.Unicode.GetString(data, BitConverter.ToUInt16(data, at), BitConverter.ToUInt16(data, at + 2) * 2);
+        string Str(int offset) => Encoding.Unicode.GetString(data, BitConverter.ToUInt16(data, offset), BitConverter.ToUInt16(data, offset + 2) * 2);
         int size = BitConverter.ToInt32(data, 8);
         string db = Str(68);
         if (db.Length > 0) loginDb = db.ToLowerInvariant();
@@ -150,10 +150,10 @@ public sealed class TdsConnection
         catch (Exception e) { ErrorReply(e, tokens); }
     }
 
-    void ErrorReply(Exception e, TokenWriter tokens)
+    void ErrorReply(Exception error, TokenWriter tokens)
     {
         tokens.Clear();
-        tokens.Error(e is SqlServerException s ? s.Number : 50000, e.Message);
+        tokens.Error(error is SqlServerException s ? s.Number : 50000, error.Message);
         tokens.Done(0x02, 0, 0);
     }
 
@@ -192,20 +192,20 @@ public sealed class TdsConnection
         type == typeof(int) ? Kind.Int4 : type == typeof(bool) ? Kind.Bit : type == typeof(decimal) ? Kind.Dec : type == typeof(double) ? Kind.Double :
         type == typeof(DateTime) ? Kind.Date : type == typeof(byte[]) ? Kind.Bin : Kind.Str;
 
-    static void WriteRows(Result r, TokenWriter tokens)
+    static void WriteRows(Result result, TokenWriter tokens)
     {
-        int n = r.Columns.Count;
+        int n = result.Columns.Count;
         var kinds = new Kind[n];
         var big = new bool[n];   // PLP (MAX) form
         var scale = new int[n];
-        var rows = new List<object[]>(r.Rows.Count);
-        foreach (var _ in r.Rows) rows.Add(new object[n]);
+        var rows = new List<object[]>(result.Rows.Count);
+        foreach (var _ in result.Rows) rows.Add(new object[n]);
         for (int c = 0; c < n; c++)
         {
-            kinds[c] = KindOf(r.Columns[c].Type);
+            kinds[c] = KindOf(result.Columns[c].Type);
             for (int i = 0; i < rows.Count; i++)
             {
-                var v = rows[i][c] = r.Rows[i][c] is DBNull ? null : r.Rows[i][c];
+                var v = rows[i][c] = result.Rows[i][c] is DBNull ? null : result.Rows[i][c];
                 if (v is string s && s.Length > 4000 || v is byte[] b && b.Length > 8000) big[c] = true;
                 if (v is decimal m) scale[c] = Math.Max(scale[c], Math.Min((int)m.Scale, Math.Max(10, (int)(m / 1.000000000000000000000000000000000m).Scale)));
             }
@@ -225,7 +225,7 @@ public sealed class TdsConnection
                 case Kind.Str: tokens.Writer.Write((byte)0xE7); tokens.Writer.Write((ushort)(big[c] ? 0xFFFF : 8000)); tokens.Writer.Write(Collation); break;
                 case Kind.Bin: tokens.Writer.Write((byte)0xA5); tokens.Writer.Write((ushort)(big[c] ? 0xFFFF : 8000)); break;
             }
-            var name = r.Columns[c].Name ?? "";
+            var name = result.Columns[c].Name ?? "";
             tokens.BVarChar(name.Length > 128 ? name[..128] : name);
         }
         foreach (var row in rows)

@@ -129,9 +129,9 @@ sealed class Translator
     {
         string name = call.FunctionName.Value.ToLowerInvariant();
         var ps = call.Parameters;
-        string Argument(int i) => Render(ps[i]);
-        string Call(string fn, IEnumerable<string> args) =>
-            fn + "(" + (call.UniqueRowFilter == UniqueRowFilter.Distinct ? "distinct " : "") + string.Join(", ", args) + ")";
+        string Argument(int index) => Render(ps[index]);
+        string Call(string function, IEnumerable<string> args) =>
+            function + "(" + (call.UniqueRowFilter == UniqueRowFilter.Distinct ? "distinct " : "") + string.Join(", ", args) + ")";
         switch (name)
         {
             case "isnull" when ps.Count == 2:
@@ -216,13 +216,13 @@ create or replace function public.object_id(n text) returns integer language sql
 create or replace view sys.columns as select a.attrelid::integer as object_id, a.attname::text as name
   from pg_attribute a join pg_class c on c.oid = a.attrelid where a.attnum > 0 and not a.attisdropped and c.relkind = 'r';
 ");
-        void Op(string op, string left, string right, string fn, string body, string ret)
+        void Operator(string symbol, string left, string right, string function, string body, string ret)
         {
-            sb.Append($"create or replace function public.{fn}(a {left}, b {right}) returns {ret} language sql immutable as '{body}';\n");
-            sb.Append($"do $$ begin if not exists (select 1 from pg_operator where oprname = '{op}' and oprleft = '{left}'::regtype and oprright = '{right}'::regtype) " +
-                      $"then create operator public.{op} (leftarg = {left}, rightarg = {right}, function = public.{fn}); end if; end $$;\n");
+            sb.Append($"create or replace function public.{function}(a {left}, b {right}) returns {ret} language sql immutable as '{body}';\n");
+            sb.Append($"do $$ begin if not exists (select 1 from pg_operator where oprname = '{symbol}' and oprleft = '{left}'::regtype and oprright = '{right}'::regtype) " +
+                      $"then create operator public.{symbol} (leftarg = {left}, rightarg = {right}, function = public.{function}); end if; end $$;\n");
         }
-        Op("+", "text", "text", "ss_textplus", "select a || b", "text");
+        Operator("+", "text", "text", "ss_textplus", "select a || b", "text");
         return sb.ToString();
     }
 }
