@@ -64,6 +64,7 @@ public sealed class Session : IDisposable
     public void Begin() { tran = conn.BeginTransaction(); }
     public void Commit() { tran?.Commit(); tran = null; }
     public void Rollback() { tran?.Rollback(); tran = null; }
+    public void ResetOptions() { rowLimit = 0; } // a pooled connection's reset puts SET ROWCOUNT back to its default
     public void Dispose() { tran?.Dispose(); conn.Dispose(); }
 
     /// <summary>Runs one batch; answers every statement's result in order; throws SqlServerException.</summary>

@@ -30,6 +30,7 @@ public sealed class TdsConnection
                 if (reset && session != null)
                 {
                     if (tranId != 0) { try { session.Rollback(); } catch { } tranId = 0; }
+                    session.ResetOptions();
                     if (session.Database != loginDb) try { session.ExecuteBatch("USE [" + loginDb + "]"); } catch { }
                 }
                 var tokens = new TokenWriter();
