@@ -101,7 +101,7 @@ namespace EasyPay.Model
 
             string sql = @" select tbl_users.user_pid, tbl_users.loginpassword, isnull(tbl_users.deactivated, 0) as userdeactivated,
                                 tbl_employee.*,
-                                replace(isnull(fname, '') + ' ' + isnull(mname, '') + ' ' + isnull(lname, ''), '  ', ' ') as employeename,
+                                " + DaoBase.EmployeeName("tbl_employee") + @" as employeename,
                                 companyname, companycode, companygroup
                             from tbl_users
                             join tbl_employee on employee_pid = tbl_users.employee_fid
@@ -241,7 +241,7 @@ namespace EasyPay.Model
                             select * from tbl_customdata where company_fid = " + companyId + @"
 
                             select tbl_employee.*,
-                                replace(isnull(fname, '') + ' ' + isnull(mname, '') + ' ' + isnull(lname, ''), '  ', ' ') as employeename,
+                                " + DaoBase.EmployeeName("tbl_employee") + @" as employeename,
                                 branchname, departmentname, gradename, designationname,
                                 unitname, employeecategoryname, divisionname, projectname,
                                 companyname, companycode, companygroup,
@@ -403,7 +403,7 @@ namespace EasyPay.Model
 
             string loginName = C.Str(hash["LoginName"]).Trim();
             DataTable dtbl = Select(@" select loginname, loginpassword, email,
-                                replace(isnull(fname, '') + ' ' + isnull(mname, '') + ' ' + isnull(lname, ''), '  ', ' ') as employeename
+                                " + DaoBase.EmployeeName("tbl_employee") + @" as employeename
                             from tbl_users
                             join tbl_employee on employee_pid = tbl_users.employee_fid
                             where tbl_users.loginname = '" + C.StrDBSafe(loginName) + @"'

@@ -17,12 +17,6 @@ namespace EasyPay.Model
     {
         private IDao dao = new DaoBase();
 
-        /// <summary>Full name of the tbl_employee row under the alias.</summary>
-        internal static string EmpName(string alias)
-        {
-            return "ltrim(rtrim(replace(isnull(" + alias + ".fname,'') + ' ' + isnull(" + alias + ".mname,'') + ' ' + isnull(" + alias + ".lname,''), '  ', ' ')))";
-        }
-
         /// <summary>Application kind from a request code: 0 leave, 1 adjustment, 4 attendance.</summary>
         internal static int AppType(object code)
         {
@@ -51,7 +45,7 @@ namespace EasyPay.Model
                         m.movementdate as displaymovementdate, m.movementdate, la.ladate as tmp_ladate,
                         la.attendancetype_fid, t.attendancetypedisplayname, la.fromdate, la.todate, la.totaldays, m.level as [Level],
                         la.leavereason as LeaveReason, isnull(m.remarks, la.laremarks) as laremarks,
-                        " + EmpName("o") + @" as empname, " + EmpName("a") + @" as empnamesender,
+                        " + DaoBase.EmployeeName("o") + @" as empname, " + DaoBase.EmployeeName("a") + @" as empnamesender,
                         (select count(*) from tbl_la_document d where d.la_fid = la.la_pid) as totalAttachCount,
                         (select count(*) from tbl_la_document d where d.la_fid = la.la_pid and d.approved = 0) as NotApprovedAttachCount
                     from tbl_lamovement m

@@ -14,6 +14,12 @@ namespace EasyPay.Model.DAO
             get { return new global::DAL.MSDataTier(AppManager.ConnectionString); }
         }
 
+        /// <summary>An employee's name from the employee table under the given alias (or table name).</summary>
+        public static string EmployeeName(string alias)
+        {
+            return "ltrim(rtrim(replace(isnull(" + alias + ".fname, '') + ' ' + isnull(" + alias + ".mname, '') + ' ' + isnull(" + alias + ".lname, ''), '  ', ' ')))";
+        }
+
         public virtual DataTable SelectData(HybridDictionary hash, out string error)
         {
             return Db.ExecuteDataTable(Conversion.C.Str(hash["Sql"]), out error);

@@ -16,7 +16,7 @@ namespace EasyPay.Model.DAO.MsSql
             {
                 hash["Sql"] = @" select d.la_document_pid, d.la_fid, d.documentname, d.actualname, d.documentdescription, d.documentdate, d.approved,
                                     case d.approved when 1 then 'Approved' when 2 then 'Rejected' else 'Not Approved' end as approved_str,
-                                    d.actiondate, " + Model.M_WF_LAConfig.EmpName("e") + @" as empname
+                                    d.actiondate, " + EmployeeName("e") + @" as empname
                                 from tbl_la_document d
                                 left join tbl_employee e on e.employee_pid = d.actionby_fid
                                 where d.la_fid = " + C.Int(hash["ID"]) + @"

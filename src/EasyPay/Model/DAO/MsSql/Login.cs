@@ -38,7 +38,7 @@ namespace EasyPay.Model.DAO.MsSql
 
             string movementSelect = @" select tbl_la.la_pid as LA_pid, tbl_lamovement.action, tbl_lamovement.subaction, tbl_lamovement.movementdate,
                                 tbl_la.fromdate, tbl_la.todate, tbl_la.totaldays, tbl_la.status,
-                                replace(isnull(fname, '') + ' ' + isnull(mname, '') + ' ' + isnull(lname, ''), '  ', ' ') as EMP_NAME,
+                                " + EmployeeName("tbl_employee") + @" as EMP_NAME,
                                 employeecode as EMP_CODE, attendancecategorydisplayname, attendancetypedisplayname
                             from tbl_lamovement
                             join tbl_la on la_pid = tbl_lamovement.la_fid

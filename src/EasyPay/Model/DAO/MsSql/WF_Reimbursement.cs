@@ -63,12 +63,6 @@ namespace EasyPay.Model.DAO.MsSql
             return base.SelectDataSet(hash, out error);
         }
 
-        /// <summary>An employee's name from the employee table under the given alias.</summary>
-        public static string EmployeeName(string alias)
-        {
-            return "ltrim(rtrim(replace(isnull(" + alias + ".fname, '') + ' ' + isnull(" + alias + ".mname, '') + ' ' + isnull(" + alias + ".lname, ''), '  ', ' ')))";
-        }
-
         /// <summary>
         /// Claim lists of an employee, each claim with one movement row (action, subaction, level and the other
         /// employee of that movement as empname): [0] my claims with my latest movement, [1] claims waiting for my
