@@ -28,16 +28,6 @@ namespace EasyPay.Model
             return 0;
         }
 
-        /// <summary>Prime reporting person of an employee, 0 when there is none.</summary>
-        internal int ReportingTo(int employeeId)
-        {
-            string err;
-            HybridDictionary h = new HybridDictionary();
-            h["Sql"] = "select top 1 targetreportingto_fid from tbl_employeereporting where targetemployee_fid = " + employeeId + " and isnull(primereporting,0) = 1";
-            DataTable dt = dao.SelectData(h, out err);
-            return dt != null && dt.Rows.Count > 0 ? C.Int(dt.Rows[0][0]) : 0;
-        }
-
         /// <summary>Movements with their applications, in the columns that the leave lists read.</summary>
         private static string MovementSql(string where)
         {
@@ -157,7 +147,7 @@ namespace EasyPay.Model
             Message = "";
             ExceptionMsg = "";
             int emp = C.Int(hash["EmployeeID"]);
-            int rep = ReportingTo(emp);
+            int rep = ReportingManager(emp);
             if (rep == 0)
             {
                 ResultType = Enums.Result.Error;
@@ -260,7 +250,7 @@ namespace EasyPay.Model
             }
             else
             {
-                int next = level < C.Int(row["authlevels"]) ? ReportingTo(me) : 0;
+                int next = level < C.Int(row["authlevels"]) ? ReportingManager(me) : 0;
                 if (next > 0 && next != me)
                 {
                     // on to the next level

@@ -325,17 +325,6 @@ namespace EasyPay.Model
             return dt.Rows[0];
         }
 
-        /// <summary>The primary reporting manager of an employee (0 when none).</summary>
-        int ReportingManager(int employeeId)
-        {
-            HybridDictionary h = new HybridDictionary();
-            h["Sql"] = @"select top 1 targetreportingto_fid from tbl_employeereporting
-                where isnull(primereporting, 0) = 1 and targetemployee_fid = " + employeeId + " order by fromdate desc";
-            string error;
-            DataTable dt = dao.SelectData(h, out error);
-            return dt == null || dt.Rows.Count == 0 ? 0 : C.Int(dt.Rows[0]["targetreportingto_fid"]);
-        }
-
         static string Movement(string claim, int employeeId, int otherEmployeeId, string action, string subAction, int level)
         {
             return @"insert into tbl_reimbursement_movement (reimbursement_fid, employee_fid, otheremployee_fid, action, subaction, level, actiondate)

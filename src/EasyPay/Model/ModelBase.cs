@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Specialized;
+using System.Data;
+using Conversion;
 
 namespace EasyPay.Model
 {
@@ -24,6 +26,17 @@ namespace EasyPay.Model
             Message = message;
             ExceptionMsg = message;
             DataSource = null;
+        }
+
+        /// <summary>The primary reporting manager of an employee, the latest by fromdate (0 when none); both workflows send to him.</summary>
+        protected int ReportingManager(int employeeId)
+        {
+            HybridDictionary htIn = new HybridDictionary();
+            htIn["Sql"] = @"select top 1 targetreportingto_fid from tbl_employeereporting
+                where isnull(primereporting, 0) = 1 and targetemployee_fid = " + employeeId + " order by fromdate desc";
+            string error;
+            DataTable dtbl = new DAO.DaoBase().SelectData(htIn, out error);
+            return dtbl == null || dtbl.Rows.Count == 0 ? 0 : C.Int(dtbl.Rows[0]["targetreportingto_fid"]);
         }
     }
 }
