@@ -20,10 +20,10 @@ namespace EasyPay.Model
         /// <summary>Application kind from a request code: 0 leave, 1 adjustment, 4 attendance.</summary>
         internal static int AppType(object code)
         {
-            string s = C.Str(code).ToLower();
-            if (s == "adjustment" || s == "adjust" || s == "1")
+            string kind = C.Str(code).ToLower();
+            if (kind == "adjustment" || kind == "adjust" || kind == "1")
                 return 1;
-            if (s == "attendance" || s == "4")
+            if (kind == "attendance" || kind == "4")
                 return 4;
             return 0;
         }
@@ -50,28 +50,28 @@ namespace EasyPay.Model
         public override void Load(HybridDictionary hash)
         {
             string err = "";
-            HybridDictionary h = new HybridDictionary();
+            HybridDictionary htIn = new HybridDictionary();
             ResultType = Enums.Result.Success;
             switch (C.Str(hash["Type"]))
             {
                 case "ShowLA":
                     {
-                        int emp = Users.LoginEmployeeId;
+                        int employeeId = Users.LoginEmployeeId;
                         string cond = " and la.leaveapptype = " + AppType(hash["LACode"]);
                         if (C.Int(hash["IsDateFilter"]) == 1)
                             cond += " and m.movementdate >= " + C.Str(hash["FromDate"]) + " and m.movementdate <= " + C.Str(hash["ToDate"]);
                         string latest = " m.lamovement_pid = (select max(m2.lamovement_pid) from tbl_lamovement m2 where m2.la_fid = m.la_fid and m2.employee_fid = m.employee_fid) ";
                         // 0: my applications (my latest movement of each), 1: every movement of my applications, 2: applications sent to me
-                        h["Sql"] = MovementSql(latest + " and m.employee_fid = " + emp + " and la.employee_fid = " + emp + cond)
-                            + MovementSql(" la.employee_fid = " + emp + cond)
-                            + MovementSql(latest + " and m.employee_fid = " + emp + " and la.employee_fid <> " + emp + cond);
-                        DataSource = dao.SelectDataSet(h, out err);
+                        htIn["Sql"] = MovementSql(latest + " and m.employee_fid = " + employeeId + " and la.employee_fid = " + employeeId + cond)
+                            + MovementSql(" la.employee_fid = " + employeeId + cond)
+                            + MovementSql(latest + " and m.employee_fid = " + employeeId + " and la.employee_fid <> " + employeeId + cond);
+                        DataSource = dao.SelectDataSet(htIn, out err);
                         break;
                     }
                 case "LoadDdl":
                     {
-                        int emp = C.Int(hash["EmpID"]);
-                        h["Sql"] = @" select t.attendancetype_pid as attendancetype_fid, c.attendancecategory_pid, t.attendancetypecode, t.attendancetypedisplayname,
+                        int employeeId = C.Int(hash["EmpID"]);
+                        htIn["Sql"] = @" select t.attendancetype_pid as attendancetype_fid, c.attendancecategory_pid, t.attendancetypecode, t.attendancetypedisplayname,
                                         c.attendancecategorydisplayname, c.isleave, c.isshifttype, c.isCompensatory, c.isOptional, c.isfuturedateblocked,
                                         c.isreasoncompulsory, c.notapplicabletomale, c.notapplicabletofemale, c.isothr, c.isOnDuty, c.waiver,
                                         c.attachpolicydays, c.isSubType, c.ispredefinedreason, c.reasonminchar, c.restrict_hourbasis,
@@ -79,52 +79,52 @@ namespace EasyPay.Model
                                         isnull(b.balance, 0) as displaybalanceleave
                                     from tbl_attendancetype t
                                     join tbl_attendancecategory c on c.attendancecategory_pid = t.attendancecategory_fid
-                                    left join tbl_leavebalance b on b.attendancetype_fid = t.attendancetype_pid and b.employee_fid = " + emp + @"
+                                    left join tbl_leavebalance b on b.attendancetype_fid = t.attendancetype_pid and b.employee_fid = " + employeeId + @"
                                     where c.company_fid = " + Users.CompanyID + @"
                                     order by t.attendancetype_pid ";
-                        DataTable dt = dao.SelectData(h, out err);
+                        DataTable dt = dao.SelectData(htIn, out err);
                         DataSource = dt;
 
                         // compensatory off: 0 days worked (accepted compensatory-work applications), 1 days already utilised,
                         // 2 policies, 3 payroll months
-                        h["Sql"] = @" select la.la_pid, la.fromdate, la.todate, la.fromdatehalf, la.todatehalf, e.branch_fid as branch_pid, e.grade_fid as grade_pid,
+                        htIn["Sql"] = @" select la.la_pid, la.fromdate, la.todate, la.fromdatehalf, la.todatehalf, e.branch_fid as branch_pid, e.grade_fid as grade_pid,
                                         (select top 1 cc.attendancecategory_pid from tbl_attendancecategory cc where cc.isCompensatory = 1 and cc.company_fid = c.company_fid) as attendancecategory_pid
                                     from tbl_la la
                                     join tbl_attendancetype t on t.attendancetype_pid = la.attendancetype_fid
                                     join tbl_attendancecategory c on c.attendancecategory_pid = t.attendancecategory_fid
                                     join tbl_employee e on e.employee_pid = la.employee_fid
-                                    where la.employee_fid = " + emp + @" and la.status = 'A' and c.iscompensatorywork = 1
+                                    where la.employee_fid = " + employeeId + @" and la.status = 'A' and c.iscompensatorywork = 1
                                     order by la.fromdate
-                                  select employee_fid, compwork_date, isdeleted, la_fid from tbl_la_compensatory where employee_fid = " + emp + @"
+                                  select employee_fid, compwork_date, isdeleted, la_fid from tbl_la_compensatory where employee_fid = " + employeeId + @"
                                   select attendancepolicy_pid, ApplicabletoCompany, attendancecategory_fid, branch_fid, grade_fid, attendancepolicyxml
                                     from tbl_attendancepolicy where company_fid = " + Users.CompanyID + @"
                                   select monthval, monthstartdate, monthenddate from tbl_monthval order by monthval ";
                         string err2;
-                        hash["CompensatoryLeaveData"] = dao.SelectDataSet(h, out err2);
+                        hash["CompensatoryLeaveData"] = dao.SelectDataSet(htIn, out err2);
                         if (err == "")
                             err = err2;
                         break;
                     }
                 case "LoadOptionalDDL":
-                    h["Sql"] = @" select holiday_pid, holidayname, holidaydate from tbl_holiday
+                    htIn["Sql"] = @" select holiday_pid, holidayname, holidaydate from tbl_holiday
                                 where isoptional = 1 and company_fid = " + Users.CompanyID + @" and holidaydate >= '" + DateTime.Now.Year + @"-01-01'
                                 order by holidaydate ";
-                    DataSource = dao.SelectData(h, out err);
+                    DataSource = dao.SelectData(htIn, out err);
                     break;
                 case "LoadData":
                     {
                         int id = C.Int(hash["ID"]);
-                        h["Sql"] = MovementSql(" la.la_pid = " + id + " and m.lamovement_pid = (select max(m2.lamovement_pid) from tbl_lamovement m2 where m2.la_fid = la.la_pid) ")
+                        htIn["Sql"] = MovementSql(" la.la_pid = " + id + " and m.lamovement_pid = (select max(m2.lamovement_pid) from tbl_lamovement m2 where m2.la_fid = la.la_pid) ")
                             + " select employee_fid, compwork_date, la_fid from tbl_la_compensatory where la_fid = " + id + " and isdeleted = 0 order by compwork_date ";
-                        DataSource = dao.SelectDataSet(h, out err);
+                        DataSource = dao.SelectDataSet(htIn, out err);
                         break;
                     }
                 case "SelfServiceLoadLockAttendanceDate":
-                    h["Sql"] = @" select [None], checkSelfServiceManualLockDate, SelfServiceManualLockDate, SelfServiceAutoCutoff, SelfServiceGracePeriod
+                    htIn["Sql"] = @" select [None], checkSelfServiceManualLockDate, SelfServiceManualLockDate, SelfServiceAutoCutoff, SelfServiceGracePeriod
                                 from tbl_attendancelock where company_fid = " + Users.CompanyID + @"
                               select monthvalpartno, company_fid, monthvalpartstartdate, monthvalpartenddate
                                 from tbl_monthvalpart where company_fid = " + Users.CompanyID + " order by monthvalpartno ";
-                    DataSource = dao.SelectDataSet(h, out err);
+                    DataSource = dao.SelectDataSet(htIn, out err);
                     break;
                 default:
                     base.Load(hash);
@@ -146,9 +146,9 @@ namespace EasyPay.Model
             }
             Message = "";
             ExceptionMsg = "";
-            int emp = C.Int(hash["EmployeeID"]);
-            int rep = ReportingManager(emp);
-            if (rep == 0)
+            int employeeId = C.Int(hash["EmployeeID"]);
+            int manager = ReportingManager(employeeId);
+            if (manager == 0)
             {
                 ResultType = Enums.Result.Error;
                 Message = "Reporting person is not defined.";
@@ -158,7 +158,7 @@ namespace EasyPay.Model
             string sql = @" declare @la int
                 insert into tbl_la (company_fid, employee_fid, ladate, attendancetype_fid, leaveapptype, fromdate, todate, fromdatehalf, isfrom1sthalf,
                     isfrom2ndhalf, todatehalf, isto1sthalf, totaldays, totalhours, fromtime, totime, leavereason, laremarks, ccto, level, status, createdby)
-                values (" + C.Int(hash["CrntAppCompID"]) + ", " + emp + ", getdate(), " + C.Int(hash["LeaveType"]) + ", " + C.Int(hash["LeaveAppType"])
+                values (" + C.Int(hash["CrntAppCompID"]) + ", " + employeeId + ", getdate(), " + C.Int(hash["LeaveType"]) + ", " + C.Int(hash["LeaveAppType"])
                 + ", '" + C.Date(hash["dtLeaveFrom"]).ToString("yyyy-MM-dd") + "', '" + C.Date(hash["dtLeaveTo"]).ToString("yyyy-MM-dd") + "', "
                 + C.Int(hash["FromHalf"]) + ", " + C.Int(hash["FromFirstHalf"]) + ", " + C.Int(hash["FromSecondHalf"]) + ", "
                 + C.Int(hash["ToHalf"]) + ", " + C.Int(hash["ToFirstHalf"]) + ", " + C.Dbl(hash["TotalDays"]) + ", " + C.Dbl(hash["totalhours"]) + ", "
@@ -168,13 +168,13 @@ namespace EasyPay.Model
                 + C.Int(hash["CreatedBy"]) + @")
                 set @la = @@identity
                 insert into tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate)
-                values (@la, " + emp + ", " + rep + @", 'SUBMIT', 'SEND', 1, getdate())
+                values (@la, " + employeeId + ", " + manager + @", 'SUBMIT', 'SEND', 1, getdate())
                 insert into tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate)
-                values (@la, " + rep + ", " + emp + ", 'SUBMIT', 'RECEIVE', 1, getdate()) ";
+                values (@la, " + manager + ", " + employeeId + ", 'SUBMIT', 'RECEIVE', 1, getdate()) ";
 
             // compensatory-off: the worked dates this leave uses
-            foreach (string d in C.Str(hash["CompensatoryData"]).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                sql += " insert into tbl_la_compensatory (la_fid, employee_fid, compwork_date, isdeleted) values (@la, " + emp + ", '" + C.StrDBSafe(d) + "', 0) ";
+            foreach (string workedDate in C.Str(hash["CompensatoryData"]).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                sql += " insert into tbl_la_compensatory (la_fid, employee_fid, compwork_date, isdeleted) values (@la, " + employeeId + ", '" + C.StrDBSafe(workedDate) + "', 0) ";
 
             // attachments staged by SaveDocuments
             DataTable dtAttach = SessionValue.GetSessionValue("DtAttach") as DataTable;
@@ -185,14 +185,14 @@ namespace EasyPay.Model
                     byte[] doc = dr["document"] as byte[] ?? new byte[0];
                     sql += " insert into tbl_la_document (la_fid, document, documentdate, documentname, actualname, documentdescription, approved, employee_fid) values (@la, 0x"
                         + BitConverter.ToString(doc).Replace("-", "") + ", getdate(), N'" + C.StrDBSafe(dr["documentname"]) + "', N'" + C.StrDBSafe(dr["actualname"])
-                        + "', N'" + C.StrDBSafe(dr["documentdescription"]) + "', 0, " + emp + ") ";
+                        + "', N'" + C.StrDBSafe(dr["documentdescription"]) + "', 0, " + employeeId + ") ";
                 }
             }
 
             string err;
-            HybridDictionary h = new HybridDictionary();
-            h["Sql"] = sql;
-            dao.InsertData(h, out err);
+            HybridDictionary htIn = new HybridDictionary();
+            htIn["Sql"] = sql;
+            dao.InsertData(htIn, out err);
             ResultType = err == "" ? Enums.Result.Success : Enums.Result.Error;
             ExceptionMsg = err;
         }
@@ -218,19 +218,19 @@ namespace EasyPay.Model
             ResultType = Enums.Result.Error;
 
             int id = C.Int(hash["ID"]);
-            int me = C.Int(hash["SenderEmpID"]);
+            int actor = C.Int(hash["SenderEmpID"]);
             string err;
-            HybridDictionary h = new HybridDictionary();
+            HybridDictionary htIn = new HybridDictionary();
             // the application is with me when my latest movement of it is the one I received and it is still pending
-            h["Sql"] = @" select m.level, la.employee_fid, la.totaldays, la.attendancetype_fid, c.hasbalance, c.authlevels, isnull(b.balance, 0) as balance
+            htIn["Sql"] = @" select m.level, la.employee_fid, la.totaldays, la.attendancetype_fid, c.hasbalance, c.authlevels, isnull(b.balance, 0) as balance
                         from tbl_lamovement m
                         join tbl_la la on la.la_pid = m.la_fid
                         join tbl_attendancetype t on t.attendancetype_pid = la.attendancetype_fid
                         join tbl_attendancecategory c on c.attendancecategory_pid = t.attendancecategory_fid
                         left join tbl_leavebalance b on b.employee_fid = la.employee_fid and b.attendancetype_fid = la.attendancetype_fid
-                        where m.la_fid = " + id + " and m.employee_fid = " + me + @" and m.action = 'SUBMIT' and m.subaction = 'RECEIVE' and la.status = 'P'
+                        where m.la_fid = " + id + " and m.employee_fid = " + actor + @" and m.action = 'SUBMIT' and m.subaction = 'RECEIVE' and la.status = 'P'
                         and m.lamovement_pid = (select max(m2.lamovement_pid) from tbl_lamovement m2 where m2.la_fid = m.la_fid and m2.employee_fid = m.employee_fid) ";
-            DataTable dt = dao.SelectData(h, out err);
+            DataTable dt = dao.SelectData(htIn, out err);
             if (dt == null || dt.Rows.Count == 0)
             {
                 audit["ErrorMSG"] = err != "" ? err : "Application " + id + " is not pending for your action.";
@@ -245,19 +245,19 @@ namespace EasyPay.Model
 
             if (type == "RejectLA")
             {
-                sql = Move(id, me, applicant, "REJECT", level, remarks) + " update tbl_la set status = 'R' where la_pid = " + id
+                sql = Move(id, actor, applicant, "REJECT", level, remarks) + " update tbl_la set status = 'R' where la_pid = " + id
                     + " update tbl_la_compensatory set isdeleted = 1 where la_fid = " + id;
             }
             else
             {
-                int next = level < C.Int(row["authlevels"]) ? ReportingManager(me) : 0;
-                if (next > 0 && next != me)
+                int next = level < C.Int(row["authlevels"]) ? ReportingManager(actor) : 0;
+                if (next > 0 && next != actor)
                 {
                     // on to the next level
                     sql = " insert into tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate, remarks) values ("
-                        + id + ", " + me + ", " + next + ", 'ACCEPT', 'SEND', " + level + ", getdate(), " + remarks + ") "
+                        + id + ", " + actor + ", " + next + ", 'ACCEPT', 'SEND', " + level + ", getdate(), " + remarks + ") "
                         + " insert into tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate) values ("
-                        + id + ", " + next + ", " + me + ", 'SUBMIT', 'RECEIVE', " + (level + 1) + ", getdate()) "
+                        + id + ", " + next + ", " + actor + ", 'SUBMIT', 'RECEIVE', " + (level + 1) + ", getdate()) "
                         + " update tbl_la set level = " + (level + 1) + " where la_pid = " + id;
                 }
                 else
@@ -267,15 +267,15 @@ namespace EasyPay.Model
                         audit["ErrorMSG"] = "Leave balance (" + C.Dbl(row["balance"]) + ") is less than the days applied (" + days + ").";
                         return;
                     }
-                    sql = Move(id, me, applicant, "ACCEPT", level, remarks) + " update tbl_la set status = 'A' where la_pid = " + id;
+                    sql = Move(id, actor, applicant, "ACCEPT", level, remarks) + " update tbl_la set status = 'A' where la_pid = " + id;
                     if (C.Bool(row["hasbalance"]))
                         sql += " update tbl_leavebalance set balance = balance - " + days + " where employee_fid = " + applicant
                             + " and attendancetype_fid = " + C.Int(row["attendancetype_fid"]);
                 }
             }
 
-            h["Sql"] = sql;
-            dao.UpdateData(h, out err);
+            htIn["Sql"] = sql;
+            dao.UpdateData(htIn, out err);
             if (err != "")
             {
                 ExceptionMsg = err;
@@ -287,12 +287,12 @@ namespace EasyPay.Model
         }
 
         /// <summary>The final step of an application: SEND for the one who acts, RECEIVE for the applicant.</summary>
-        private static string Move(int id, int me, int applicant, string action, int level, string remarks)
+        private static string Move(int id, int actor, int applicant, string action, int level, string remarks)
         {
             return " insert into tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate, remarks) values ("
-                + id + ", " + me + ", " + applicant + ", '" + action + "', 'SEND', " + level + ", getdate(), " + remarks + ") "
+                + id + ", " + actor + ", " + applicant + ", '" + action + "', 'SEND', " + level + ", getdate(), " + remarks + ") "
                 + " insert into tbl_lamovement (la_fid, employee_fid, otheremployee_fid, action, subaction, level, movementdate, remarks) values ("
-                + id + ", " + applicant + ", " + me + ", '" + action + "', 'RECEIVE', " + level + ", getdate(), " + remarks + ") ";
+                + id + ", " + applicant + ", " + actor + ", '" + action + "', 'RECEIVE', " + level + ", getdate(), " + remarks + ") ";
         }
     }
 }

@@ -15,7 +15,7 @@ namespace EasyPay.Model
     /// </summary>
     public class M_WF_Reimbursement : ModelBase
     {
-        DAO.IDao dao = new DAO.MsSql.WF_Reimbursement();
+        private DAO.IDao dao = new DAO.MsSql.WF_Reimbursement();
 
         public override void Load(HybridDictionary hash)
         {
@@ -93,7 +93,7 @@ namespace EasyPay.Model
         /// The reimbursable salary heads (DataSource) and, into the request, tblReimYear (years per head),
         /// tblCostCenter (cost centres per head as GrpID), tblTDS, tblReimGroup and tblEmployee (the employee).
         /// </summary>
-        void LoadDdl(HybridDictionary hash, int employeeId, int companyId)
+        private void LoadDdl(HybridDictionary hash, int employeeId, int companyId)
         {
             hash["Sql"] = @"select s.salaryhead_pid, s.salaryheadname, s.reimbursementgroup_fid, s.EnablePeriodInput, s.EnablePlaceInput,
                 s.EnableDetailInput, s.isDateOfExpenditure, s.checkOdApplication, s.claimwithindays, s.IsNotMannualReimSactionAmount,
@@ -128,7 +128,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>A stored document (of a claim or a leave application) by its id "ID": document (bytes) and actualname.</summary>
-        void PrintDocument(HybridDictionary hash, string table, string key)
+        private void PrintDocument(HybridDictionary hash, string table, string key)
         {
             hash["Sql"] = "select " + key + ", document, actualname, documentname from " + table + " where " + key + " = " + C.Int(hash["ID"]);
             string error;
@@ -144,7 +144,7 @@ namespace EasyPay.Model
         /// Stores a claim: head, years, cost centre, amounts, dates, place, details, the staged expense lines
         /// ("DtRemDetail") and documents (session "DtRemAttach"), and sends it to the employee's reporting manager.
         /// </summary>
-        void InsertClaim(HybridDictionary hash, int employeeId, int companyId)
+        private void InsertClaim(HybridDictionary hash, int employeeId, int companyId)
         {
             ResultType = Enums.Result.Success;
             Message = "";
@@ -192,7 +192,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>Approves (approved 1) or rejects (2) a document of a claim that waits for the acting employee.</summary>
-        void AttachmentApproval(HybridDictionary hash, int actor)
+        private void AttachmentApproval(HybridDictionary hash, int actor)
         {
             hash["Sql"] = "update tbl_reimbursement_document set approved = " + C.Int(hash["approved"]) + ", approvedby_fid = " + actor
                 + ", actiondate = '" + C.StrDBSafe(hash["GetDate"]) + "' where reimbursement_document_pid = " + C.Int(hash["AttachmentPid"])
@@ -212,7 +212,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>Refuses while the claim's head wants its documents approved and one of them is not.</summary>
-        void CheckAttachment(HybridDictionary hash)
+        private void CheckAttachment(HybridDictionary hash)
         {
             hash["Sql"] = @"select count(*) as notapproved from tbl_reimbursement r
                 join tbl_salaryhead s on s.salaryhead_pid = r.salaryhead_fid
@@ -237,7 +237,7 @@ namespace EasyPay.Model
         /// amount; the claimed amount where the head's sanction is not manual). Below the head's approval levels it goes
         /// on to the approver's own reporting manager, else it is accepted. Refusals go to "ErrorMSG".
         /// </summary>
-        void AcceptREM(HybridDictionary hash, int actor)
+        private void AcceptREM(HybridDictionary hash, int actor)
         {
             DataRow claim = PendingClaim(hash, actor);
             if (claim == null) return;
@@ -264,7 +264,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>Rejects a claim waiting for the acting employee.</summary>
-        void RejectREM(HybridDictionary hash, int actor)
+        private void RejectREM(HybridDictionary hash, int actor)
         {
             DataRow claim = PendingClaim(hash, actor);
             if (claim == null) return;
@@ -275,7 +275,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>The claimant withdraws a claim that is still waiting for an approver.</summary>
-        void CancelREM(HybridDictionary hash)
+        private void CancelREM(HybridDictionary hash)
         {
             DataTable dt = Claim(hash);
             if (dt == null) return;
@@ -294,7 +294,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>The claim hash["ID"] with its head's settings (null and the error on failure).</summary>
-        DataTable Claim(HybridDictionary hash)
+        private DataTable Claim(HybridDictionary hash)
         {
             hash["Sql"] = @"select r.reimbursement_pid, r.employee_fid, r.claimedamount, r.status, r.level, r.approver_fid,
                 s.IsNotMannualReimSactionAmount, isnull(s.approvallevels, 1) as approvallevels
@@ -311,7 +311,7 @@ namespace EasyPay.Model
         }
 
         /// <summary>The claim hash["ID"] if it waits for the actor; else null with the refusal in Message and "ErrorMSG".</summary>
-        DataRow PendingClaim(HybridDictionary hash, int actor)
+        private DataRow PendingClaim(HybridDictionary hash, int actor)
         {
             DataTable dt = Claim(hash);
             if (dt == null) return null;
@@ -325,14 +325,14 @@ namespace EasyPay.Model
             return dt.Rows[0];
         }
 
-        static string Movement(string claim, int employeeId, int otherEmployeeId, string action, string subAction, int level)
+        private static string Movement(string claim, int employeeId, int otherEmployeeId, string action, string subAction, int level)
         {
             return @"insert into tbl_reimbursement_movement (reimbursement_fid, employee_fid, otheremployee_fid, action, subaction, level, actiondate)
                 values (" + claim + ", " + employeeId + ", " + otherEmployeeId + ", '" + action + "', '" + subAction + "', " + level + @", getdate())
                 ";
         }
 
-        void Run(HybridDictionary hash, string sql)
+        private void Run(HybridDictionary hash, string sql)
         {
             hash["Sql"] = sql;
             string error;
