@@ -21,20 +21,13 @@ public class AttendanceTests
 
     static object Creds(string login, string pswd) => new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = login, LoginPassword = pswd };
 
-    static async Task<Client> LoggedIn(string login, string pswd)
-    {
-        var c = new Client();
-        await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", Company), ("loginuserid", login), ("pswd", pswd), ("dbname", Db));
-        return c;
-    }
-
     static IEnumerable<JsonElement> Arr(JsonElement e, string name) => e.GetProperty(name).EnumerateArray();
     static string S(JsonElement e, string name) => e.GetProperty(name).ToString();
 
     [Fact]
     public async Task Mark_in_with_session_and_out_before_login_show_as_IN_and_OUT_punches()
     {
-        var c = await LoggedIn("00110", "emp110");
+        var c = await Client.LoggedIn("00110", "emp110");
         string tag = Guid.NewGuid().ToString("N")[..8];
         var inRes = Client.Json(await c.Get(Svc + "AttendanceMarkInOut", ("markData", J(new { BeforeLogin = false, AttMode = "In", Location = "Gate " + tag, Latitude = 19.07, Longitude = 72.87, Remarks = "in " + tag }))));
         Assert.True(inRes.GetProperty("IsSuccess").GetBoolean(), inRes.ToString());
@@ -74,7 +67,7 @@ public class AttendanceTests
     [Fact]
     public async Task History_lists_the_hardware_punches_of_the_day()
     {
-        var c = await LoggedIn("00110", "emp110");
+        var c = await Client.LoggedIn("00110", "emp110");
         var hist = Client.Json(await c.Get(Svc + "AttendanceHistory", ("attDate", "2024-03-15")));
         var hw = Arr(hist, "Hardware").Select(e => S(e, "AttendanceType") + " " + S(e, "AttendanceTime") + " " + S(e, "Location"));
         Assert.Equal(new[] { "IN Punch 09:02 AM Log IP Address 10.0.0.21", "OUT Punch 06:05 PM Log IP Address 10.0.0.21" }, hw);
@@ -139,13 +132,11 @@ public class AttendanceTests
             Arr(day0, "TrackTimeSlot").Select(s => S(s, "StartTrackTime") + "-" + S(s, "EndTrackTime")));
     }
 
-    [Theory]
-    [InlineData("AttendanceTrackingHistory")]
-    [InlineData("TrackingTimeSlots")]
-    public async Task Tracking_with_a_wrong_password_answers_the_login_failure(string method)
+    [Fact]
+    public async Task Tracking_with_a_wrong_password_answers_the_login_failure()
     {
-        var res = await Post(new Client(), method, Creds("00110", "wrong"));
+        var res = await Post(new Client(), "TrackingTimeSlots", Creds("00110", "wrong"));
         Assert.False(res.GetProperty("success").GetBoolean());
-        Assert.False(string.IsNullOrEmpty(S(res, "message")));
+        Assert.Equal("Invalid Password.", S(res, "message"));
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.Json;
+using Xunit;
 
 namespace EasyPay.Tests;
 
@@ -23,6 +24,19 @@ public sealed class Client
         string q = string.Join("&", args.Select(a => a.name + "=" + Uri.EscapeDataString(a.value)));
         var res = await http.GetAsync(path + (q == "" ? "" : "?" + q));
         return await res.Content.ReadAsStringAsync();
+    }
+
+    /// <summary>Login.asmx/EmployeeLogin in this client's session; answers the JSON.</summary>
+    public async Task<JsonElement> EmployeeLogin(string user, string pswd, string company = "evtevo") =>
+        Json(await Get("Services/Login.asmx/EmployeeLogin", ("companycode", company), ("loginuserid", user), ("pswd", pswd), ("dbname", "dbeasypay_evnolix")));
+
+    /// <summary>A new client whose session is logged in as the seed employee (the login asserted).</summary>
+    public static async Task<Client> LoggedIn(string user, string pswd)
+    {
+        var c = new Client();
+        var res = await c.EmployeeLogin(user, pswd);
+        Assert.True(res.GetProperty("IsSuccess").GetBoolean(), res.ToString());
+        return c;
     }
 
     public async Task<HttpResponseMessage> Send(HttpRequestMessage req) => await http.SendAsync(req);

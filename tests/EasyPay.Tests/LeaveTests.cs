@@ -11,14 +11,7 @@ public class LeaveTests
     const string Employee = "00110", Manager = "00100";
     static readonly Dictionary<string, string> Passwords = new() { ["00110"] = "emp110", ["00100"] = "mgr100" };
 
-    static async Task<Client> Login(string code)
-    {
-        var c = new Client();
-        string body = await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", "evtevo"), ("loginuserid", code),
-            ("pswd", Passwords[code]), ("dbname", "dbeasypay_evnolix"));
-        Assert.True(Client.Json(body).GetProperty("IsSuccess").GetBoolean(), body);
-        return c;
-    }
+    static Task<Client> Login(string code) => Client.LoggedIn(code, Passwords[code]);
 
     static string J(object o) => JsonSerializer.Serialize(o);
 
@@ -109,8 +102,7 @@ public class LeaveTests
     [InlineData(Manager, "RequestReceived", "Asha Nair [00110] has made a Casual Leave request for ")]
     public async Task LeaveNotification_answers_requests_received_and_my_status(string code, string list, string msg)
     {
-        var login = Client.Json(await new Client().Get("Services/Login.asmx/EmployeeLogin", ("companycode", "evtevo"), ("loginuserid", code),
-            ("pswd", Passwords[code]), ("dbname", "dbeasypay_evnolix")));
+        var login = await new Client().EmployeeLogin(code, Passwords[code]);
         string body = await new Client().Get(Svc + "LeaveNotification", ("nfyData", J(new { UserID = login.GetProperty("UserID").ToString(),
             CompanyID = login.GetProperty("CompanyID").ToString(), EmployeeID = login.GetProperty("EmployeeID").ToString(), DB = "dbeasypay_evnolix" })));
         Assert.Contains(Client.Json(body).GetProperty(list).EnumerateArray(), n => n.GetProperty("Msg").GetString()!.StartsWith(msg));

@@ -18,9 +18,6 @@ public class LoginTests
 
     static string Codes(string s) => string.Join(".", s.Select(c => ((int)c).ToString()));
 
-    static async Task<JsonElement> EmployeeLogin(Client c, string user, string pswd, string company = "evtevo") =>
-        Client.Json(await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", company), ("loginuserid", user), ("pswd", pswd), ("dbname", Db)));
-
     [Fact]
     public async Task LoginWithoutSession_answers_employee_menus_flags_and_image()
     {
@@ -72,7 +69,7 @@ public class LoginTests
     [InlineData("nosuchco", "00110", "emp110", "Invalid Company Code.")]
     public async Task EmployeeLogin_refuses_a_bad_login(string company, string user, string pswd, string msg)
     {
-        var r = await EmployeeLogin(new Client(), user, pswd, company);
+        var r = await new Client().EmployeeLogin(user, pswd, company);
         Assert.False(r.GetProperty("IsSuccess").GetBoolean());
         Assert.Equal(msg, r.GetProperty("Msg").GetString());
     }
@@ -81,7 +78,7 @@ public class LoginTests
     public async Task EmployeeLogin_keeps_the_session_until_ClearSesion()
     {
         var c = new Client();
-        var r = await EmployeeLogin(c, "00110", "emp110");
+        var r = await c.EmployeeLogin("00110", "emp110");
         Assert.True(r.GetProperty("IsSuccess").GetBoolean(), r.ToString());
         Assert.True(r.GetProperty("UserID").GetInt32() > 0);
 
@@ -119,7 +116,7 @@ public class LoginTests
     public async Task ChangePassword_checks_the_old_password_and_stores_the_new_one()
     {
         var c = new Client();
-        Assert.True((await EmployeeLogin(c, "00130", "emp130")).GetProperty("IsSuccess").GetBoolean());
+        Assert.True((await c.EmployeeLogin("00130", "emp130")).GetProperty("IsSuccess").GetBoolean());
         async Task<JsonElement> Change(string o, string n) => Client.Json(await c.Get("Services/Login.asmx/ChangePassword",
             ("ChangePwdInfo", JsonSerializer.Serialize(new { oldpswd = o, newpsd = n }))));
 
@@ -128,7 +125,7 @@ public class LoginTests
         Assert.Equal("Old password is incorrect.", r.GetProperty("Msg").GetString());
 
         Assert.True((await Change("emp130", "new130")).GetProperty("IsSuccess").GetBoolean());
-        Assert.True((await EmployeeLogin(new Client(), "00130", "new130")).GetProperty("IsSuccess").GetBoolean());
+        Assert.True((await new Client().EmployeeLogin("00130", "new130")).GetProperty("IsSuccess").GetBoolean());
         Assert.True((await Change("new130", "emp130")).GetProperty("IsSuccess").GetBoolean());
     }
 

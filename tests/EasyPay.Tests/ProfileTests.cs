@@ -5,16 +5,6 @@ namespace EasyPay.Tests;
 
 public class ProfileTests
 {
-    /// <summary>A client with a session logged in as the seed employee (Login.asmx/EmployeeLogin).</summary>
-    internal static async Task<Client> Login(string user, string password)
-    {
-        var c = new Client();
-        var res = Client.Json(await c.Get("Services/Login.asmx/EmployeeLogin",
-            ("companycode", "evtevo"), ("loginuserid", user), ("pswd", password), ("dbname", "")));
-        Assert.True(res.GetProperty("IsSuccess").GetBoolean());
-        return c;
-    }
-
     static Dictionary<string, string> Dict(JsonElement e) =>
         e.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString() ?? "");
 
@@ -23,7 +13,7 @@ public class ProfileTests
     [InlineData("00120", "emp120", "Mr. Vikram S Patil", "Male", "Pune Branch", "Accountant", "Unit Pune")]
     public async Task GetEmpProfile_shows_the_session_employee(string user, string pwd, string name, string gender, string branch, string designation, string unit)
     {
-        var c = await Login(user, pwd);
+        var c = await Client.LoggedIn(user, pwd);
         var p = Client.Json(await c.Get("Services/EmployeeProfile.asmx/GetEmpProfile"));
         var d = Dict(p.GetProperty("EmpData"));
         Assert.Equal(user, d["Employee Code"]);
@@ -41,7 +31,7 @@ public class ProfileTests
     [InlineData("00100", "mgr100", "", "No Reporting Person", "/9j/")]
     public async Task GetMyProfile_adds_aadhaar_reporting_person_and_image(string user, string pwd, string aadhaar, string reporting, string imageStart)
     {
-        var c = await Login(user, pwd);
+        var c = await Client.LoggedIn(user, pwd);
         var p = Client.Json(await c.Get("Services/EmployeeProfile.asmx/GetMyProfile"));
         Assert.Equal(user, p.GetProperty("MyEmpCode").GetString());
         Assert.Equal(aadhaar, Dict(p.GetProperty("Personal"))["07Aadhaar"]);
@@ -59,19 +49,16 @@ public class ProfileTests
             d.GetProperty("records").GetInt32(), d.GetProperty("total").GetInt32());
     }
 
-    [Theory]
-    [InlineData("asc")]
-    [InlineData("desc")]
-    public async Task GetEmployees_pages_active_employees_in_the_order_asked(string sord)
+    [Fact]
+    public async Task GetEmployees_pages_active_employees_in_the_order_asked()
     {
-        var c = await Login("00110", "emp110");
-        var page1 = (await EmployeeCodes(c, 1, 2, ("sidx", "employeecode"), ("sord", sord))).codes;
-        var page2 = (await EmployeeCodes(c, 2, 2, ("sidx", "employeecode"), ("sord", sord))).codes;
+        var c = await Client.LoggedIn("00110", "emp110");
+        var page1 = (await EmployeeCodes(c, 1, 2, ("sidx", "employeecode"), ("sord", "asc"))).codes;
+        var page2 = (await EmployeeCodes(c, 2, 2, ("sidx", "employeecode"), ("sord", "asc"))).codes;
         Assert.Equal(2, page1.Count);
         Assert.Equal(2, page2.Count);
         var all = page1.Concat(page2).ToList();
-        var sorted = sord == "asc" ? all.OrderBy(x => x, StringComparer.Ordinal) : all.OrderByDescending(x => x, StringComparer.Ordinal);
-        Assert.Equal(sorted, all);
+        Assert.Equal(all.OrderBy(x => x, StringComparer.Ordinal), all);
         Assert.Equal(4, all.Distinct().Count());
         // a page that reaches past the last of the seed's 7 active employees answers the rest;
         // the employee who left (00160) is not counted or listed

@@ -24,13 +24,6 @@ public class ReimbursementTests
         return d;
     }
 
-    static async Task<Client> Login(string user, string pass)
-    {
-        var c = new Client();
-        await c.Get("Services/Login.asmx/EmployeeLogin", ("companycode", "evtevo"), ("loginuserid", user), ("pswd", pass), ("dbname", Db));
-        return c;
-    }
-
     static async Task<JsonElement> Call(Client c, string method, string param, object value) =>
         Client.Json(await c.Get(Svc + method, (param, JsonSerializer.Serialize(value))));
 
@@ -79,7 +72,7 @@ public class ReimbursementTests
     [Fact]
     public async Task SalaryHeads_are_grouped_with_years_cost_centres_and_tds_years()
     {
-        var res = await Call(await Login(Emp, EmpPass), "GetSalaryHeadList", "SalaryHeadInfo", D(null));
+        var res = await Call(await Client.LoggedIn(Emp, EmpPass), "GetSalaryHeadList", "SalaryHeadInfo", D(null));
         var travel = res.GetProperty("ReimGroup").EnumerateArray().Single(g => g.GetProperty("ReimGroupName").GetString() == "Travel");
         var conv = travel.GetProperty("SalaryHeadList").EnumerateArray().Single();
         Assert.Equal("Conveyance", conv.GetProperty("SalaryHeadName").GetString());
@@ -93,14 +86,14 @@ public class ReimbursementTests
     [Fact]
     public async Task ReimYear_lists_the_years_of_a_head()
     {
-        var res = await Call(await Login(Emp, EmpPass), "GetReimYear", "SalaryHeadInfo", D(null, "SalaryHeadID", Medical));
+        var res = await Call(await Client.LoggedIn(Emp, EmpPass), "GetReimYear", "SalaryHeadInfo", D(null, "SalaryHeadID", Medical));
         Assert.Equal("2026-27", res.GetProperty("ReimYear").EnumerateArray().Single().GetProperty("ReimYearName").GetString());
     }
 
     [Fact]
     public async Task Submitted_claim_is_pending_with_the_sum_of_its_lines_and_lists_them()
     {
-        var c = await Login(Emp, EmpPass);
+        var c = await Client.LoggedIn(Emp, EmpPass);
         int id = await Claim(c, Medical, "120.5", "80");
         var mine = Find(await List(c, "my"), "Pending", id);
         Assert.Equal(200.5, mine.GetProperty("ClaimAmount").GetDouble());
@@ -108,13 +101,13 @@ public class ReimbursementTests
         Assert.Equal(1, mine.GetProperty("AttachmentCount").GetInt32());
         var exp = await Call(c, "GetExpenseList", "expInfo", D(null, "ID", id.ToString()));
         Assert.Equal(new[] { 120, 80 }, exp.GetProperty("Expense").EnumerateArray().Select(e => e.GetProperty("Amount").GetInt32()));
-        Assert.Contains("by Asha", Find(await List(await Login(Mgr, MgrPass), "approve"), "Pending", id).GetProperty("ReimDetails").GetString());
+        Assert.Contains("by Asha", Find(await List(await Client.LoggedIn(Mgr, MgrPass), "approve"), "Pending", id).GetProperty("ReimDetails").GetString());
     }
 
     [Fact]
     public async Task DeleteSessionValues_drops_staged_lines_and_documents()
     {
-        var c = await Login(Emp, EmpPass);
+        var c = await Client.LoggedIn(Emp, EmpPass);
         await Stage(c, "SaveExpenses", "expInfo", D(null, "ExpenseDate", "2026-12-02", "Amount", "999"));
         await c.Get(Svc + "SaveDocuments", ("FileArray", Convert.ToBase64String(Pdf)), ("FileName", "a.pdf"), ("ActualFileName", "a.pdf"), ("FileDesc", "a"));
         await c.Get(Svc + "DeleteSessionValues");
@@ -150,9 +143,9 @@ public class ReimbursementTests
     [Fact]
     public async Task Manager_approves_the_document_then_accepts_the_claim_and_it_downloads_intact()
     {
-        var emp = await Login(Emp, EmpPass);
+        var emp = await Client.LoggedIn(Emp, EmpPass);
         int id = await Claim(emp, Conveyance, "300");
-        var mgr = await Login(Mgr, MgrPass);
+        var mgr = await Client.LoggedIn(Mgr, MgrPass);
         var refused = await Call(mgr, "ReimAuthorisation", "ReimAuthData", D(null, "ID", id.ToString(), "SalaryHeadID", Conveyance, "Action", "Accept", "SanctionedAmount", "250"));
         Assert.False(refused.GetProperty("IsSuccess").GetBoolean());
         Assert.Contains("approve the attachments", refused.GetProperty("Message").GetString());
@@ -177,9 +170,9 @@ public class ReimbursementTests
     [Fact]
     public async Task Rejected_claim_and_rejected_document_show_as_rejected()
     {
-        var emp = await Login(Emp, EmpPass);
+        var emp = await Client.LoggedIn(Emp, EmpPass);
         int id = await Claim(emp, Conveyance, "70");
-        var mgr = await Login(Mgr, MgrPass);
+        var mgr = await Client.LoggedIn(Mgr, MgrPass);
         Assert.True((await ApproveDoc(mgr, id, await Attachment(mgr, id), "Reject")).GetProperty("IsSuccess").GetBoolean());
         Assert.Equal("Rejected", (await Attachment(emp, id)).GetProperty("Status").GetString());
         Assert.True(await Authorise(mgr, id, Conveyance, "Reject"));
@@ -193,7 +186,7 @@ public class ReimbursementTests
     [Fact]
     public async Task WithoutSession_forms_approve_and_accept_and_the_claimant_cancels_another()
     {
-        var emp = await Login(Emp, EmpPass);
+        var emp = await Client.LoggedIn(Emp, EmpPass);
         int id = await Claim(emp, Conveyance, "60");
         var c = new Client();
         Assert.True((await ApproveDoc(c, id, await Attachment(c, id, Mgr), "Accept", Mgr)).GetProperty("IsSuccess").GetBoolean());
