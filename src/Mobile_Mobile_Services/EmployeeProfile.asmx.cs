@@ -124,13 +124,13 @@ namespace EasyPayMobile.Services
             }
             else
             {
-                myName = Conversion.C.Str(dr["title"]).Trim() + Conversion.C.Str(dr["fname"]) + " " + Conversion.C.Str(dr["mname"]) + " " + Conversion.C.Str(dr["lname"]);
+                myName = Conversion.C.Str(dr["title"]).Trim() + " " + Conversion.C.Str(dr["fname"]) + " " + Conversion.C.Str(dr["mname"]) + " " + Conversion.C.Str(dr["lname"]);
             }
 
             empProfile.EmpData = new Dictionary<string, string>(15) {
                     {"Employee Code", Conversion.C.Str(dr["employeecode"])},
                     {"Employee Name",myName},
-                    {"01Gender", Conversion.C.Str(dr["gender"])=="M"?"Male":"Female"},
+                    {"01Gender", Conversion.C.IsBlank(dr["gender"]) || Conversion.C.Str(dr["gender"]).ToLower()=="m"?"Male":"Female"},
                     {"02Date of Birth", Conversion.C.Date(dr["dateofbirth"]).ToString("dd-MM-yyyy")},
                     {"03Date of Joining", Conversion.C.Date(dr["dateofjoining"]).ToString("dd-MM-yyyy")},
                     {"04PAN", Conversion.C.IsBlank(dr["pan"])?"NA":Conversion.C.Str(dr["pan"])},
@@ -151,7 +151,7 @@ namespace EasyPayMobile.Services
             var js = "mycallback(" + jsonData.ToString() + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", js.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", System.Text.Encoding.UTF8.GetByteCount(js).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(js);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -179,7 +179,7 @@ namespace EasyPayMobile.Services
             }
             else
             {
-                myName = Conversion.C.Str(dr["title"]).Trim() + Conversion.C.Str(dr["fname"]) + " " + Conversion.C.Str(dr["mname"]) + " " + Conversion.C.Str(dr["lname"]);
+                myName = Conversion.C.Str(dr["title"]).Trim() + " " + Conversion.C.Str(dr["fname"]) + " " + Conversion.C.Str(dr["mname"]) + " " + Conversion.C.Str(dr["lname"]);
             }
 
             myProfile.MyName = myName;
@@ -229,7 +229,7 @@ namespace EasyPayMobile.Services
 
                 log.LogWrite("before personal");
                 myProfile.Personal = new Dictionary<string, string>(7) {
-                    {"01Gender", Conversion.C.Str(dr["gender"]).ToLower()=="m"?"Male":"Female"},
+                    {"01Gender", Conversion.C.IsBlank(dr["gender"]) || Conversion.C.Str(dr["gender"]).ToLower()=="m"?"Male":"Female"},
                     {"02Date of Birth", Conversion.C.Date(dr["dateofbirth"]).ToString("dd-MM-yyyy")},
                     {"03Date of Joining", Conversion.C.Date(dr["dateofjoining"]).ToString("dd-MM-yyyy")},
                     {"04Mobile", Conversion.C.IsBlank(dr["mobile"])?"NA":Conversion.C.Str(dr["mobile"])},
@@ -270,14 +270,14 @@ namespace EasyPayMobile.Services
                     try
                     {
                         string img = "";
-                        if (Conversion.C.Str(dr["gender"]) == "M" || Conversion.C.IsBlank(dr["gender"]))
+                        if (Conversion.C.Str(dr["gender"]).ToLower() == "m" || Conversion.C.IsBlank(dr["gender"]))
                             img = "m_profile.png";
                         else
                             img = "f_profile.png";
                         string path = HttpContext.Current.Request.MapPath("").Replace("Services","") + "images/" + img;
-                        System.Drawing.Image imageIn = System.Drawing.Image.FromFile(path);
                         byte[] binImg;
 
+                        using (System.Drawing.Image imageIn = System.Drawing.Image.FromFile(path))
                         using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
                         {
                             imageIn.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -373,7 +373,7 @@ namespace EasyPayMobile.Services
             string json = HttpContext.Current.Request.Params["callback"];
             
             var jsonString = string.Format("{{d: {0}}}", outputJsonString);
-            var responseString = string.IsNullOrEmpty(json) ? jsonString : string.Format("{0}({1});", json, jsonString);
+            var responseString = string.IsNullOrEmpty(json) || !System.Text.RegularExpressions.Regex.IsMatch(json, "^[A-Za-z_$][A-Za-z0-9_$]*$") ? jsonString : string.Format("{0}({1});", json, jsonString);
 
             
             HttpContext.Current.Response.ContentType = "application/json";
@@ -413,7 +413,7 @@ namespace EasyPayMobile.Services
                             left join tbl_division on tbl_division.division_pid = tbl_employee.division_fid
                             left join tbl_project on tbl_project.project_pid = tbl_employee.project_fid 
                             " +
-                           " where tbl_employee.company_fid = 1" + QueryConstants.condPlus;
+                           " where tbl_employee.company_fid = " + EasyPay.Users.CompanyID + QueryConstants.condPlus;
 
             sFrom += nonactive;
             sql = strselect + sSelCol + sFrom;
