@@ -163,15 +163,16 @@ namespace EasyPayMobile.Services
                                     continue;
 
                                 dbObj = new DBList();
-                                dbObj.DB = C.Str(dbList[i].Split(new char[] { '|' })[1]);
-                                dbObj.DBTitle = C.Str(dbList[i].Split(new char[] { '|' })[0]);
+                                string[] strDB = dbList[i].Split(new char[] { '|' });
+                                dbObj.DB = C.Str(strDB.Length == 1 ? strDB[0] : strDB[1]);
+                                dbObj.DBTitle = C.Str(strDB[0]);
 
                                 DBList.Add(dbObj);
                             }
                             if (dbList.Length == 1)
                             {
 
-                                strSql = " select company_pid from " + C.Str(dbList[0].Split(new char[] { '|' })[1]) + ".dbo.tbl_company where companycode = '" + C.StrDBSafe(dclLogin["CompanyCode"]) + "'";
+                                strSql = " select company_pid from " + DBList[0].DB + ".dbo.tbl_company where companycode = '" + C.StrDBSafe(dclLogin["CompanyCode"]) + "'";
                                 
                                 dtbl = obDb.ExecuteDataTable(strSql, out strError);
 
@@ -591,7 +592,7 @@ namespace EasyPayMobile.Services
 
                             dtblImg = ds.Tables[0];
 
-                            if (dtblImg != null && dtblImg.Rows.Count > 0)
+                            if (dtblImg != null && dtblImg.Rows.Count > 0 && !C.IsBlank(dtblImg.Rows[0]["employeeimage"]))
                             {
                                 DataRow dr = dtblImg.Rows[0];
                                 byte[] arrImg;
@@ -690,7 +691,7 @@ namespace EasyPayMobile.Services
                     {
                         result.IsSuccess = false;
                         result.Msg = "Need to update payroll software";
-                        log.LogWrite("Exception :" + oMod.ExceptionMsg);
+                        log.LogWrite("Exception :" + exp.Message);
                     }
                 }
                 else
@@ -829,7 +830,10 @@ namespace EasyPayMobile.Services
             }
             catch(Exception exp)
             {
-            
+                LoginData result = new LoginData();
+                result.IsSuccess = false;
+                result.Msg = exp.Message;
+                Context.Response.Write(DeSerializer.Serialize(result));
             }
         }
 
@@ -877,8 +881,8 @@ namespace EasyPayMobile.Services
 
                     AppManager.ActiveUsers++;
 
-                    result.CompanyID = C.Int(EasyPay.Users.DtEmployee.Rows[0]["company_fid"]);
-                    result.EmployeeID = C.Int(EasyPay.Users.DtEmployee.Rows[0]["employee_pid"]);
+                    result.CompanyID = EasyPay.Users.DtEmployee.Rows.Count > 0 ? C.Int(EasyPay.Users.DtEmployee.Rows[0]["company_fid"]) : 0;
+                    result.EmployeeID = EasyPay.Users.DtEmployee.Rows.Count > 0 ? C.Int(EasyPay.Users.DtEmployee.Rows[0]["employee_pid"]) : 0;
                     result.UserID = EasyPay.Users.UserID;
 
                     result.IsSuccess = true;
@@ -923,7 +927,7 @@ namespace EasyPayMobile.Services
             DataTable dtbl = (DataTable)oMod.DataSource;
 
             EmployeeImage result = new EmployeeImage();
-            if (dtbl != null && dtbl.Rows.Count > 0)
+            if (dtbl != null && dtbl.Rows.Count > 0 && !C.IsBlank(dtbl.Rows[0]["employeeimage"]))
             {
                 result.Img = (byte[])dtbl.Rows[0]["employeeimage"];
             }
@@ -1045,7 +1049,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", conv.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(conv).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(conv);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1131,7 +1135,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", conv.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(conv).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(conv);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1635,7 +1639,7 @@ namespace EasyPayMobile.Services
                             DataTable dtblImg = null;
                             dtblImg = ds.Tables[0];
 
-                            if (dtblImg != null && dtblImg.Rows.Count > 0)
+                            if (dtblImg != null && dtblImg.Rows.Count > 0 && !C.IsBlank(dtblImg.Rows[0]["employeeimage"]))
                             {
                                 DataRow dr = dtblImg.Rows[0];
                                 byte[] arrImg;
