@@ -171,7 +171,7 @@ namespace EasyPayMobile.Services
                     if (C.Bool(hshParams["HasSelfie"]))
                     {
                         newImgName = "Img_" + C.Str(NewEmployeeID) + "_" + C.Str(NewCompanyID) + "_" +
-                                    C.Date(DateTime.Now).ToString("yyyyMMddhhmmss") + ".jpg";
+                                    C.Date(DateTime.Now).ToString("yyyyMMddHHmmss") + ".jpg";
                         hshInOut["Selfie"] = newImgName;
                     }
                                         
@@ -537,14 +537,12 @@ namespace EasyPayMobile.Services
             attDate = attDate.Replace("'", "''");
 
             string connection = "";
-            if (EasyPay.AppManager.MultiDatabase)
-                EasyPay.AppManager.CurrentDatabase = "dbeasypay_evnolix";
 
             connection = "server=" + EasyPay.AppManager.ServerName
-                            + ";database=dbeasypay_evnolix;uid="
+                            + ";database=" + EasyPay.AppManager.CurrentDatabase + ";uid="
                             + EasyPay.AppManager.DbUser + ";pwd="
                             + EasyPay.AppManager.DbPass; ;
-            logwrite.LogWrite("sonnection:server=" + EasyPay.AppManager.ServerName + ";database=dbeasypay_evnolix");
+            logwrite.LogWrite("sonnection:server=" + EasyPay.AppManager.ServerName + ";database=" + EasyPay.AppManager.CurrentDatabase);
 
             DAL.MSDataTier dal = new DAL.MSDataTier(connection);
             EasyPay.Model.DAO.IDao attendanceDao = new EasyPay.Model.DAO.MsSql.AttendanceMarkingDaily();
@@ -649,12 +647,12 @@ namespace EasyPayMobile.Services
                         {
                             newImg = Context.Request.Url.Scheme + "://" + Context.Request.Url.Host + serverName.Substring(serverName.LastIndexOfAny(new[] { '\\', '/' })).Replace('\\','/') +  "/view/selfie/" + C.Str( dr["selfie"]);
                         }
-                        attlist.ShowRemarks = false;
+                        attlist.ShowRemarks = true;
                         attlist.Selfie = newImg;
                         attlist.ShowSelfie = true;
                         if (C.IsBlank(dr["app_mark_inout_remarks"]))
                             attlist.ShowRemarks = false;
-                        attlist.Remarks = C.StrDBSafe( dr["app_mark_inout_remarks"]);
+                        attlist.Remarks = C.Str( dr["app_mark_inout_remarks"]);
 
                         attData.Add(attlist);
                     }
@@ -706,7 +704,7 @@ namespace EasyPayMobile.Services
             attList = "mycallback({\"INOUT\":" + js.Serialize(attData) + ",\"Hardware\":" + js.Serialize(attError) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", attList.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(attList).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(attList);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -730,6 +728,7 @@ namespace EasyPayMobile.Services
                 UNION ALL
                 select employee_fid, CONVERT(date, logtime, 101) as attendance_date from tbl_ta_timelog
                 ) A on E.employee_pid=A.employee_fid
+                where E.company_fid = " + EasyPay.Users.CompanyID + @"
                 group by E.branch_fid,A.attendance_date having A.attendance_date = '" + attDate + @"')as E
                 inner join tbl_branch B on E.branch_fid=B.branch_pid";
 
@@ -759,7 +758,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"BranchWiseDetails\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", json.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -783,6 +782,7 @@ namespace EasyPayMobile.Services
                 UNION ALL
                 select employee_fid, CONVERT(date, logtime, 101) as attendance_date from tbl_ta_timelog
                 ) A on E.employee_pid=A.employee_fid
+                where E.company_fid = " + EasyPay.Users.CompanyID + @"
                 group by E.department_fid,A.attendance_date having A.attendance_date = '" + attDate + @"')as E
                 inner join tbl_department D on E.department_fid=D.department_pid";
 
@@ -812,7 +812,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"DepartmentWiseDetails\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", json.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -834,7 +834,7 @@ namespace EasyPayMobile.Services
             @" inner join (select employee_fid, CONVERT(date, attendance_date_from, 101) as attendance_date from tbl_attendance
             UNION ALL
             select employee_fid, CONVERT(date, logtime, 101) as attendance_date from tbl_ta_timelog) A on E.employee_pid=A.employee_fid
-            where E.department_fid = " + DepartmentId + @" and  A.attendance_date = '" + attDate+"'";
+            where E.department_fid = " + DepartmentId + @" and E.company_fid = " + EasyPay.Users.CompanyID + @" and  A.attendance_date = '" + attDate+"'";
             
             hshPars["Sql"] = query;
             hshPars["Type"] = "AttendanceHistory";
@@ -861,7 +861,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"data\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", json.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -883,7 +883,7 @@ namespace EasyPayMobile.Services
                 inner join (select employee_fid, CONVERT(date, attendance_date_from, 101) as attendance_date from tbl_attendance
                 UNION ALL
                 select employee_fid, CONVERT(date, logtime, 101) as attendance_date from tbl_ta_timelog) A on E.employee_pid=A.employee_fid
-                where E.branch_fid = " + BranchId + @" and  A.attendance_date = '" + attDate+"'";
+                where E.branch_fid = " + BranchId + @" and E.company_fid = " + EasyPay.Users.CompanyID + @" and  A.attendance_date = '" + attDate+"'";
 
             hshPars["Sql"] = query;
             hshPars["Type"] = "AttendanceHistory";
@@ -910,7 +910,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"data\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", json.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -933,6 +933,9 @@ namespace EasyPayMobile.Services
 
             if (CheckLogin(hshParams, out dta, out msg))
             {
+                DataTable dtemployee = (DataTable)dta;
+                NewEmployeeID = C.Int(dtemployee.Rows[0]["employee_pid"]);
+                NewCompanyID = C.Int(dtemployee.Rows[0]["company_fid"]);
                 int nodays = C.Int(hshParams["NoOfDays"]);
                 DateTime trackdate = C.Date(hshParams["TrackDate"]);
                 if (nodays > 0)
@@ -940,13 +943,13 @@ namespace EasyPayMobile.Services
 
                 string query = @" select * from tbl_tracking where 
                             trackdate between '" + C.Date(trackdate).ToString("yyyy-MM-dd") + @"' and '" + C.Date(hshParams["TrackDate"]).ToString("yyyy-MM-dd") + @"'
-                            and employee_fid = " + C.Int(hshParams["EmpID"]) + @" 
-                            and company_fid = " + C.Int(hshParams["CompID"]) + @"
+                            and employee_fid = " + NewEmployeeID + @" 
+                            and company_fid = " + NewCompanyID + @"
                             order by trackdate;
 
                             select * from tbl_trackingdetails where 
                             tracking_fid in (select tracking_pid from tbl_tracking)
-                            and company_fid = " + C.Int(hshParams["CompID"]) + @" order by tracktime; ";
+                            and company_fid = " + NewCompanyID + @" order by tracktime; ";
 
                 HybridDictionary hshPars = new HybridDictionary();
                 hshPars["Sql"] = query;
@@ -1050,6 +1053,9 @@ namespace EasyPayMobile.Services
 
             if (CheckLogin(hshParams, out dta, out msg))
             {
+                DataTable dtemployee = (DataTable)dta;
+                NewEmployeeID = C.Int(dtemployee.Rows[0]["employee_pid"]);
+                NewCompanyID = C.Int(dtemployee.Rows[0]["company_fid"]);
                 EasyPay.Model.DAO.IDao attendanceDao = new EasyPay.Model.DAO.MsSql.AttendanceMarkingDaily();
                 if (track != null && track.Trackings.Count > 0)
                 {
@@ -1064,9 +1070,9 @@ namespace EasyPayMobile.Services
                         var hist = track.Trackings[i];
                         var locations = hist.Locations;
 
-                        queryBuild.Append(" set @trackid = isnull((select top 1 tracking_pid from tbl_tracking where employee_fid = " + hist.EmpID + " and company_fid = " + hist.CompID + " and [starttime] = '" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "' and [endtime] = '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "'), 0) ");
+                        queryBuild.Append(" set @trackid = isnull((select top 1 tracking_pid from tbl_tracking where employee_fid = " + NewEmployeeID + " and company_fid = " + NewCompanyID + " and [starttime] = '" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "' and [endtime] = '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "'), 0) ");
                         queryBuild.Append(@" if @trackid <= 0 ");
-                        queryBuild.Append(" insert into [tbl_tracking] (company_fid, employee_fid, trackdate, starttime, endtime) values(" + hist.CompID + "," + hist.EmpID + ",'" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd") + "','" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "')");
+                        queryBuild.Append(" insert into [tbl_tracking] (company_fid, employee_fid, trackdate, starttime, endtime) values(" + NewCompanyID + "," + NewEmployeeID + ",'" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd") + "','" + C.Date(hist.StartTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "', '" + C.Date(hist.EndTrackTime).ToString("yyyy-MM-dd HH:mm:ss") + "')");
                         queryBuild.Append(@" if @trackid <= 0 set @trackid = (select @@identity)");
 
                         if (locations.Count > 0)
@@ -1079,13 +1085,13 @@ namespace EasyPayMobile.Services
                                                 speed="+item.Speed+", provider='"+ C.StrDBSafe( item.Provider)+ @"', hasSpeed="+ C.Int( item.HasSpeed) +@", 
                                                 hasBearing="+C.Int(item.HasBearing)+", hasAltitude="+C.Int(item.HasAltitude)+", hasAccuracy="+C.Int( item.HasAccuracy)+@", 
                                                 bearing="+C.Dbl(item.Bearing)+", altitude="+C.Dbl(item.Altitude)+", accuracy="+C.Dbl(item.Accuracy)+@"
-                                                where company_fid = " + hist.CompID + " and tracking_fid = @trackid and tracklatitude=" + item.Latitude + " and tracklongitude=" + item.Longitude + "");
+                                                where company_fid = " + NewCompanyID + " and tracking_fid = @trackid and tracklatitude=" + item.Latitude + " and tracklongitude=" + item.Longitude + "");
 
                                 queryBuild.Append(@" if @@rowcount <= 0 ");
 
                                 queryBuild.Append(@" insert into [tbl_trackingdetails](company_fid,tracking_fid,tracklatitude,tracklongitude,tracktime,trackaddress,
                                                 speed, provider, hasSpeed, hasBearing, hasAltitude, hasAccuracy, bearing, altitude, accuracy, deviceid) 
-                                        values(" + hist.CompID + ",@trackid," + item.Latitude + "," + item.Longitude + ", '" + C.Date(item.RecordTime).ToString("yyyy-MM-dd hh:mm:ss tt") + "','" + C.StrDBSafe(item.Address) + @"',
+                                        values(" + NewCompanyID + ",@trackid," + item.Latitude + "," + item.Longitude + ", '" + C.Date(item.RecordTime).ToString("yyyy-MM-dd hh:mm:ss tt") + "','" + C.StrDBSafe(item.Address) + @"',
                                         " + item.Speed + ", '" + C.StrDBSafe(item.Provider) + "', " + C.Int(item.HasSpeed) + ", " + C.Int(item.HasBearing) + ", " + C.Int(item.HasAltitude) + ", " + C.Int(item.HasAccuracy) + ", " + C.Dbl(item.Bearing) + ", " + C.Dbl(item.Altitude) + ", " + C.Dbl(item.Accuracy) + ", '"+ C.StrDBSafe(hshParams["DeviceID"])+"')");
                             }
                             logwrite.LogWrite("Tracking Update Query @@" + queryBuild.ToString() + "@@");
@@ -1248,7 +1254,7 @@ namespace EasyPayMobile.Services
                             {
 
                                 TrackingTimeSlot tslot = null;
-                                if (C.Str(dtTracks.DefaultView[0]["datefilter"]).ToLower() == "all")
+                                if (C.Str(dtTracks.DefaultView[k]["datefilter"]).ToLower() == "all")
                                 {
                                     ths = new List<TrackingHistory>();
                                     tslot = dtl.Find(x => C.Date(x.TrackDate).ToString("dd-MM-yyyy") == C.Date(DateTime.Now).ToString("dd-MM-yyyy"));
@@ -1280,10 +1286,10 @@ namespace EasyPayMobile.Services
                                     }
 
                                 }
-                                else if (C.Str(dtTracks.DefaultView[0]["datefilter"]).ToLower() == "date")
+                                else if (C.Str(dtTracks.DefaultView[k]["datefilter"]).ToLower() == "date")
                                 {
                                     int add = C.Int(C.Date(DateTime.Now).ToString("dd"));
-                                    string[] dates = C.Str(dtTracks.DefaultView[0]["filtereddates"]).Split(',');
+                                    string[] dates = C.Str(dtTracks.DefaultView[k]["filtereddates"]).Split(',');
                                     for (int m = 0; m < dates.Length; m++)
                                     {
                                         if (C.IsBlank(dates[m]))
@@ -1322,10 +1328,10 @@ namespace EasyPayMobile.Services
                                 else
                                 {
                                     string todaysDay = C.Str(C.Date(DateTime.Now).ToString("dddd")).ToLower();
-                                    string[] dates = C.Str(dtTracks.DefaultView[0]["filtereddates"]).Split(',');
+                                    string[] dates = C.Str(dtTracks.DefaultView[k]["filtereddates"]).Split(',');
                                     for (int m = 0; m < dates.Length; m++)
                                     {
-                                        if (C.IsBlank(dates[m]))
+                                        if (C.IsBlank(dates[m]) || dates[m].Trim().ToLower() != todaysDay)
                                             continue;
 
                                         ths = new List<TrackingHistory>();
