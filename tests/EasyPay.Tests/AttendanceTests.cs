@@ -65,6 +65,20 @@ public class AttendanceTests
     }
 
     [Fact]
+    public async Task History_shows_an_accented_location_and_the_remark()
+    {
+        var c = await Client.LoggedIn("00120", "emp120");
+        string tag = Guid.NewGuid().ToString("N")[..8];
+        var inRes = Client.Json(await c.Get(Svc + "AttendanceMarkInOut", ("markData", J(new { BeforeLogin = false, AttMode = "In", Location = "Café Élysée", Remarks = "site visit " + tag }))));
+        Assert.True(inRes.GetProperty("IsSuccess").GetBoolean(), inRes.ToString());
+
+        var hist = Client.Json(await c.Get(Svc + "AttendanceHistory", ("attDate", DateTime.Now.ToString("yyyy-MM-dd"))));
+        var mine = Assert.Single(Arr(hist, "INOUT"), e => S(e, "Remarks") == "site visit " + tag);
+        Assert.Equal("Café Élysée", S(mine, "Location"));
+        Assert.True(mine.GetProperty("ShowRemarks").GetBoolean());
+    }
+
+    [Fact]
     public async Task History_lists_the_hardware_punches_of_the_day()
     {
         var c = await Client.LoggedIn("00110", "emp110");
@@ -79,13 +93,40 @@ public class AttendanceTests
     public async Task Branch_and_department_views_count_each_employee_once(string counts, string key, string name, string details, string idParam)
     {
         // 2024-03-15: 00110 (Head Office, Software) has two hardware punches and the day's attendance
-        var c = new Client();
+        var c = await Client.LoggedIn("00100", "mgr100");
         var res = Client.Json(await c.Get(Svc + counts, ("attDate", "2024-03-15")));
         var row = Assert.Single(Arr(res, key), e => S(e, "Name") == name);
         Assert.Equal("1", S(row, "EmployeeCount"));
 
         var who = Client.Json(await c.Get(Svc + details, ("attDate", "2024-03-15"), (idParam, S(row, "Id"))));
         Assert.Equal("Asha  Nair", S(Assert.Single(Arr(who, "data")), "Name"));
+    }
+
+    [Fact]
+    public async Task Branch_view_without_a_login_lists_no_branch()
+    {
+        var res = Client.Json(await new Client().Get(Svc + "GetBranchwiseDetails", ("attDate", "2024-03-15")));
+        Assert.Empty(Arr(res, "BranchWiseDetails"));
+    }
+
+    [Fact]
+    public async Task Tracks_are_stored_and_read_for_the_logged_in_employee()
+    {
+        // 00120 uploads and asks with the ids of 00110 (2, 1)
+        var loc = new { Latitude = 18.52, Longitude = 73.85, Address = "Pune", RecordTime = "2024-04-12 10:05:00", Speed = 1.0, Provider = "gps", HasSpeed = true };
+        var track = new
+        {
+            BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = "00120", LoginPassword = "emp120", DeviceID = "dev-2",
+            Trackings = new[] { new { EmpID = 2, CompID = 1, StartTrackTime = "2024-04-12 10:00:00", EndTrackTime = "2024-04-12 11:00:00", Locations = new[] { loc } } }
+        };
+        var up = await Post(new Client(), "UpdateTracking", track);
+        Assert.True(up.GetProperty("success").GetBoolean(), up.ToString());
+
+        object Ask(string login, string pswd) => new { BeforeLogin = true, DBName = Db, CompanyCode = Company, LoginName = login, LoginPassword = pswd, EmpID = 2, CompID = 1, TrackDate = "2024-04-12", NoOfDays = 0 };
+        var own = await Post(new Client(), "AttendanceTrackingHistory", Ask("00120", "emp120"));
+        Assert.Equal("2024-04-12 10:00:00 AM", S(Assert.Single(Arr(own, "data")), "StartTrackTime"));
+        var other = await Post(new Client(), "AttendanceTrackingHistory", Ask("00110", "emp110"));
+        Assert.Equal("Record not found", S(other, "message"));
     }
 
     [Fact]
