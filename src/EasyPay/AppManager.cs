@@ -49,7 +49,13 @@ namespace EasyPay
         /// <summary>Connection string of the current database.</summary>
         public static string ConnectionString
         {
-            get { return "server=" + ServerName + ";database=" + CurrentDatabase + ";uid=" + DbUser + ";pwd=" + DbPass; }
+            get { return ConnectionStringOf(CurrentDatabase); }
+        }
+
+        /// <summary>Connection string of a database on this server; the name stays one value, whatever it holds.</summary>
+        public static string ConnectionStringOf(string database)
+        {
+            return new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = ServerName, InitialCatalog = database, UserID = DbUser, Password = DbPass }.ConnectionString;
         }
 
         public static string GetUniqueString(bool withTime)

@@ -274,7 +274,7 @@ namespace EasyPayMobile
                 if (Request.QueryString["usn"] != null)
                     qString = qString + "&usn=" + Request.QueryString["usn"];
 
-                Response.Redirect("EmployeeProfile.htm?");
+                Response.Redirect("EmployeeProfile.htm" + qString);
                 #endregion
             }
 

@@ -47,7 +47,7 @@ namespace EasyPayMobile.Services
                     ld.LoanDistribution_pid = C.Int(dr["loandistribution_pid"]);
                     ld.Loan_Description = dr["loan_description"].ToString();
                     ld.InterestType = dr["InterrestType"].ToString();
-                    ld.LoanInstallment =(decimal) C.Int(dr["loaninstallment"]);
+                    ld.LoanInstallment = C.Dec(dr["loaninstallment"]);
                     ld.LoanAmount = C.Dec(dr["loanamount"]);
                     lb.Interest = C.Dec(dr["loaninterestrecover"]);
                     lb.Principal = C.Dec(dr["loanamountrecover"]);

@@ -102,10 +102,22 @@ public class LeaveTests
     [InlineData(Manager, "RequestReceived", "Asha Nair [00110] has made a Casual Leave request for ")]
     public async Task LeaveNotification_answers_requests_received_and_my_status(string code, string list, string msg)
     {
-        var login = await new Client().EmployeeLogin(code, Passwords[code]);
-        string body = await new Client().Get(Svc + "LeaveNotification", ("nfyData", J(new { UserID = login.GetProperty("UserID").ToString(),
+        var c = new Client();
+        var login = await c.EmployeeLogin(code, Passwords[code]);
+        string body = await c.Get(Svc + "LeaveNotification", ("nfyData", J(new { UserID = login.GetProperty("UserID").ToString(),
             CompanyID = login.GetProperty("CompanyID").ToString(), EmployeeID = login.GetProperty("EmployeeID").ToString(), DB = "dbeasypay_evnolix" })));
         Assert.Contains(Client.Json(body).GetProperty(list).EnumerateArray(), n => n.GetProperty("Msg").GetString()!.StartsWith(msg));
+    }
+
+    [Fact]
+    public async Task LeaveNotification_answers_the_logged_in_employee_whatever_ids_come()
+    {
+        var manager = await new Client().EmployeeLogin(Manager, Passwords[Manager]);
+        var e = await Login(Employee);
+        var res = Client.Json(await e.Get(Svc + "LeaveNotification", ("nfyData", J(new { UserID = manager.GetProperty("UserID").ToString(),
+            CompanyID = manager.GetProperty("CompanyID").ToString(), EmployeeID = manager.GetProperty("EmployeeID").ToString(), DB = "dbeasypay_evnolix" }))));
+        Assert.Empty(res.GetProperty("RequestReceived").EnumerateArray());
+        Assert.Contains(res.GetProperty("MyLeaveStatus").EnumerateArray(), n => n.GetProperty("Msg").GetString()!.StartsWith("Sick Leave request accepted from "));
     }
 
     [Fact]
@@ -205,5 +217,22 @@ public class LeaveTests
         Assert.Equal("first", await m.Get("view/temp/" + dl.GetProperty("DownloadPath").GetString()));
         var none = await Call(m, "DownloadAttachment", ("docInfo", J(new { ID = "999999", DocType = "LA" })));
         Assert.Equal("File not found.", none.GetProperty("Error").GetString());
+    }
+
+    [Fact]
+    public async Task InsertLeave_leaves_out_a_staged_document_deleted_before_applying()
+    {
+        var e = await Login(Employee);
+        string reason = "deldoc" + Guid.NewGuid().ToString("N"), from = FarDate().ToString("yyyy-MM-dd");
+        int typeId = await LeaveTypeId(e, "LWP");
+        foreach (var (id, d) in new[] { (1, "kept"), (2, "dropped") })
+            await e.Get(Svc + "SaveDocuments", ("DocData", J(new { AttID = id, FileArray = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(d)),
+                FileName = d + ".txt", ActualFileName = d + ".txt", FileDesc = d })));
+        var res = await Call(e, "InsertLeave", ("laData", J(new { RequestType = "Leave", LeaveTypeID = typeId, LeaveType = "LWP", LeaveFrom = from, LeaveTo = from,
+            LeaveReason = reason, LeaveRemarks = "", FromDateHalf = false, ToDateHalf = false, AttachPolicyDays = 0, DeletedAttIDs = "2," })));
+        Assert.True(res.GetProperty("IsSuccess").GetBoolean(), res.ToString());
+        int la = Find(await List(e, "my"), "Pending", reason)!.Value.GetProperty("LAID").GetInt32();
+        var docs = (await Call(e, "GetAttachmentList", ("atchInfo", J(new { ID = la.ToString() })))).GetProperty("AttachmentList");
+        Assert.Equal(new[] { "kept.txt" }, docs.EnumerateArray().Select(d => d.GetProperty("AttachName").GetString()));
     }
 }

@@ -100,7 +100,7 @@ public class ReimbursementTests
         Assert.Equal(2, mine.GetProperty("ExpenseCount").GetInt32());
         Assert.Equal(1, mine.GetProperty("AttachmentCount").GetInt32());
         var exp = await Call(c, "GetExpenseList", "expInfo", D(null, "ID", id.ToString()));
-        Assert.Equal(new[] { 120, 80 }, exp.GetProperty("Expense").EnumerateArray().Select(e => e.GetProperty("Amount").GetInt32()));
+        Assert.Equal(new[] { 120.5, 80 }, exp.GetProperty("Expense").EnumerateArray().Select(e => e.GetProperty("Amount").GetDouble()));
         Assert.Contains("by Asha", Find(await List(await Client.LoggedIn(Mgr, MgrPass), "approve"), "Pending", id).GetProperty("ReimDetails").GetString());
     }
 
@@ -129,6 +129,15 @@ public class ReimbursementTests
         Assert.Equal(45, claim.GetProperty("ClaimAmount").GetDouble());
         var lines = await Call(c, "GetExpenseListWithoutSession", "expInfo", D(Emp, "ID", claim.GetProperty("ReimID").GetInt32().ToString()));
         Assert.Equal("Bus", lines.GetProperty("Expense").EnumerateArray().Single().GetProperty("ExpTitle").GetString());
+    }
+
+    [Fact]
+    public async Task WithoutSession_expense_list_keeps_the_fraction_of_an_amount()
+    {
+        var c = await Client.LoggedIn(Emp, EmpPass);
+        int id = await Claim(c, Medical, "45.75");
+        var lines = await Call(new Client(), "GetExpenseListWithoutSession", "expInfo", D(Emp, "ID", id.ToString()));
+        Assert.Equal(45.75, lines.GetProperty("Expense").EnumerateArray().Single().GetProperty("Amount").GetDouble());
     }
 
     [Fact]

@@ -363,7 +363,7 @@ namespace EasyPayMobile.Services
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "calendar")
                                                 {
-                                                    DateTime date = current_date_count;
+                                                    DateTime date = currentdate;
                                                     DateTime start = new DateTime(date.Year, date.Month, 1);
                                                     DateTime end = start.AddMonths(1).AddDays(-1);
                                                     if (!(start <= current_date_count && current_date_count <= end))
@@ -476,7 +476,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", GetLeaveTypes.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(GetLeaveTypes).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(GetLeaveTypes);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -522,7 +522,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", LoadLeave.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(LoadLeave).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(LoadLeave);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -554,16 +554,17 @@ namespace EasyPayMobile.Services
             {
                 dt_New = (DataTable)SessionValue.GetSessionValue("DtAttach");
                 DataTable tmpData = dt_New.Clone();
-                if (!C.IsBlank(C.Str(hdLAData["DeletedAttIDs"]).Trim(',')))
+                if (!C.IsBlank(C.Str(hdNames["DeletedAttIDs"]).Trim(',')))
                 {
-                    string[] AttDeleteInfo = (string[])hdLAData["DeletedAttIDs"];
+                    string[] AttDeleteInfo = C.Str(hdNames["DeletedAttIDs"]).Split(',');
                     for (int i = 0; i < dt_New.Rows.Count; i++)
                     {
-                        if (Array.IndexOf(AttDeleteInfo, C.Int(dt_New.Rows[i]["la_document_pid"])) != -1)
+                        if (Array.IndexOf(AttDeleteInfo, C.Str(dt_New.Rows[i]["la_document_pid"])) == -1)
                             tmpData.Rows.Add(dt_New.Rows[i].ItemArray);
                     }
                     dt_New.Rows.Clear();
                     dt_New = tmpData;
+                    SessionValue.SetSessionValue("DtAttach", dt_New);
                 }
             }
 
@@ -786,7 +787,7 @@ namespace EasyPayMobile.Services
             string status = "mycallback(" + js.Serialize(result) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", status.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(status).ToString());
 
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(status);
@@ -983,7 +984,7 @@ namespace EasyPayMobile.Services
             string status = "mycallback(" + js.Serialize(result) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", status.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(status).ToString());
 
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(status);
@@ -1013,9 +1014,9 @@ namespace EasyPayMobile.Services
             hdNames["Type"] = "LoadNotifications";
             hdNames["LeaveAppType"] = "0";
             hdNames["FromMobileApp"] = true;
-            hdNames["UserID"] = hdNfy["UserID"];
-            hdNames["CompanyID"] = hdNfy["CompanyID"];
-            hdNames["EmployeeID"] = hdNfy["EmployeeID"];
+            hdNames["UserID"] = Users.UserID;
+            hdNames["CompanyID"] = Users.CompanyID;
+            hdNames["EmployeeID"] = Users.LoginEmployeeId;
             hdNames["IsDateFilter"] = 1;
             hdNames["FromDate"] = "'" + DateTime.Now.AddDays(-30).ToString("yyyy-MM-dd") + " 00:00:00'";
             hdNames["ToDate"] = "'" + DateTime.Now.ToString(AppManager.DbDateFormat) + " 23:59:59.999' ";
@@ -1097,7 +1098,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
 
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
@@ -1117,6 +1118,7 @@ namespace EasyPayMobile.Services
             GetMultipleLeaveData[] objLeaves = js.Deserialize<GetMultipleLeaveData[]>(laData);
 
             int count = 0;
+            bool allSuccess = true;
             for (count = 0; count < objLeaves.Length; count++)
             {
                 try
@@ -1168,6 +1170,7 @@ namespace EasyPayMobile.Services
                     {
                         if (C.Int(auditData["IsSuccess"]) == 0)
                         {
+                            allSuccess = false;
                             errmsg.Append(objLeaves[count].EmpName + " - " + C.Str(auditData["ErrorMSG"]) + Environment.NewLine);
                         }
                         if (C.Int(auditData["IsWarning"]) == 1)
@@ -1177,7 +1180,7 @@ namespace EasyPayMobile.Services
                     }
                     else
                     {
-                        if (LeaveAction == "A")
+                        if (LeaveAction.ToLower() == "a")
                             errmsg.Append(objLeaves[count].EmpName + " - Leave application accepted successfully." + Environment.NewLine);
                         else
                             errmsg.Append(objLeaves[count].EmpName + " - Leave application rejected successfully." + Environment.NewLine);
@@ -1185,17 +1188,18 @@ namespace EasyPayMobile.Services
                 }
                 catch (Exception ex)
                 {
+                    allSuccess = false;
                     errmsg.Append(ex.Message);
                 }
             }
 
-            result.IsSuccess = (Attconfig.ResultType == Enums.Result.Success);
+            result.IsSuccess = allSuccess && (Attconfig.ResultType == Enums.Result.Success);
             result.Message = "Leave " + (LeaveAction.ToLower() == "a" ? "Accept" : "Reject") + " Action result" + Environment.NewLine + errmsg.ToString();
             string status = "mycallback(" + js.Serialize(result) + ")";
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", status.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(status).ToString());
 
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(status);
@@ -1289,7 +1293,7 @@ namespace EasyPayMobile.Services
             string result = "mycallback('successful')";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
 
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
@@ -1436,7 +1440,7 @@ namespace EasyPayMobile.Services
             
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", status.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(status).ToString());
 
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(status);
@@ -1486,7 +1490,7 @@ namespace EasyPayMobile.Services
                     { 
                     }
                 }
-                sSqlConnectionString = "server=" + AppManager.ServerName + ";database=" + databaseName + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass;
+                sSqlConnectionString = AppManager.ConnectionStringOf(databaseName);
                 MSDataTier dt = new MSDataTier(sSqlConnectionString);
 
                 IModel reImbmasterdbobject = new M_WF_Reimbursement();
@@ -1501,9 +1505,9 @@ namespace EasyPayMobile.Services
                         string filename = C.Str(data.Rows[0]["actualname"]).Replace(" ", "_");
                         if (filename != "")
                         {
-                            string filetype = filename.Substring(filename.LastIndexOf('.'));
+                            string filetype = Path.GetExtension(filename);
                             string strholder = "";
-                            string paths = HttpRuntime.AppDomainAppPath + "view/temp/" + filename.Replace(filetype, "") + Guid.NewGuid().ToString().Replace("-","") + filetype;
+                            string paths = HttpRuntime.AppDomainAppPath + "view/temp/" + Path.GetFileNameWithoutExtension(filename) + Guid.NewGuid().ToString().Replace("-","") + filetype;
                             strholder = paths;
                             System.IO.File.WriteAllBytes(strholder, bytes);
                             strholder = Path.GetFileName(strholder);

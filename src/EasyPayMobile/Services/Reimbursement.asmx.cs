@@ -154,7 +154,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback({" + js.Serialize("ReimGroup") + ":" + js.Serialize(reimGroup) + "," + js.Serialize("TDSYear") + ":" + js.Serialize(tdsYear) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -179,7 +179,7 @@ namespace EasyPayMobile.Services
             string username = "";
             string userperent = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(Info["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(Info["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -330,7 +330,7 @@ namespace EasyPayMobile.Services
             var jsonresult = "mycallback({" + js.Serialize("ReimGroup") + ":" + js.Serialize(reimGroup) + "," + js.Serialize("TDSYear") + ":" + js.Serialize(tdsYear) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -375,7 +375,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback({" + js.Serialize("ReimYear") + ":" + js.Serialize(reimYear) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -432,7 +432,7 @@ namespace EasyPayMobile.Services
             SessionValue.SetSessionValue("DtRemAttach", DtRemAttach);
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -488,7 +488,7 @@ namespace EasyPayMobile.Services
             SessionValue.SetSessionValue("DtRemAttach", DtRemAttach);
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -534,7 +534,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback('successful')";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -578,7 +578,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback('successful')";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -658,7 +658,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback(" + js.Serialize(objResult) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -680,7 +680,7 @@ namespace EasyPayMobile.Services
             string username = "";
             string userperent = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(htOut["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(htOut["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(htOut["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -780,7 +780,7 @@ namespace EasyPayMobile.Services
             var jsonresult = "mycallback(" + js.Serialize(objResult) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -798,8 +798,10 @@ namespace EasyPayMobile.Services
             HybridDictionary htOut = new HybridDictionary();
             int ReimID = Conversion.C.Int(result["ReimID"]);
             var dtDataTable = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
+            string failMsg = "";
             for (int i = 0; i < dtDataTable.Count; i++)
             {
+                htOut.Clear();
                 var resO = (Dictionary<string, object>)dtDataTable[Conversion.C.Str(i)];
                 htOut["AttachmentPid"] = Conversion.C.Str(resO["AttachmentPid"]);
                 htOut["ResultType"] = "Action";
@@ -826,14 +828,15 @@ namespace EasyPayMobile.Services
                     successMsg = "Reimbursement attachment rejected successfully.";
                 }
                 obj.Update(htOut);
+                if (obj.ResultType != Enums.Result.Success && failMsg == "") failMsg = Conversion.C.IsBlank(obj.ExceptionMsg) ? obj.Message : obj.ExceptionMsg;
             }
-            objResult.IsSuccess = (obj.ResultType == Enums.Result.Success);
-            objResult.Message = (obj.ResultType == Enums.Result.Success ? successMsg : Conversion.C.IsBlank(obj.ExceptionMsg) ? obj.Message : obj.ExceptionMsg);
+            objResult.IsSuccess = (obj.ResultType == Enums.Result.Success) && failMsg == "";
+            objResult.Message = (objResult.IsSuccess ? successMsg : failMsg != "" ? failMsg : Conversion.C.IsBlank(obj.ExceptionMsg) ? obj.Message : obj.ExceptionMsg);
 
             var jsonresult = "mycallback(" + js.Serialize(objResult) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -850,12 +853,13 @@ namespace EasyPayMobile.Services
             Dictionary<string, object> result = js.Deserialize<Dictionary<string, object>>(AttachmentData);
             int ReimID = Conversion.C.Int(result["ReimID"]);
             string connectionString = "";
+            string failMsg = "";
             bool g_result = false;
             int userId = 0;
             int companyId = 0;
             int loginUserRoleId = 0;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(result["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(result["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(result["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -883,6 +887,7 @@ namespace EasyPayMobile.Services
                 var dtDataTable = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
                 for (int i = 0; i < dtDataTable.Count; i++)
                 {
+                    htOut.Clear();
                     var resO = (Dictionary<string, object>)dtDataTable[Conversion.C.Str(i)];
                     htOut["AttachmentPid"] = Conversion.C.Str(resO["AttachmentPid"]);
                     htOut["ResultType"] = "Action";
@@ -911,14 +916,15 @@ namespace EasyPayMobile.Services
                         successMsg = "Reimbursement attachment rejected successfully.";
                     }
                     obj.Update(htOut);
+                    if (obj.ResultType != Enums.Result.Success && failMsg == "") failMsg = Conversion.C.IsBlank(obj.ExceptionMsg) ? obj.Message : obj.ExceptionMsg;
                 }
             }
-            objResult.IsSuccess = (obj.ResultType == Enums.Result.Success);
-            objResult.Message = (obj.ResultType == Enums.Result.Success ? successMsg : Conversion.C.IsBlank(obj.ExceptionMsg) ? obj.Message : obj.ExceptionMsg);
+            objResult.IsSuccess = (obj.ResultType == Enums.Result.Success) && failMsg == "";
+            objResult.Message = (objResult.IsSuccess ? successMsg : failMsg != "" ? failMsg : Conversion.C.IsBlank(obj.ExceptionMsg) ? obj.Message : obj.ExceptionMsg);
             var jsonresult = "mycallback(" + js.Serialize(objResult) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -991,7 +997,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback(" + js.Serialize(objResult) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1013,7 +1019,7 @@ namespace EasyPayMobile.Services
             string username = "";
             string userperent = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(htOut["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(htOut["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(htOut["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -1115,7 +1121,7 @@ namespace EasyPayMobile.Services
             var jsonresult = "mycallback(" + js.Serialize(objResult) + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1137,9 +1143,9 @@ namespace EasyPayMobile.Services
             htOut["RGCODE"] = "";
             EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
             string ex = "";
-            string pending = "";
-            string approved = "";
-            string rejected = "";
+            string pending = "[]";
+            string approved = "[]";
+            string rejected = "[]";
             objLog.LogWrite("GetReimbursementList before dataset");
             DataSet dsData = objDao.SelectDataSet(htOut, out ex);
             objLog.LogWrite("GetReimbursementList query exception : " + ex);
@@ -1175,7 +1181,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback({" + js.Serialize("Pending") + ":" + pending + "," + js.Serialize("Approved") + ":" + approved + "," + js.Serialize("Rejected") + ":" + rejected + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1199,7 +1205,7 @@ namespace EasyPayMobile.Services
             string approved = "[]"; 
             string rejected = "[]";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(Info["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(Info["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -1265,7 +1271,7 @@ namespace EasyPayMobile.Services
             var jsonresult = "mycallback({" + js.Serialize("Pending") + ":" + pending + "," + js.Serialize("Approved") + ":" + approved + "," + js.Serialize("Rejected") + ":" + rejected + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1357,14 +1363,14 @@ namespace EasyPayMobile.Services
                 et.ExpTitle = Conversion.C.Str(dr["expensename"]);
                 et.FormLocation = Conversion.C.Str(dr["fromlocation"]);
                 et.ToLocation = Conversion.C.Str(dr["tolocation"]);
-                et.Amount = Conversion.C.Int(dr["amount"]);
+                et.Amount = Conversion.C.Dbl(dr["amount"]);
                 et.Narration = Conversion.C.Str(dr["narration"]);
                 List.Add(et);
             }
             var result = "mycallback({" + js.Serialize("Expense") + ":" + js.Serialize(List) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1388,7 +1394,7 @@ namespace EasyPayMobile.Services
             string connectionString = "";
             bool result = false;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(Info["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(Info["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -1428,7 +1434,7 @@ namespace EasyPayMobile.Services
                     et.ExpTitle = Conversion.C.Str(dr["expensename"]);
                     et.FormLocation = Conversion.C.Str(dr["fromlocation"]);
                     et.ToLocation = Conversion.C.Str(dr["tolocation"]);
-                    et.Amount = Conversion.C.Int(dr["amount"]);
+                    et.Amount = Conversion.C.Dbl(dr["amount"]);
                     et.Narration = Conversion.C.Str(dr["narration"]);
                     List.Add(et);
                 }
@@ -1436,7 +1442,7 @@ namespace EasyPayMobile.Services
             var jsonresult = "mycallback({" + js.Serialize("Expense") + ":" + js.Serialize(List) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1479,7 +1485,7 @@ namespace EasyPayMobile.Services
             var result = "mycallback({" + js.Serialize("AttachmentList") + ":" + js.Serialize(List) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", result.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(result).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(result);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1503,7 +1509,7 @@ namespace EasyPayMobile.Services
             string connectionString = "";
             bool result = false;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
-            connectionString = "server=" + AppManager.ServerName + ";database=" + Conversion.C.Str(Info["DBName"]) + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass + "";
+            connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(Info["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
             HybridDictionary appLoginHashTable = new HybridDictionary();
             appLoginHashTable["Type"] = "CheckLogIn";
@@ -1556,7 +1562,7 @@ namespace EasyPayMobile.Services
             var jsonresult = "mycallback({" + js.Serialize("AttachmentList") + ":" + js.Serialize(List) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", jsonresult.Length.ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(jsonresult).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(jsonresult);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1592,14 +1598,14 @@ namespace EasyPayMobile.Services
                     }
                     catch { }
                 }
-                connectionString = "server=" + AppManager.ServerName + ";database=" + dbName + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass;
+                connectionString = AppManager.ConnectionStringOf(dbName);
                 objLog.LogWrite("download db conn : server=" + AppManager.ServerName + ";database=" + dbName);
                 DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
                 IModel obj = new M_WF_Reimbursement();
                 obj.Load(htOut);
                 objLog.LogWrite("download after query load: ");
                 DataTable dtTmp = (DataTable)obj.DataSource;
-                objLog.LogWrite("download after query load: " + dtTmp.Rows.Count);
+                objLog.LogWrite("download after query load: " + (dtTmp == null ? 0 : dtTmp.Rows.Count));
                 if (dtTmp != null && dtTmp.Rows.Count > 0)
                 {
                     try
@@ -1609,9 +1615,9 @@ namespace EasyPayMobile.Services
                         objLog.LogWrite("download File Name: " + FileName);
                         if (FileName != "")
                         {                            
-                            string fileType = FileName.Substring(FileName.LastIndexOf('.'));
+                            string fileType = System.IO.Path.GetExtension(FileName);
                             string fileName = "";
-                            string Path = System.Web.HttpRuntime.AppDomainAppPath + "view/temp/" + FileName.Replace(fileType, "") + Guid.NewGuid().ToString().Replace("-", "") + fileType;
+                            string Path = System.Web.HttpRuntime.AppDomainAppPath + "view/temp/" + System.IO.Path.GetFileNameWithoutExtension(FileName) + Guid.NewGuid().ToString().Replace("-", "") + fileType;
                             fileName = Path;
                             objLog.LogWrite("download File path: " + Path);
                             File.WriteAllBytes(fileName, buffer);
