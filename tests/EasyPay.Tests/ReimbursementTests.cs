@@ -201,6 +201,27 @@ public class ReimbursementTests
     }
 
     [Fact]
+    public async Task Another_employee_does_not_get_the_claim_document()
+    {
+        var emp = await Client.LoggedIn(Emp, EmpPass);
+        var doc = await Attachment(emp, await Claim(emp, Medical, "25"));
+        var file = D(null, "FileID", doc.GetProperty("AttachmentID").GetInt32().ToString());
+        var dl = await Call(await Client.LoggedIn("00120", "emp120"), "DownloadReimAttachedDocument", "docInfo", file);
+        Assert.Equal("File not found.", dl.GetProperty("Error").GetString());
+        Assert.True((await Call(emp, "DownloadReimAttachedDocument", "docInfo", file)).GetProperty("Success").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Another_employee_cannot_cancel_the_claim()
+    {
+        var emp = await Client.LoggedIn(Emp, EmpPass);
+        int id = await Claim(emp, Medical, "35");
+        Assert.False(await Authorise(await Client.LoggedIn("00120", "emp120"), id, Medical, "Cancel"));
+        Assert.Equal(JsonValueKind.Object, Find(await List(emp, "my"), "Pending", id).ValueKind);
+        Assert.True(await Authorise(emp, id, Medical, "Cancel"));
+    }
+
+    [Fact]
     public async Task Unknown_document_answers_not_found()
     {
         var dl = await Call(new Client(), "DownloadReimAttachedDocument", "docInfo", D(null, "FileID", "987654"));

@@ -33,11 +33,11 @@ namespace EasyPay.Model
                     switch (C.Str(hash["DocType"]))
                     {
                         case "Reim":
-                            PrintDocument(hash, "tbl_reimbursement_document", "reimbursement_document_pid");
+                            PrintDocument(hash, "tbl_reimbursement_document", "reimbursement_document_pid", "tbl_reimbursement_movement", "reimbursement_fid");
                             break;
                         case "LA":
                         case "Leave":
-                            PrintDocument(hash, "tbl_la_document", "la_document_pid");
+                            PrintDocument(hash, "tbl_la_document", "la_document_pid", "tbl_lamovement", "la_fid");
                             break;
                     }
                     break;
@@ -81,7 +81,8 @@ namespace EasyPay.Model
                     RejectREM(hash, actor);
                     break;
                 case "CancelREM":
-                    CancelREM(hash);
+                case "CancelREMWithoutSession":
+                    CancelREM(hash, actor);
                     break;
                 default:
                     base.Update(hash);
@@ -127,10 +128,15 @@ namespace EasyPay.Model
             hash["tblEmployee"] = ds.Tables[5];
         }
 
-        /// <summary>A stored document (of a claim or a leave application) by its id "ID": document (bytes) and actualname.</summary>
-        private void PrintDocument(HybridDictionary hash, string table, string key)
+        /// <summary>
+        /// A stored document (of a claim or a leave application) by its id "ID": document (bytes) and actualname;
+        /// no row unless the logged-in employee attached it or has a movement of its claim or application (claimant or approver).
+        /// </summary>
+        private void PrintDocument(HybridDictionary hash, string table, string key, string movements, string parent)
         {
-            hash["Sql"] = "select " + key + ", document, actualname, documentname from " + table + " where " + key + " = " + C.Int(hash["ID"]);
+            int employeeId = Users.LoginEmployeeId;
+            hash["Sql"] = "select " + key + ", document, actualname, documentname from " + table + " d where " + key + " = " + C.Int(hash["ID"])
+                + " and (d.employee_fid = " + employeeId + " or exists (select 1 from " + movements + " m where m." + parent + " = d." + parent + " and m.employee_fid = " + employeeId + "))";
             string error;
             DataSource = dao.SelectData(hash, out error);
             if (DataSource == null)
@@ -274,15 +280,15 @@ namespace EasyPay.Model
                 + Movement(C.Str(id), actor, C.Int(claim["employee_fid"]), "REJECT", "SEND", level) + Movement(C.Str(id), C.Int(claim["employee_fid"]), actor, "REJECT", "RECEIVE", level));
         }
 
-        /// <summary>The claimant withdraws a claim that is still waiting for an approver.</summary>
-        private void CancelREM(HybridDictionary hash)
+        /// <summary>The claimant (the acting employee) withdraws his claim that is still waiting for an approver.</summary>
+        private void CancelREM(HybridDictionary hash, int actor)
         {
             DataTable dt = Claim(hash);
             if (dt == null) return;
-            if (dt.Rows.Count == 0 || C.Str(dt.Rows[0]["status"]) != "SUBMIT")
+            if (dt.Rows.Count == 0 || C.Str(dt.Rows[0]["status"]) != "SUBMIT" || C.Int(dt.Rows[0]["employee_fid"]) != actor)
             {
                 ResultType = Enums.Result.Error;
-                Message = "Only a pending reimbursement application can be cancelled.";
+                Message = "Only your own pending reimbursement application can be cancelled.";
                 return;
             }
             DataRow claim = dt.Rows[0];
