@@ -48,9 +48,11 @@ namespace Conversion
             if (o is DateTime) return (DateTime)o;
             DateTime d;
             string s = Str(o).Trim();
-            if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
+            // as this server's DateTime.ToString() writes it (dates handed to the app come back so), then day-first, then any invariant form
+            if (DateTime.TryParseExact(s, "G", CultureInfo.CurrentCulture, DateTimeStyles.None, out d)) return d;
             if (DateTime.TryParseExact(s, new[] { "dd/MM/yyyy", "dd-MM-yyyy", "dd/MM/yyyy HH:mm:ss", "dd-MM-yyyy HH:mm:ss", "dd MMM yyyy" },
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
+            if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
             return DateTime.MinValue;
         }
 

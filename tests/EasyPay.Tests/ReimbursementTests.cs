@@ -222,6 +222,18 @@ public class ReimbursementTests
     }
 
     [Fact]
+    public async Task Day_first_expense_date_is_listed_as_that_day()
+    {
+        var c = await Client.LoggedIn(Emp, EmpPass);
+        string place = "P" + Guid.NewGuid().ToString("N");
+        await Stage(c, "SaveExpenses", "expInfo", D(null, "ExpenseDate", "05-11-2026", "ExpenseDesc", "Taxi", "FLocation", place, "Amount", "30"));
+        Assert.True((await Call(c, "InsertReimbursement", "ReimData", ReimData(null, Medical, place))).GetProperty("IsSuccess").GetBoolean());
+        int id = ByPlace(await List(c, "my"), "Pending", place).GetProperty("ReimID").GetInt32();
+        var exp = await Call(c, "GetExpenseList", "expInfo", D(null, "ID", id.ToString()));
+        Assert.Equal("05 Nov 2026", exp.GetProperty("Expense").EnumerateArray().Single().GetProperty("ExpDate").GetString());
+    }
+
+    [Fact]
     public async Task Unknown_document_answers_not_found()
     {
         var dl = await Call(new Client(), "DownloadReimAttachedDocument", "docInfo", D(null, "FileID", "987654"));
