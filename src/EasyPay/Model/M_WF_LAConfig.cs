@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using Conversion;
 using EasyPay.Model.DAO;
 using EasyPay.Utils;
@@ -161,7 +162,7 @@ namespace EasyPay.Model
                 values (" + C.Int(hash["CrntAppCompID"]) + ", " + employeeId + ", getdate(), " + C.Int(hash["LeaveType"]) + ", " + C.Int(hash["LeaveAppType"])
                 + ", '" + C.Date(hash["dtLeaveFrom"]).ToString("yyyy-MM-dd") + "', '" + C.Date(hash["dtLeaveTo"]).ToString("yyyy-MM-dd") + "', "
                 + C.Int(hash["FromHalf"]) + ", " + C.Int(hash["FromFirstHalf"]) + ", " + C.Int(hash["FromSecondHalf"]) + ", "
-                + C.Int(hash["ToHalf"]) + ", " + C.Int(hash["ToFirstHalf"]) + ", " + C.Dbl(hash["TotalDays"]) + ", " + C.Dbl(hash["totalhours"]) + ", "
+                + C.Int(hash["ToHalf"]) + ", " + C.Int(hash["ToFirstHalf"]) + ", " + C.Dbl(hash["TotalDays"]).ToString(CultureInfo.InvariantCulture) + ", " + C.Dbl(hash["totalhours"]).ToString(CultureInfo.InvariantCulture) + ", "
                 + (C.Str(hash["FromTime"]) == "null" ? "null" : "N" + C.Str(hash["FromTime"])) + ", "
                 + (C.Str(hash["ToTime"]) == "null" ? "null" : "N" + C.Str(hash["ToTime"])) + ", N'"
                 + C.StrDBSafe(hash["LeaveReson"]) + "', N'" + C.StrDBSafe(hash["LeaveRemarks"]) + "', N'" + C.StrDBSafe(hash["CcTo"]) + "', 1, 'P', "
@@ -269,7 +270,7 @@ namespace EasyPay.Model
                     }
                     sql = Move(id, actor, applicant, "ACCEPT", level, remarks) + " update tbl_la set status = 'A' where la_pid = " + id;
                     if (C.Bool(row["hasbalance"]))
-                        sql += " update tbl_leavebalance set balance = balance - " + days + " where employee_fid = " + applicant
+                        sql += " update tbl_leavebalance set balance = balance - " + days.ToString(CultureInfo.InvariantCulture) + " where employee_fid = " + applicant
                             + " and attendancetype_fid = " + C.Int(row["attendancetype_fid"]);
                 }
             }

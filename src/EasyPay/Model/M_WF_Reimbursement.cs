@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using Conversion;
 using EasyPay.Utils;
 
@@ -168,7 +169,7 @@ namespace EasyPay.Model
                 status, level, approver_fid)
                 values (" + companyId + ", " + employeeId + ", " + C.Int(hash["SalaryHeadID"]) + ", " + C.Int(hash["ReimYearID"]) + ", "
                 + C.Int(hash["TDSYearID"]) + ", " + C.Int(hash["CostCenterID"]) + ", " + C.Str(hash["ClaimDate"]) + ", "
-                + C.Dbl(hash["ClaimedAmount"]) + ", " + C.Dbl(hash["SanAmount"]) + ", " + C.Str(hash["ExpenditureDate"]) + ", "
+                + C.Dbl(hash["ClaimedAmount"]).ToString(CultureInfo.InvariantCulture) + ", " + C.Dbl(hash["SanAmount"]).ToString(CultureInfo.InvariantCulture) + ", " + C.Str(hash["ExpenditureDate"]) + ", "
                 + C.Str(hash["PeriodFrom"]) + ", " + C.Str(hash["PeriodTo"]) + ", N'" + C.StrDBSafe(hash["PlaceFrom"]) + "', N'"
                 + C.StrDBSafe(hash["PlaceTo"]) + "', N'" + C.StrDBSafe(hash["Details"]) + "', N'" + C.StrDBSafe(hash["OtherInfo"]) + "', 'SUBMIT', 1, " + approver + @")
                 set @id = @@identity
@@ -180,7 +181,7 @@ namespace EasyPay.Model
                     sql += @"insert into tbl_reimbursement_detail (reimbursement_fid, expensedate, expensename, fromlocation, tolocation, amount, narration)
                         values (@id, " + (dr["expensedate"] is DateTime ? "'" + ((DateTime)dr["expensedate"]).ToString("yyyy-MM-dd") + "'" : "null") + ", N'"
                         + C.StrDBSafe(dr["expensename"]) + "', N'" + C.StrDBSafe(dr["fromlocation"]) + "', N'" + C.StrDBSafe(dr["tolocation"]) + "', "
-                        + C.Dbl(dr["amount"]) + ", N'" + C.StrDBSafe(dr["narration"]) + @"')
+                        + C.Dbl(dr["amount"]).ToString(CultureInfo.InvariantCulture) + ", N'" + C.StrDBSafe(dr["narration"]) + @"')
                         ";
             }
             DataTable dtAttach = SessionValue.GetSessionValue("DtRemAttach") as DataTable;
@@ -261,10 +262,10 @@ namespace EasyPay.Model
             int next = level < C.Int(claim["approvallevels"]) ? ReportingManager(actor) : 0;
             string sql;
             if (next != 0)
-                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned + ", level = " + (level + 1) + ", approver_fid = " + next + " where reimbursement_pid = " + id + " "
+                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned.ToString(CultureInfo.InvariantCulture) + ", level = " + (level + 1) + ", approver_fid = " + next + " where reimbursement_pid = " + id + " "
                     + Movement(C.Str(id), actor, next, "ACCEPT", "SEND", level) + Movement(C.Str(id), next, C.Int(claim["employee_fid"]), "SUBMIT", "RECEIVE", level + 1);
             else
-                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned + ", status = 'ACCEPT', approver_fid = null where reimbursement_pid = " + id + " "
+                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned.ToString(CultureInfo.InvariantCulture) + ", status = 'ACCEPT', approver_fid = null where reimbursement_pid = " + id + " "
                     + Movement(C.Str(id), actor, C.Int(claim["employee_fid"]), "ACCEPT", "SEND", level) + Movement(C.Str(id), C.Int(claim["employee_fid"]), actor, "ACCEPT", "RECEIVE", level);
             Run(hash, sql);
         }

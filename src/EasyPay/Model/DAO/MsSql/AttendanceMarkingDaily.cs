@@ -1,5 +1,6 @@
 using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using Conversion;
 
 namespace EasyPay.Model.DAO.MsSql
@@ -50,7 +51,7 @@ namespace EasyPay.Model.DAO.MsSql
                                 locationaccuracy, locationprovider, locationfetchtime, app_mark_inout_remarks, selfie)
                             values (" + cmp + ", " + emp + ", " + date + ", " + C.Str(hash["InTime"]) + ", " + C.Str(hash["OutTime"]) + @",
                                 '" + C.StrDBSafe(hash["InIP"]) + "', '" + C.StrDBSafe(hash["OutIP"]) + "', N'" + C.StrDBSafe(hash["Location"]) + @"',
-                                " + C.Dbl(hash["Latitude"]) + ", " + C.Dbl(hash["Longitude"]) + ", '" + C.StrDBSafe(hash["FacilityNo"]) + @"',
+                                " + C.Dbl(hash["Latitude"]).ToString(CultureInfo.InvariantCulture) + ", " + C.Dbl(hash["Longitude"]).ToString(CultureInfo.InvariantCulture) + ", '" + C.StrDBSafe(hash["FacilityNo"]) + @"',
                                 '" + C.StrDBSafe(hash["RecordType"]) + "', '" + C.StrDBSafe(hash["DeviceID"]) + "', " + C.Int(hash["CostCenterID"]) + @",
                                 '" + C.StrDBSafe(hash["LocationAccuracy"]) + "', '" + C.StrDBSafe(hash["LocationProvider"]) + "', '" + C.StrDBSafe(hash["LocationFetchTime"]) + @"',
                                 N'" + C.StrDBSafe(hash["Remarks"]) + "', '" + C.StrDBSafe(hash["Selfie"]) + "') ";
