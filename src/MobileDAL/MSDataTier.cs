@@ -73,6 +73,8 @@ namespace DAL
 			catch(Exception exp)
 			{
 				s = exp.Message.ToString(); 
+				if (cmdSQL.Connection != null)
+					conSQL.Close();  // opened here, and no reader holds it
 				return null; 
 			}
 			finally
@@ -489,6 +491,8 @@ namespace DAL
 			catch(Exception exp)
 			{
 				string ss = exp.ToString();
+				if (s == "")
+					s = exp.Message;
 			}
 			finally
 			{
@@ -498,7 +502,7 @@ namespace DAL
 			if(retValue.Length>1)
 			{
 				if(newline)
-					retValue = retValue.Substring(0 , retValue.Length - separator.Length - 1);
+					retValue = retValue.Substring(0 , retValue.Length - 1);
 				else
 					retValue = retValue.Substring(0 , retValue.Length - separator.Length);
 
@@ -552,7 +556,7 @@ namespace DAL
 					}
 					else
 					{
-						cmdSQL.Parameters.Add(de.Key.ToString(), (SqlDbType)hshType[de.Key.ToString()]).Value = null;	
+						cmdSQL.Parameters.Add(de.Key.ToString(), (SqlDbType)hshType[de.Key.ToString()]).Value = DBNull.Value;	
 					}
 				}
 				
@@ -618,7 +622,7 @@ namespace DAL
 					if(de.Value != null)
 						cmdSQL.Parameters.AddWithValue(de.Key.ToString(), de.Value.ToString());
 					else
-						cmdSQL.Parameters.AddWithValue(de.Key.ToString(), null);	
+						cmdSQL.Parameters.AddWithValue(de.Key.ToString(), DBNull.Value);	
 				}
 				
 				int retvalue = cmdSQL.ExecuteNonQuery();
