@@ -210,6 +210,39 @@ public class ReimbursementTests
     }
 
     [Fact]
+    public async Task Another_employee_does_not_get_the_claim_document()
+    {
+        var emp = await Client.LoggedIn(Emp, EmpPass);
+        var doc = await Attachment(emp, await Claim(emp, Medical, "25"));
+        var file = D(null, "FileID", doc.GetProperty("AttachmentID").GetInt32().ToString());
+        var dl = await Call(await Client.LoggedIn("00120", "emp120"), "DownloadReimAttachedDocument", "docInfo", file);
+        Assert.Equal("File not found.", dl.GetProperty("Error").GetString());
+        Assert.True((await Call(emp, "DownloadReimAttachedDocument", "docInfo", file)).GetProperty("Success").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Another_employee_cannot_cancel_the_claim()
+    {
+        var emp = await Client.LoggedIn(Emp, EmpPass);
+        int id = await Claim(emp, Medical, "35");
+        Assert.False(await Authorise(await Client.LoggedIn("00120", "emp120"), id, Medical, "Cancel"));
+        Assert.Equal(JsonValueKind.Object, Find(await List(emp, "my"), "Pending", id).ValueKind);
+        Assert.True(await Authorise(emp, id, Medical, "Cancel"));
+    }
+
+    [Fact]
+    public async Task Day_first_expense_date_is_listed_as_that_day()
+    {
+        var c = await Client.LoggedIn(Emp, EmpPass);
+        string place = "P" + Guid.NewGuid().ToString("N");
+        await Stage(c, "SaveExpenses", "expInfo", D(null, "ExpenseDate", "05-11-2026", "ExpenseDesc", "Taxi", "FLocation", place, "Amount", "30"));
+        Assert.True((await Call(c, "InsertReimbursement", "ReimData", ReimData(null, Medical, place))).GetProperty("IsSuccess").GetBoolean());
+        int id = ByPlace(await List(c, "my"), "Pending", place).GetProperty("ReimID").GetInt32();
+        var exp = await Call(c, "GetExpenseList", "expInfo", D(null, "ID", id.ToString()));
+        Assert.Equal("05 Nov 2026", exp.GetProperty("Expense").EnumerateArray().Single().GetProperty("ExpDate").GetString());
+    }
+
+    [Fact]
     public async Task Unknown_document_answers_not_found()
     {
         var dl = await Call(new Client(), "DownloadReimAttachedDocument", "docInfo", D(null, "FileID", "987654"));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using Conversion;
 using EasyPay.Utils;
 
@@ -33,11 +34,11 @@ namespace EasyPay.Model
                     switch (C.Str(hash["DocType"]))
                     {
                         case "Reim":
-                            PrintDocument(hash, "tbl_reimbursement_document", "reimbursement_document_pid");
+                            PrintDocument(hash, "tbl_reimbursement_document", "reimbursement_document_pid", "tbl_reimbursement_movement", "reimbursement_fid");
                             break;
                         case "LA":
                         case "Leave":
-                            PrintDocument(hash, "tbl_la_document", "la_document_pid");
+                            PrintDocument(hash, "tbl_la_document", "la_document_pid", "tbl_lamovement", "la_fid");
                             break;
                     }
                     break;
@@ -81,7 +82,8 @@ namespace EasyPay.Model
                     RejectREM(hash, actor);
                     break;
                 case "CancelREM":
-                    CancelREM(hash);
+                case "CancelREMWithoutSession":
+                    CancelREM(hash, actor);
                     break;
                 default:
                     base.Update(hash);
@@ -127,10 +129,15 @@ namespace EasyPay.Model
             hash["tblEmployee"] = ds.Tables[5];
         }
 
-        /// <summary>A stored document (of a claim or a leave application) by its id "ID": document (bytes) and actualname.</summary>
-        private void PrintDocument(HybridDictionary hash, string table, string key)
+        /// <summary>
+        /// A stored document (of a claim or a leave application) by its id "ID": document (bytes) and actualname;
+        /// no row unless the logged-in employee attached it or has a movement of its claim or application (claimant or approver).
+        /// </summary>
+        private void PrintDocument(HybridDictionary hash, string table, string key, string movements, string parent)
         {
-            hash["Sql"] = "select " + key + ", document, actualname, documentname from " + table + " where " + key + " = " + C.Int(hash["ID"]);
+            int employeeId = Users.LoginEmployeeId;
+            hash["Sql"] = "select " + key + ", document, actualname, documentname from " + table + " d where " + key + " = " + C.Int(hash["ID"])
+                + " and (d.employee_fid = " + employeeId + " or exists (select 1 from " + movements + " m where m." + parent + " = d." + parent + " and m.employee_fid = " + employeeId + "))";
             string error;
             DataSource = dao.SelectData(hash, out error);
             if (DataSource == null)
@@ -162,7 +169,7 @@ namespace EasyPay.Model
                 status, level, approver_fid)
                 values (" + companyId + ", " + employeeId + ", " + C.Int(hash["SalaryHeadID"]) + ", " + C.Int(hash["ReimYearID"]) + ", "
                 + C.Int(hash["TDSYearID"]) + ", " + C.Int(hash["CostCenterID"]) + ", " + C.Str(hash["ClaimDate"]) + ", "
-                + C.Dbl(hash["ClaimedAmount"]) + ", " + C.Dbl(hash["SanAmount"]) + ", " + C.Str(hash["ExpenditureDate"]) + ", "
+                + C.Dbl(hash["ClaimedAmount"]).ToString(CultureInfo.InvariantCulture) + ", " + C.Dbl(hash["SanAmount"]).ToString(CultureInfo.InvariantCulture) + ", " + C.Str(hash["ExpenditureDate"]) + ", "
                 + C.Str(hash["PeriodFrom"]) + ", " + C.Str(hash["PeriodTo"]) + ", N'" + C.StrDBSafe(hash["PlaceFrom"]) + "', N'"
                 + C.StrDBSafe(hash["PlaceTo"]) + "', N'" + C.StrDBSafe(hash["Details"]) + "', N'" + C.StrDBSafe(hash["OtherInfo"]) + "', 'SUBMIT', 1, " + approver + @")
                 set @id = @@identity
@@ -174,7 +181,7 @@ namespace EasyPay.Model
                     sql += @"insert into tbl_reimbursement_detail (reimbursement_fid, expensedate, expensename, fromlocation, tolocation, amount, narration)
                         values (@id, " + (dr["expensedate"] is DateTime ? "'" + ((DateTime)dr["expensedate"]).ToString("yyyy-MM-dd") + "'" : "null") + ", N'"
                         + C.StrDBSafe(dr["expensename"]) + "', N'" + C.StrDBSafe(dr["fromlocation"]) + "', N'" + C.StrDBSafe(dr["tolocation"]) + "', "
-                        + C.Dbl(dr["amount"]) + ", N'" + C.StrDBSafe(dr["narration"]) + @"')
+                        + C.Dbl(dr["amount"]).ToString(CultureInfo.InvariantCulture) + ", N'" + C.StrDBSafe(dr["narration"]) + @"')
                         ";
             }
             DataTable dtAttach = SessionValue.GetSessionValue("DtRemAttach") as DataTable;
@@ -255,10 +262,10 @@ namespace EasyPay.Model
             int next = level < C.Int(claim["approvallevels"]) ? ReportingManager(actor) : 0;
             string sql;
             if (next != 0)
-                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned + ", level = " + (level + 1) + ", approver_fid = " + next + " where reimbursement_pid = " + id + " "
+                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned.ToString(CultureInfo.InvariantCulture) + ", level = " + (level + 1) + ", approver_fid = " + next + " where reimbursement_pid = " + id + " "
                     + Movement(C.Str(id), actor, next, "ACCEPT", "SEND", level) + Movement(C.Str(id), next, C.Int(claim["employee_fid"]), "SUBMIT", "RECEIVE", level + 1);
             else
-                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned + ", status = 'ACCEPT', approver_fid = null where reimbursement_pid = " + id + " "
+                sql = "update tbl_reimbursement set sanctionedamount = " + sanctioned.ToString(CultureInfo.InvariantCulture) + ", status = 'ACCEPT', approver_fid = null where reimbursement_pid = " + id + " "
                     + Movement(C.Str(id), actor, C.Int(claim["employee_fid"]), "ACCEPT", "SEND", level) + Movement(C.Str(id), C.Int(claim["employee_fid"]), actor, "ACCEPT", "RECEIVE", level);
             Run(hash, sql);
         }
@@ -274,15 +281,15 @@ namespace EasyPay.Model
                 + Movement(C.Str(id), actor, C.Int(claim["employee_fid"]), "REJECT", "SEND", level) + Movement(C.Str(id), C.Int(claim["employee_fid"]), actor, "REJECT", "RECEIVE", level));
         }
 
-        /// <summary>The claimant withdraws a claim that is still waiting for an approver.</summary>
-        private void CancelREM(HybridDictionary hash)
+        /// <summary>The claimant (the acting employee) withdraws his claim that is still waiting for an approver.</summary>
+        private void CancelREM(HybridDictionary hash, int actor)
         {
             DataTable dt = Claim(hash);
             if (dt == null) return;
-            if (dt.Rows.Count == 0 || C.Str(dt.Rows[0]["status"]) != "SUBMIT")
+            if (dt.Rows.Count == 0 || C.Str(dt.Rows[0]["status"]) != "SUBMIT" || C.Int(dt.Rows[0]["employee_fid"]) != actor)
             {
                 ResultType = Enums.Result.Error;
-                Message = "Only a pending reimbursement application can be cancelled.";
+                Message = "Only your own pending reimbursement application can be cancelled.";
                 return;
             }
             DataRow claim = dt.Rows[0];
