@@ -1110,7 +1110,8 @@ namespace EasyPayMobile.Services
                 }
                 else if (action == "Cancel".ToLower())
                 {
-                    htOut["Type"] = "CancelREM";
+                    htOut["Type"] = "CancelREMWithoutSession";
+                    htOut["EmployeeID"] = userId;
                     objU.Update(htOut);
                     successMsg = "Reimbursement application Cancel successfully.";
                     objResult.IsSuccess = (objU.ResultType == Enums.Result.Success);

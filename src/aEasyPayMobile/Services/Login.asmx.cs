@@ -337,7 +337,7 @@ namespace EasyPayMobile.Services
 
 
 
-            string strConn = "server=" + AppManager.ServerName + ";database=" + str_dbname + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass;
+            string strConn = AppManager.ConnectionStringOf(str_dbname);
             MSDataTier objDal = new MSDataTier(strConn);
 
             LoginData result = new LoginData();
@@ -955,7 +955,7 @@ namespace EasyPayMobile.Services
                 EasyPay.AppManager.CurrentDatabase = dbname;
 
 
-            string strConn = "server=" + AppManager.ServerName + ";database=" + dbname + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass;
+            string strConn = AppManager.ConnectionStringOf(dbname);
             MSDataTier objDal = new MSDataTier(strConn);
 
 
@@ -1074,8 +1074,7 @@ namespace EasyPayMobile.Services
                 EasyPay.AppManager.CurrentDatabase = strDBName;
 
 
-            string strConn = "server=" + AppManager.ServerName + ";database=" + strDBName + 
-                ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass;
+            string strConn = AppManager.ConnectionStringOf(strDBName);
             MSDataTier objDal = new MSDataTier(strConn);
 
             bool isValidLogin = false;
@@ -1425,7 +1424,7 @@ namespace EasyPayMobile.Services
                 AppManager.CurrentDatabase = str_dbname;
 
 
-            string strConn = "server=" + AppManager.ServerName + ";database=" + str_dbname + ";uid=" + AppManager.DbUser + ";pwd=" + AppManager.DbPass;
+            string strConn = AppManager.ConnectionStringOf(str_dbname);
             MSDataTier objDal = new MSDataTier(strConn);
 
             LoginData result = new LoginData();

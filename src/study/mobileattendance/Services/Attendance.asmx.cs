@@ -426,10 +426,7 @@ namespace EasyPayMobile.Services
                 if (EasyPay.AppManager.MultiDatabase)
                     EasyPay.AppManager.CurrentDatabase = C.Str(hshParams["DBName"]);
 
-                connection = "server=" + EasyPay.AppManager.ServerName
-                                + ";database=" + C.Str(hshParams["DBName"]) + ";uid="
-                                + EasyPay.AppManager.DbUser + ";pwd="
-                                + EasyPay.AppManager.DbPass;
+                connection = EasyPay.AppManager.ConnectionStringOf(C.Str(hshParams["DBName"]));
 
                 bool hasencrypt = false;
                 if (hshParams.Contains("isPassEncrypt"))
@@ -538,10 +535,7 @@ namespace EasyPayMobile.Services
 
             string connection = "";
 
-            connection = "server=" + EasyPay.AppManager.ServerName
-                            + ";database=" + EasyPay.AppManager.CurrentDatabase + ";uid="
-                            + EasyPay.AppManager.DbUser + ";pwd="
-                            + EasyPay.AppManager.DbPass; ;
+            connection = EasyPay.AppManager.ConnectionStringOf(EasyPay.AppManager.CurrentDatabase); ;
             logwrite.LogWrite("sonnection:server=" + EasyPay.AppManager.ServerName + ";database=" + EasyPay.AppManager.CurrentDatabase);
 
             DAL.MSDataTier dal = new DAL.MSDataTier(connection);
