@@ -151,7 +151,7 @@ namespace EasyPayMobile.Services
             var js = "mycallback(" + jsonData.ToString() + ")";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", System.Text.Encoding.UTF8.GetByteCount(js).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(js).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(js);
             HttpContext.Current.ApplicationInstance.CompleteRequest();

@@ -1049,7 +1049,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(conv).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(conv).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(conv);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -1134,7 +1134,7 @@ namespace EasyPayMobile.Services
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(conv).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(conv).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(conv);
             HttpContext.Current.ApplicationInstance.CompleteRequest();

@@ -698,7 +698,7 @@ namespace EasyPayMobile.Services
             attList = "mycallback({\"INOUT\":" + js.Serialize(attData) + ",\"Hardware\":" + js.Serialize(attError) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(attList).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(attList).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(attList);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -752,7 +752,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"BranchWiseDetails\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -806,7 +806,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"DepartmentWiseDetails\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -855,7 +855,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"data\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -904,7 +904,7 @@ namespace EasyPayMobile.Services
             String json = "mycallback({\"data\":" + js.Serialize(detailsList) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
-            HttpContext.Current.Response.AddHeader("content-length", Encoding.UTF8.GetByteCount(json).ToString());
+            HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(json).ToString());
             HttpContext.Current.Response.Flush();
             HttpContext.Current.Response.Write(json);
             HttpContext.Current.ApplicationInstance.CompleteRequest();
