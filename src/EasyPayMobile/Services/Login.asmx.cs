@@ -607,8 +607,8 @@ namespace EasyPayMobile.Services
                                         fullsizeImage.Save(strSelfie, System.Drawing.Imaging.ImageFormat.Jpeg);
 
                                     }
-                                    System.IO.FileInfo fInfe = new System.IO.FileInfo(strSelfie);
-                                    string strFileSize = GetFileSize((int)fInfe.Length);
+                                    System.IO.FileInfo fInfo = new System.IO.FileInfo(strSelfie);
+                                    string strFileSize = GetFileSize((int)fInfo.Length);
 
                                     if (strFileSize.Contains("GB"))
                                     {
@@ -1652,8 +1652,8 @@ namespace EasyPayMobile.Services
                                     {
                                         fullsizeImage.Save(strSelfie, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     }
-                                    System.IO.FileInfo fInfe = new System.IO.FileInfo(strSelfie);
-                                    string strFileSize = GetFileSize((int)fInfe.Length);
+                                    System.IO.FileInfo fInfo = new System.IO.FileInfo(strSelfie);
+                                    string strFileSize = GetFileSize((int)fInfo.Length);
 
                                     if (strFileSize.Contains("GB"))
                                     {
