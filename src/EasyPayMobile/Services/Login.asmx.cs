@@ -598,16 +598,16 @@ namespace EasyPayMobile.Services
                                 byte[] arrImg;
                                 arrImg = (byte[])dr["employeeimage"];
 
-                                string strSelfie = HttpRuntime.AppDomainAppPath + @"view\temp\" + 
+                                string strImgPath = HttpRuntime.AppDomainAppPath + @"view\temp\" + 
                                     AppManager.GetUniqueString(true) + "_img.jpg";
                                 try
                                 {
                                     using (Image fullsizeImage = Image.FromStream(new System.IO.MemoryStream(arrImg)))
                                     {
-                                        fullsizeImage.Save(strSelfie, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                        fullsizeImage.Save(strImgPath, System.Drawing.Imaging.ImageFormat.Jpeg);
 
                                     }
-                                    System.IO.FileInfo fInfo = new System.IO.FileInfo(strSelfie);
+                                    System.IO.FileInfo fInfo = new System.IO.FileInfo(strImgPath);
                                     string strFileSize = GetFileSize((int)fInfo.Length);
 
                                     if (strFileSize.Contains("GB"))
@@ -661,7 +661,7 @@ namespace EasyPayMobile.Services
                                 }
                                 finally
                                 {
-                                    System.IO.File.Delete(strSelfie);
+                                    System.IO.File.Delete(strImgPath);
                                 }
 
                             }
@@ -1645,14 +1645,14 @@ namespace EasyPayMobile.Services
 
                                 arrImg = (byte[])dr["employeeimage"];
 
-                                string strSelfie = HttpRuntime.AppDomainAppPath + @"view\temp\" + AppManager.GetUniqueString(true) + "_img.jpg";
+                                string strImgPath = HttpRuntime.AppDomainAppPath + @"view\temp\" + AppManager.GetUniqueString(true) + "_img.jpg";
                                 try
                                 {
                                     using (Image fullsizeImage = Image.FromStream(new System.IO.MemoryStream(arrImg)))
                                     {
-                                        fullsizeImage.Save(strSelfie, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                        fullsizeImage.Save(strImgPath, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     }
-                                    System.IO.FileInfo fInfo = new System.IO.FileInfo(strSelfie);
+                                    System.IO.FileInfo fInfo = new System.IO.FileInfo(strImgPath);
                                     string strFileSize = GetFileSize((int)fInfo.Length);
 
                                     if (strFileSize.Contains("GB"))
@@ -1704,7 +1704,7 @@ namespace EasyPayMobile.Services
                                 }
                                 finally
                                 {
-                                    System.IO.File.Delete(strSelfie);
+                                    System.IO.File.Delete(strImgPath);
                                 }
                             }
                         }
