@@ -318,7 +318,6 @@ namespace EasyPayMobile.Services
             if(isPassEncrypt)
             {
                 string[] req = str_pswd.Split('.');
-                StringBuilder sb = new StringBuilder();
                 string res = "";
 
                 for (int i = 0; i < req.Length; i++)
@@ -678,7 +677,6 @@ namespace EasyPayMobile.Services
                             htInn["Type"] = "SaveFCMRegistrationTokenID";
                             htInn["Mode"] = "D";
                             htInn["Sql"] = strSqll;
-                            IDao objDAO1 = (IDao)ObjectFactory.CreateObject("Login");
                             int intUpdate = objDAO.InsertData(htInn, out strError1);
                         }
                         catch(Exception ex)
@@ -815,7 +813,6 @@ namespace EasyPayMobile.Services
             try
             {
                 string[] req = str_pswd.Split('.');
-                StringBuilder sb = new StringBuilder();
                 string res = "";
 
                 for (int i = 0; i < req.Length; i++)
@@ -991,7 +988,6 @@ namespace EasyPayMobile.Services
             if (dclPassword.ContainsKey("isPassEncrypt"))
                 isPassEncrypt = C.Bool(dclPassword["isPassEncrypt"]);
 
-            StringBuilder sb = new StringBuilder();
             string strDecr = "";
             if (isPassEncrypt)
             {
@@ -1007,7 +1003,6 @@ namespace EasyPayMobile.Services
                 oldpassword = strDecr;
             }
 
-            sb.Length = 0;
             strDecr = "";
             if (isPassEncrypt)
             {
@@ -1406,7 +1401,6 @@ namespace EasyPayMobile.Services
             if (isPassEncrypt)
             {
                 string[] req = str_pswd.Split('.');
-                StringBuilder sb = new StringBuilder();
                 string res = "";
 
                 for (int i = 0; i < req.Length; i++)
@@ -1719,7 +1713,6 @@ namespace EasyPayMobile.Services
                             htInn["Type"] = "SaveFCMRegistrationTokenID";
                             htInn["Mode"] = "D";
                             htInn["Sql"] = strSqll;
-                            IDao objDAO1 = (IDao)ObjectFactory.CreateObject("Login");
                             int intUpdate = objDAO.InsertData(htInn, out strError1);
                         }
                         catch (Exception ex)
