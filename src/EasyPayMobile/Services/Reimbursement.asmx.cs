@@ -177,7 +177,7 @@ namespace EasyPayMobile.Services
             int loginUserRoleId = 0;
             string COMPANYGROUP = "";
             string username = "";
-            string userperent = "";
+            string employeeName = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(Info["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -202,7 +202,7 @@ namespace EasyPayMobile.Services
                 loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
-                userperent = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
+                employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
             }
             if (result)
             {
@@ -678,7 +678,7 @@ namespace EasyPayMobile.Services
             int loginUserRoleId = 0;
             string COMPANYGROUP = "";
             string username = "";
-            string userperent = "";
+            string employeeName = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(htOut["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(htOut["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -703,7 +703,7 @@ namespace EasyPayMobile.Services
                 loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
-                userperent = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
+                employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
             }
             if (result)
             {
@@ -717,7 +717,7 @@ namespace EasyPayMobile.Services
                 if (!Conversion.C.IsBlank(htOut["ExpenditureDate"])) htOut["ExpenditureDate"] = "'" + Conversion.C.Str(htOut["ExpenditureDate"]).Replace("'", "''") + "'"; else htOut["ExpenditureDate"] = "null";
                 if (!Conversion.C.IsBlank(htOut["PeriodFrom"])) htOut["PeriodFrom"] = "'" + Conversion.C.Str(htOut["PeriodFrom"]).Replace("'", "''") + "'"; else htOut["PeriodFrom"] = "null";
                 if (!Conversion.C.IsBlank(htOut["PeriodTo"])) htOut["PeriodTo"] = "'" + Conversion.C.Str(htOut["PeriodTo"]).Replace("'", "''") + "'"; else htOut["PeriodTo"] = "null";
-                htOut["EmployeeName"] = userperent;
+                htOut["EmployeeName"] = employeeName;
                 htOut["EmployeeCode"] = username;
                 htOut["DtRemDetail"] = "";
 
@@ -1017,7 +1017,7 @@ namespace EasyPayMobile.Services
             int loginUserRoleId = 0;
             string COMPANYGROUP = "";
             string username = "";
-            string userperent = "";
+            string employeeName = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(htOut["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(htOut["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -1042,7 +1042,7 @@ namespace EasyPayMobile.Services
                 loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
-                userperent = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
+                employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
             }
             ReimbursementResult objResult = new ReimbursementResult();
             IModel objU = new M_WF_Reimbursement();
@@ -1074,7 +1074,7 @@ namespace EasyPayMobile.Services
                         htOut["UserID"] = loginUserRoleId;
                         htOut["CompanyGroup"] = COMPANYGROUP;
                         htOut["EmployeeCode"] = username;
-                        htOut["EmployeeName"] = userperent;
+                        htOut["EmployeeName"] = employeeName;
                         objU.Update(htOut);
                         successMsg = "Reimbursement application accepted successfully.";
                         if (!Conversion.C.IsBlank(htOut["ErrorMSG"]))
@@ -1102,7 +1102,7 @@ namespace EasyPayMobile.Services
                     htOut["UserID"] = loginUserRoleId;
                     htOut["CompanyGroup"] = COMPANYGROUP;
                     htOut["EmployeeCode"] = username;
-                    htOut["EmployeeName"] = userperent;
+                    htOut["EmployeeName"] = employeeName;
                     objU.Update(htOut);
                     successMsg = "Reimbursement application rejected successfully.";
                     objResult.IsSuccess = (objU.ResultType == Enums.Result.Success);
