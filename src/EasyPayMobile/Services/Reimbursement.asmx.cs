@@ -174,7 +174,7 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string username = "";
             string employeeName = "";
@@ -199,7 +199,7 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
                 employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
@@ -675,7 +675,7 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string username = "";
             string employeeName = "";
@@ -700,7 +700,7 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
                 employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
@@ -711,7 +711,7 @@ namespace EasyPayMobile.Services
                 htOut["CompanyID"] = companyId;
                 htOut["EmployeeID"] = userId;
                 htOut["CompanyGroup"] = COMPANYGROUP;
-                htOut["UserID"] = loginUserRoleId;
+                htOut["UserID"] = loginUserId;
                 htOut["ClaimDate"] = "'" + DateTime.Now.ToString(AppManager.DbDateTimeFormat) + "'";
                 htOut["SanAmount"] = 0;
                 if (!Conversion.C.IsBlank(htOut["ExpenditureDate"])) htOut["ExpenditureDate"] = "'" + Conversion.C.Str(htOut["ExpenditureDate"]).Replace("'", "''") + "'"; else htOut["ExpenditureDate"] = "null";
@@ -857,7 +857,7 @@ namespace EasyPayMobile.Services
             bool g_result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(result["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(result["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -879,7 +879,7 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)objU.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
             }
             if (g_result)
             {
@@ -1014,7 +1014,7 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string username = "";
             string employeeName = "";
@@ -1039,7 +1039,7 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
                 employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
@@ -1061,7 +1061,7 @@ namespace EasyPayMobile.Services
                     CheckHash["TmpReimID"] = Conversion.C.Str(htOut["ID"]);
                     CheckHash["EmployeeID"] = userId;
                     CheckHash["CompanyID"] = companyId;
-                    CheckHash["UserID"] = loginUserRoleId;
+                    CheckHash["UserID"] = loginUserId;
                     objU.Update(CheckHash);
                     if (objU.ResultType == Enums.Result.Success)
                     {
@@ -1071,7 +1071,7 @@ namespace EasyPayMobile.Services
                         htOut["Type"] = "AcceptREMWithoutSession";
                         htOut["EmployeeID"] = userId;
                         htOut["CompanyID"] = companyId;
-                        htOut["UserID"] = loginUserRoleId;
+                        htOut["UserID"] = loginUserId;
                         htOut["CompanyGroup"] = COMPANYGROUP;
                         htOut["EmployeeCode"] = username;
                         htOut["EmployeeName"] = employeeName;
@@ -1099,7 +1099,7 @@ namespace EasyPayMobile.Services
                     htOut["Type"] = "RejectREMWithoutSession";
                     htOut["EmployeeID"] = userId;
                     htOut["CompanyID"] = companyId;
-                    htOut["UserID"] = loginUserRoleId;
+                    htOut["UserID"] = loginUserId;
                     htOut["CompanyGroup"] = COMPANYGROUP;
                     htOut["EmployeeCode"] = username;
                     htOut["EmployeeName"] = employeeName;
@@ -1200,7 +1200,7 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string pending = "[]"; 
             string approved = "[]"; 
@@ -1228,7 +1228,7 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
             }
             if (result)
@@ -1240,7 +1240,7 @@ namespace EasyPayMobile.Services
                 htOut["RGCODE"] = "";
                 htOut["employee_pid"] = userId;
                 htOut["company_fid"] = companyId;
-                htOut["user_pid"] = loginUserRoleId;
+                htOut["user_pid"] = loginUserId;
                 htOut["companygroup"] = COMPANYGROUP;
                 EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
                 string ex = "";
@@ -1391,7 +1391,7 @@ namespace EasyPayMobile.Services
             htOut["ReimID"] = Info["ID"];
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string connectionString = "";
             bool result = false;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
@@ -1416,11 +1416,11 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
             }
             if (result)
             {
-                htOut["UserID"] = loginUserRoleId;
+                htOut["UserID"] = loginUserId;
                 htOut["CompanyID"] = companyId;
                 EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
                 string ex = "";
@@ -1506,7 +1506,7 @@ namespace EasyPayMobile.Services
             htOut["ID"] = Info["ID"];
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string connectionString = "";
             bool result = false;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
@@ -1531,11 +1531,11 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
             }
             if (result)
             {
-                htOut["UserID"] = loginUserRoleId;
+                htOut["UserID"] = loginUserId;
                 htOut["CompanyID"] = companyId;
                 EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
                 string ex = "";
