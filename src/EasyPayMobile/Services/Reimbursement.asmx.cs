@@ -797,12 +797,12 @@ namespace EasyPayMobile.Services
             Dictionary<string, object> result = js.Deserialize<Dictionary<string, object>>(AttachmentData);
             HybridDictionary htOut = new HybridDictionary();
             int ReimID = Conversion.C.Int(result["ReimID"]);
-            var dtDataTable = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
+            var attachData = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
             string failMsg = "";
-            for (int i = 0; i < dtDataTable.Count; i++)
+            for (int i = 0; i < attachData.Count; i++)
             {
                 htOut.Clear();
-                var resO = (Dictionary<string, object>)dtDataTable[Conversion.C.Str(i)];
+                var resO = (Dictionary<string, object>)attachData[Conversion.C.Str(i)];
                 htOut["AttachmentPid"] = Conversion.C.Str(resO["AttachmentPid"]);
                 htOut["ResultType"] = "Action";
                 string action = Conversion.C.Str(resO["Action"]).ToLower();
@@ -884,11 +884,11 @@ namespace EasyPayMobile.Services
             if (g_result)
             {
                 HybridDictionary htOut = new HybridDictionary();
-                var dtDataTable = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
-                for (int i = 0; i < dtDataTable.Count; i++)
+                var attachData = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
+                for (int i = 0; i < attachData.Count; i++)
                 {
                     htOut.Clear();
-                    var resO = (Dictionary<string, object>)dtDataTable[Conversion.C.Str(i)];
+                    var resO = (Dictionary<string, object>)attachData[Conversion.C.Str(i)];
                     htOut["AttachmentPid"] = Conversion.C.Str(resO["AttachmentPid"]);
                     htOut["ResultType"] = "Action";
                     string action = Conversion.C.Str(resO["Action"]).ToLower();
