@@ -500,8 +500,6 @@ namespace EasyPayMobile.Services
         {
             JavaScriptSerializer js = new JavaScriptSerializer();
             HybridDictionary htOut = js.Deserialize<HybridDictionary>(expInfo);
-            string addd = System.Web.HttpUtility.UrlEncode(expInfo);
-            string json = System.Web.HttpUtility.UrlDecode(expInfo);
             DataTable RemExpDetails = null;
             if (SessionValue.GetSessionValue("RemExpDetails") is DataTable)
                 RemExpDetails = (DataTable)SessionValue.GetSessionValue("RemExpDetails");
