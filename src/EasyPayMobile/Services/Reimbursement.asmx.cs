@@ -1473,7 +1473,7 @@ namespace EasyPayMobile.Services
                 et.AttachmentID = Conversion.C.Int(dr["reimbursement_document_pid"]);
                 et.AttachName = Conversion.C.Str(dr["documentname"]);
                 et.Description = Conversion.C.Str(dr["documentdescription"]);
-                et.Approved = (ActionBool ? (Conversion.C.Int(dr["myapproved"]) == 0 ? 0 : 1) : 0) != 0;
+                et.Approved = ActionBool && Conversion.C.Int(dr["myapproved"]) != 0;
                 if (Conversion.C.Int(dr["myapproved"]) == 0) et.Status = "Submitted";
                 if (Conversion.C.Int(dr["myapproved"]) == 1) et.Status = "Accepted";
                 if (Conversion.C.Int(dr["myapproved"]) == 2) et.Status = "Rejected";
@@ -1549,7 +1549,7 @@ namespace EasyPayMobile.Services
                     et.AttachmentID = Conversion.C.Int(dr["reimbursement_document_pid"]);
                     et.AttachName = Conversion.C.Str(dr["documentname"]);
                     et.Description = Conversion.C.Str(dr["documentdescription"]);
-                    et.Approved = (ActionBool ? (Conversion.C.Int(dr["myapproved"]) == 0 ? 0 : 1) : 0) != 0;
+                    et.Approved = ActionBool && Conversion.C.Int(dr["myapproved"]) != 0;
                     if (Conversion.C.Int(dr["myapproved"]) == 0) et.Status = "Submitted";
                     if (Conversion.C.Int(dr["myapproved"]) == 1) et.Status = "Accepted";
                     if (Conversion.C.Int(dr["myapproved"]) == 2) et.Status = "Rejected";
