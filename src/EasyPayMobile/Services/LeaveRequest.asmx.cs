@@ -595,11 +595,11 @@ namespace EasyPayMobile.Services
                 hdLAData["IsMssLA_Insert"] = false;
                 hdLAData["CreatedBy_Emp"] = Users.LoginEmployeeId;
                 hdLAData["AttCategoryID"] = C.Str(hdNames["LeaveTypeID"]);
-                DateTime dtLADate = C.Date(hdNames["LeaveFrom"]);
-                DateTime dtLADate1 = C.Date(hdNames["LeaveTo"]);
+                DateTime dtLeaveFrom = C.Date(hdNames["LeaveFrom"]);
+                DateTime dtLeaveTo = C.Date(hdNames["LeaveTo"]);
 
                 double TmpTotalDays = 0;
-                TmpTotalDays = dtLADate1.Subtract(dtLADate).Days + 1;
+                TmpTotalDays = dtLeaveTo.Subtract(dtLeaveFrom).Days + 1;
                 if (C.Bool(hdNames["FromDateHalf"]))
                     TmpTotalDays -= 0.5;
                 if (C.Bool(hdNames["ToDateHalf"]))
