@@ -773,11 +773,11 @@ namespace EasyPayMobile.Services
                         Leaveconfig.Create(hdLAData);
                         log.LogWrite("leave - after apply");
 
-                        string err = "Leave applied successfully.";
+                        string successMsg = "Leave applied successfully.";
                         if (C.Str(hdNames["RequestType"]).ToLower() == "Attendance".ToLower())
-                            err = "Attendance regularisation submitted successfully.";
+                            successMsg = "Attendance regularisation submitted successfully.";
                         result.IsSuccess = ((Leaveconfig.ResultType == Enums.Result.Success));
-                        result.Message = ((Leaveconfig.ResultType == Enums.Result.Success) ? err : C.IsBlank(Leaveconfig.ExceptionMsg) ? Leaveconfig.Message : Leaveconfig.ExceptionMsg);
+                        result.Message = ((Leaveconfig.ResultType == Enums.Result.Success) ? successMsg : C.IsBlank(Leaveconfig.ExceptionMsg) ? Leaveconfig.Message : Leaveconfig.ExceptionMsg);
                     }
                 }
             }
