@@ -274,7 +274,7 @@ namespace EasyPayMobile.Services
 
                 CopensatoryLeaveData objData_comp = null;
 
-                LeaveTypes obj = dataList.Find(abc => abc.LeaveCategoryID == att_categoryid);
+                LeaveTypes obj = dataList.Find(leaveType => leaveType.LeaveCategoryID == att_categoryid);
 
                 DataSet dsCompensatoryData = (DataSet)hdNames["CompensatoryLeaveData"];
                 if (dsCompensatoryData != null)
@@ -426,9 +426,9 @@ namespace EasyPayMobile.Services
                                         objData_comp.IsToDateHalf = C.Bool(IsEndHalf);
                                         objData_comp.WorkLeaveID = C.Int(dtCompensatoryWork.Rows[i]["la_pid"]);
                                         bool Isadd = true;
-                                        for (int xxx = 0; xxx < restricted_compdates_list.Count; xxx++)
+                                        for (int k = 0; k < restricted_compdates_list.Count; k++)
                                         {
-                                            if (restricted_compdates_list[xxx] == current_date_count)
+                                            if (restricted_compdates_list[k] == current_date_count)
                                             {
                                                 Isadd = false;
                                                 break;
