@@ -256,8 +256,8 @@ namespace EasyPayMobile.Services
                     objData.IsSubType = C.Bool(dr["isSubType"]);
                     objData.IsPredefinedReason = C.Bool(dr["ispredefinedreason"]);
                     objData.ReasonLength = C.Int(dr["reasonminchar"]);
-                    objData.RestrictODDayBasis = C.Bool(Users.RestrictODDayBasis);
-                    objData.RestrictODHourBasis = C.Bool(Users.RestrictODHourBasis);
+                    objData.RestrictODDayBasis = Users.RestrictODDayBasis;
+                    objData.RestrictODHourBasis = Users.RestrictODHourBasis;
                     objData.RestrictHourBasis = C.Bool(dr["restrict_hourbasis"]);
                     objData.RestrictDayBasis = C.Bool(dr["restrict_daybasis"]);
                     objData.RestrictHalfDay = C.Bool(dr["restrict_halfday"]);
@@ -351,14 +351,14 @@ namespace EasyPayMobile.Services
                                                 {
                                                     TimeSpan span = currentdate - current_date_count;
                                                     double CalculatedWeeks = span.TotalDays / 7;
-                                                    if (CalculatedWeeks > C.Dbl(RestrictUtilisationValue))
+                                                    if (CalculatedWeeks > RestrictUtilisationValue)
                                                         restricted_compdates_list.Add(current_date_count);
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "months")
                                                 {
                                                     double CalculatedMonths = 0;
                                                     CalculatedMonths = ((currentdate.Year - current_date_count.Year) * 12) + currentdate.Month - current_date_count.Month;
-                                                    if (CalculatedMonths > C.Dbl(RestrictUtilisationValue))
+                                                    if (CalculatedMonths > RestrictUtilisationValue)
                                                         restricted_compdates_list.Add(current_date_count);
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "calendar")
@@ -371,7 +371,7 @@ namespace EasyPayMobile.Services
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "payroll")
                                                 {
-                                                    dt_monthval.DefaultView.RowFilter = " monthval = " + C.Int(current_date_count.ToString("yyyyMM")) ?? "";
+                                                    dt_monthval.DefaultView.RowFilter = " monthval = " + C.Int(current_date_count.ToString("yyyyMM"));
                                                     if (dt_monthval.DefaultView.Count > 0)
                                                     {
                                                         DateTime StartDateOfPayroll = C.Date(dt_monthval.DefaultView[0]["monthstartdate"]);
@@ -587,7 +587,7 @@ namespace EasyPayMobile.Services
                 hdLAData["IsCompensatory"] = "0";
                 hdLAData["DutyBasis"] = C.Str(hdNames["DutyBasis"]);
                 hdLAData["OnDutyBasisMode"] = C.Str(hdNames["HourBasisMode"]);
-                hdLAData["EmployeeName"] = C.Str(Users.LoginEmployeeFName + " " + Users.LoginEmployeeEName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
+                hdLAData["EmployeeName"] = (Users.LoginEmployeeFName + " " + Users.LoginEmployeeEName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
                 hdLAData["EmployeeCode"] = Users.LoginEmployeeCode;
 
                 hdLAData["OtherEmpList"] = "";
@@ -626,7 +626,7 @@ namespace EasyPayMobile.Services
                 hdLAData["Type"] = "ValidateLeaveApplication";
                 hdLAData["ValidationType"] = "Apply";
                 hdLAData["level"] = 1;
-                hdLAData["FromDateHalf"] = C.Bool(C.Bool(hdNames["FromDateFirstHalf"]) || C.Bool(hdNames["FromDateSecondHalf"]) ? 1 : 0);
+                hdLAData["FromDateHalf"] = C.Bool(hdNames["FromDateFirstHalf"]) || C.Bool(hdNames["FromDateSecondHalf"]);
                 hdLAData["IsFrom1stHalf"] = C.Bool(hdNames["FromDateFirstHalf"]);
                 hdLAData["IsFrom2ndHalf"] = C.Bool(hdNames["FromDateSecondHalf"]);
                 hdLAData["ToDateHalf"] = C.Bool(hdNames["ToDateHalf"]);
@@ -636,7 +636,7 @@ namespace EasyPayMobile.Services
                 hdLAData["EnableDateAttendance"] = Users.EnableDateAttendance;
                 hdLAData["dtLeaveFrom"] = C.Date(hdNames["LeaveFrom"]);
                 hdLAData["dtLeaveTo"] = C.Date(hdNames["LeaveTo"]);
-                hdLAData["dtLADate"] = C.Date(DateTime.Now).ToString("yyyy-MM-dd");
+                hdLAData["dtLADate"] = DateTime.Now.ToString("yyyy-MM-dd");
                 hdLAData["ApplicationID"] = 0;
                 hdLAData["CheckAttPolicy"] = false;
                 hdLAData["TmpEmpID"] = Users.LoginEmployeeId;
@@ -679,7 +679,7 @@ namespace EasyPayMobile.Services
                         if (C.IsBlank(compenstory[i]))
                             continue;
 
-                        string[] start_end = C.Str(compenstory[i]).Split('|');
+                        string[] start_end = compenstory[i].Split('|');
 
                         dtOriginalAttendanceRemark.Add(C.Date(start_end[0]), C.Int(start_end[1]));
 
@@ -844,7 +844,7 @@ namespace EasyPayMobile.Services
                                     int toMonth = C.Date(todate).Month;
                                     int selectedToYear = C.Date(todate).Year;
 
-                                    DataRow[] drr = dtResult.Tables["tbl_monthvalpart"].Select("monthvalpartno ='" + C.Int(fromMonth) + "' and company_fid=" + Users.CompanyID);
+                                    DataRow[] drr = dtResult.Tables["tbl_monthvalpart"].Select("monthvalpartno ='" + fromMonth + "' and company_fid=" + Users.CompanyID);
                                     if (drr.Length != 0)
                                     {
                                         string startdt = C.Str(drr[0]["monthvalpartstartdate"]);
