@@ -1506,9 +1506,7 @@ namespace EasyPayMobile.Services
                         if (filename != "")
                         {
                             string filetype = Path.GetExtension(filename);
-                            string strholder = "";
-                            string paths = HttpRuntime.AppDomainAppPath + "view/temp/" + Path.GetFileNameWithoutExtension(filename) + Guid.NewGuid().ToString().Replace("-","") + filetype;
-                            strholder = paths;
+                            string strholder = HttpRuntime.AppDomainAppPath + "view/temp/" + Path.GetFileNameWithoutExtension(filename) + Guid.NewGuid().ToString().Replace("-","") + filetype;
                             System.IO.File.WriteAllBytes(strholder, bytes);
                             strholder = Path.GetFileName(strholder);
                             result.Success = true;
