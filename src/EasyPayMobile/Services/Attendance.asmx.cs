@@ -954,7 +954,7 @@ namespace EasyPayMobile.Services
                 string err = "";
 
                 EasyPay.Model.DAO.IDao attendanceDao = new EasyPay.Model.DAO.MsSql.AttendanceMarkingDaily();
-                DataSet ds = (DataSet)attendanceDao.SelectDataSet(hshPars, out err);
+                DataSet ds = attendanceDao.SelectDataSet(hshPars, out err);
 
                 List<LocationItem> locations = new List<LocationItem>();
                 if (ds != null)
