@@ -668,7 +668,7 @@ namespace EasyPayMobile.Services
             err = "";
 
             DataTable dt2 = (DataTable)attendanceDao.SelectObject(hshPars, out err);
-            List<AttendanceHistroy> attError = new List<AttendanceHistroy>();
+            List<AttendanceHistroy> attHardware = new List<AttendanceHistroy>();
 
             if (dt2 != null)
             {
@@ -689,13 +689,13 @@ namespace EasyPayMobile.Services
                     else
                         attlist.Location = "Log IP Address " + C.Str(dr["logIP"]);
 
-                    attError.Add(attlist);
+                    attHardware.Add(attlist);
                 }
             }
 
             #endregion Get hardware attendance 
             logwrite.LogWrite("history service ends");
-            attList = "mycallback({\"INOUT\":" + js.Serialize(attData) + ",\"Hardware\":" + js.Serialize(attError) + "})";
+            attList = "mycallback({\"INOUT\":" + js.Serialize(attData) + ",\"Hardware\":" + js.Serialize(attHardware) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
             HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(attList).ToString());
