@@ -1143,7 +1143,7 @@ namespace EasyPayMobile.Services
             JavaScriptSerializer js = new JavaScriptSerializer();
             HybridDictionary hshParams = AllStuff.GetParams<HybridDictionary>(HttpContext.Current.Request);
             hshParams["WithSession"] = true;
-            EasyPay.Model.DAO.IDao attendanceDao = new EasyPay.Model.DAO.MsSql.Bonus();
+            EasyPay.Model.DAO.IDao bonusDao = new EasyPay.Model.DAO.MsSql.Bonus();
             EasyPay.Model.DAO.IDao markIn = new EasyPay.Model.DAO.MsSql.AttendanceMarkingDaily();
 
             List<TrackingTimeSlot> dtl = new List<TrackingTimeSlot>();
