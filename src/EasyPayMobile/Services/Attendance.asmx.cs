@@ -840,14 +840,14 @@ namespace EasyPayMobile.Services
             List<EmployeeDetails> detailsList = new List<EmployeeDetails>();
             if (dt != null)
             {
-                EmployeeDetails employeeCount = null;
+                EmployeeDetails employee = null;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    employeeCount = new EmployeeDetails();
+                    employee = new EmployeeDetails();
                     DataRow dr = dt.Rows[i];
-                    employeeCount.ID = dr["employeeId"].ToString();
-                    employeeCount.Name = dr["Name"].ToString();
-                    detailsList.Add(employeeCount);
+                    employee.ID = dr["employeeId"].ToString();
+                    employee.Name = dr["Name"].ToString();
+                    detailsList.Add(employee);
                 }
             }
 
@@ -889,14 +889,14 @@ namespace EasyPayMobile.Services
             List<EmployeeDetails> detailsList = new List<EmployeeDetails>();
             if (dt != null)
             {
-                EmployeeDetails employeeCount = null;
+                EmployeeDetails employee = null;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    employeeCount = new EmployeeDetails();
+                    employee = new EmployeeDetails();
                     DataRow dr = dt.Rows[i];
-                    employeeCount.ID = dr["employeeId"].ToString();
-                    employeeCount.Name = dr["Name"].ToString();
-                    detailsList.Add(employeeCount);
+                    employee.ID = dr["employeeId"].ToString();
+                    employee.Name = dr["Name"].ToString();
+                    detailsList.Add(employee);
                 }
             }
 
