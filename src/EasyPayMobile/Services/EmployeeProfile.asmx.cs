@@ -310,7 +310,7 @@ namespace EasyPayMobile.Services
         [ScriptMethod(ResponseFormat = ResponseFormat.Json, UseHttpGet = true)]
         public void GetEmployees()
         {
-            int pSize = Conversion.C.Int(HttpContext.Current.Request.Params["page"]);
+            int pageNo = Conversion.C.Int(HttpContext.Current.Request.Params["page"]);
             int rowSize = Conversion.C.Int(HttpContext.Current.Request.Params["rows"]);
             string sortField = HttpContext.Current.Request.Params["sidx"];
             string sortOrder = HttpContext.Current.Request.Params["sord"];
@@ -327,7 +327,7 @@ namespace EasyPayMobile.Services
             HybridDictionary criterias = new HybridDictionary();
             DAL.MSDataTier objDAL = new DAL.MSDataTier();
 
-            int startRow = (pSize-1)*rowSize;
+            int startRow = (pageNo-1)*rowSize;
             int endRow = startRow + rowSize;
             
             sql = GetEmployeeSql(endRow);
@@ -363,7 +363,7 @@ namespace EasyPayMobile.Services
 
             var finalResult = new EmpList() {
                 total = (dataSize + rowSize - 1) / rowSize,
-                page=pSize,
+                page=pageNo,
                 records= dataSize,
                 rows = finalList
             };
