@@ -370,10 +370,10 @@ namespace EasyPayMobile.Services
 
             JavaScriptSerializer oSerializer = new JavaScriptSerializer();
             string outputJsonString = oSerializer.Serialize(finalResult);
-            string json = HttpContext.Current.Request.Params["callback"];
+            string callback = HttpContext.Current.Request.Params["callback"];
             
             var jsonString = string.Format("{{d: {0}}}", outputJsonString);
-            var responseString = string.IsNullOrEmpty(json) || !System.Text.RegularExpressions.Regex.IsMatch(json, "^[A-Za-z_$][A-Za-z0-9_$]*$") ? jsonString : string.Format("{0}({1});", json, jsonString);
+            var responseString = string.IsNullOrEmpty(callback) || !System.Text.RegularExpressions.Regex.IsMatch(callback, "^[A-Za-z_$][A-Za-z0-9_$]*$") ? jsonString : string.Format("{0}({1});", callback, jsonString);
 
             
             HttpContext.Current.Response.ContentType = "application/json";
