@@ -284,7 +284,7 @@ namespace EasyPayMobile.Services
                             binImg = ms.ToArray();
                         }
 
-                        if (!Conversion.C.IsBlank((object)binImg))
+                        if (!Conversion.C.IsBlank(binImg))
                             myProfile.DP = Convert.ToBase64String(binImg);
                     }
                     catch
