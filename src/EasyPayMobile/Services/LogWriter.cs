@@ -6,7 +6,7 @@ using System;
  {  
      public class LogWriter  
      {  
-         private string m_exePath = string.Empty;
+         private string m_logPath = string.Empty;
          public LogWriter(string logMessage)
          {
              LogWrite(logMessage);
@@ -20,11 +20,11 @@ using System;
                  string buildpath = System.Web.HttpRuntime.AppDomainAppPath + "view\\enableapplog.xml";
                  if (File.Exists(buildpath))
                  {
-                     m_exePath = System.Web.HttpRuntime.AppDomainAppPath + "view\\applog.txt";
+                     m_logPath = System.Web.HttpRuntime.AppDomainAppPath + "view\\applog.txt";
                      // Create a writer and open the file:
                      try
                      {
-                         using (StreamWriter w = File.AppendText(m_exePath))
+                         using (StreamWriter w = File.AppendText(m_logPath))
                          {
                              Log(logMessage, w);
                          }
