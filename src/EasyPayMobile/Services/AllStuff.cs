@@ -11,11 +11,11 @@ namespace EasyPayMobile.Services
         {
         }
 
-        public static T GetParams<T>(HttpRequest context)
+        public static T GetParams<T>(HttpRequest request)
         {
             JavaScriptSerializer serializer = new JavaScriptSerializer();
 
-            var stream = context.InputStream;
+            var stream = request.InputStream;
             stream.Position = 0;
             byte[] input = new byte[stream.Length];
             stream.Read(input, 0, (int)stream.Length);
