@@ -262,7 +262,7 @@ public sealed class Session : IDisposable
 
     void Plain(string sql) { using var c = Cmd(sql); c.ExecuteNonQuery(); }
     void Raw(string sql) => Guard(() => { Plain(sql); return 0; });
-    long NonQuery(string sql) => Guard(() => { using var c = Cmd(sql); return (long)c.ExecuteNonQuery(); });
+    long NonQuery(string sql) => Guard(() => { using var c = Cmd(sql); return c.ExecuteNonQuery(); });
     object Scalar(string sql) => Guard(() => { using var c = Cmd(sql); var v = c.ExecuteScalar(); return v is DBNull ? null : v; });
 
     Result Query(string sql, List<string> names) => Guard(() =>
