@@ -9,7 +9,6 @@ using System.Web.Script.Services;
 using System.Text;
 using System.Collections.Specialized;
 using System.Web.Script.Serialization;
-using EasyPayMobile.Compute;
 using Conversion;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -668,7 +667,7 @@ namespace EasyPayMobile.Services
             err = "";
 
             DataTable dt2 = (DataTable)attendanceDao.SelectObject(hshPars, out err);
-            List<AttendanceHistroy> attError = new List<AttendanceHistroy>();
+            List<AttendanceHistroy> attHardware = new List<AttendanceHistroy>();
 
             if (dt2 != null)
             {
@@ -689,13 +688,13 @@ namespace EasyPayMobile.Services
                     else
                         attlist.Location = "Log IP Address " + C.Str(dr["logIP"]);
 
-                    attError.Add(attlist);
+                    attHardware.Add(attlist);
                 }
             }
 
             #endregion Get hardware attendance 
             logwrite.LogWrite("history service ends");
-            attList = "mycallback({\"INOUT\":" + js.Serialize(attData) + ",\"Hardware\":" + js.Serialize(attError) + "})";
+            attList = "mycallback({\"INOUT\":" + js.Serialize(attData) + ",\"Hardware\":" + js.Serialize(attHardware) + "})";
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.ContentType = "application/json";
             HttpContext.Current.Response.AddHeader("content-length", HttpContext.Current.Response.ContentEncoding.GetByteCount(attList).ToString());
@@ -841,14 +840,14 @@ namespace EasyPayMobile.Services
             List<EmployeeDetails> detailsList = new List<EmployeeDetails>();
             if (dt != null)
             {
-                EmployeeDetails employeeCount = null;
+                EmployeeDetails employee = null;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    employeeCount = new EmployeeDetails();
+                    employee = new EmployeeDetails();
                     DataRow dr = dt.Rows[i];
-                    employeeCount.ID = dr["employeeId"].ToString();
-                    employeeCount.Name = dr["Name"].ToString();
-                    detailsList.Add(employeeCount);
+                    employee.ID = dr["employeeId"].ToString();
+                    employee.Name = dr["Name"].ToString();
+                    detailsList.Add(employee);
                 }
             }
 
@@ -890,14 +889,14 @@ namespace EasyPayMobile.Services
             List<EmployeeDetails> detailsList = new List<EmployeeDetails>();
             if (dt != null)
             {
-                EmployeeDetails employeeCount = null;
+                EmployeeDetails employee = null;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    employeeCount = new EmployeeDetails();
+                    employee = new EmployeeDetails();
                     DataRow dr = dt.Rows[i];
-                    employeeCount.ID = dr["employeeId"].ToString();
-                    employeeCount.Name = dr["Name"].ToString();
-                    detailsList.Add(employeeCount);
+                    employee.ID = dr["employeeId"].ToString();
+                    employee.Name = dr["Name"].ToString();
+                    detailsList.Add(employee);
                 }
             }
 
@@ -954,7 +953,7 @@ namespace EasyPayMobile.Services
                 string err = "";
 
                 EasyPay.Model.DAO.IDao attendanceDao = new EasyPay.Model.DAO.MsSql.AttendanceMarkingDaily();
-                DataSet ds = (DataSet)attendanceDao.SelectDataSet(hshPars, out err);
+                DataSet ds = attendanceDao.SelectDataSet(hshPars, out err);
 
                 List<LocationItem> locations = new List<LocationItem>();
                 if (ds != null)
@@ -1143,7 +1142,7 @@ namespace EasyPayMobile.Services
             JavaScriptSerializer js = new JavaScriptSerializer();
             HybridDictionary hshParams = AllStuff.GetParams<HybridDictionary>(HttpContext.Current.Request);
             hshParams["WithSession"] = true;
-            EasyPay.Model.DAO.IDao attendanceDao = new EasyPay.Model.DAO.MsSql.Bonus();
+            EasyPay.Model.DAO.IDao bonusDao = new EasyPay.Model.DAO.MsSql.Bonus();
             EasyPay.Model.DAO.IDao markIn = new EasyPay.Model.DAO.MsSql.AttendanceMarkingDaily();
 
             List<TrackingTimeSlot> dtl = new List<TrackingTimeSlot>();

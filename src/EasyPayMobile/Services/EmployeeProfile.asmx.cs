@@ -284,7 +284,7 @@ namespace EasyPayMobile.Services
                             binImg = ms.ToArray();
                         }
 
-                        if (!Conversion.C.IsBlank((object)binImg))
+                        if (!Conversion.C.IsBlank(binImg))
                             myProfile.DP = Convert.ToBase64String(binImg);
                     }
                     catch
@@ -310,7 +310,7 @@ namespace EasyPayMobile.Services
         [ScriptMethod(ResponseFormat = ResponseFormat.Json, UseHttpGet = true)]
         public void GetEmployees()
         {
-            int pSize = Conversion.C.Int(HttpContext.Current.Request.Params["page"]);
+            int pageNo = Conversion.C.Int(HttpContext.Current.Request.Params["page"]);
             int rowSize = Conversion.C.Int(HttpContext.Current.Request.Params["rows"]);
             string sortField = HttpContext.Current.Request.Params["sidx"];
             string sortOrder = HttpContext.Current.Request.Params["sord"];
@@ -327,7 +327,7 @@ namespace EasyPayMobile.Services
             HybridDictionary criterias = new HybridDictionary();
             DAL.MSDataTier objDAL = new DAL.MSDataTier();
 
-            int startRow = (pSize-1)*rowSize;
+            int startRow = (pageNo-1)*rowSize;
             int endRow = startRow + rowSize;
             
             sql = GetEmployeeSql(endRow);
@@ -363,17 +363,17 @@ namespace EasyPayMobile.Services
 
             var finalResult = new EmpList() {
                 total = (dataSize + rowSize - 1) / rowSize,
-                page=pSize,
+                page=pageNo,
                 records= dataSize,
                 rows = finalList
             };
 
             JavaScriptSerializer oSerializer = new JavaScriptSerializer();
             string outputJsonString = oSerializer.Serialize(finalResult);
-            string json = HttpContext.Current.Request.Params["callback"];
+            string callback = HttpContext.Current.Request.Params["callback"];
             
             var jsonString = string.Format("{{d: {0}}}", outputJsonString);
-            var responseString = string.IsNullOrEmpty(json) || !System.Text.RegularExpressions.Regex.IsMatch(json, "^[A-Za-z_$][A-Za-z0-9_$]*$") ? jsonString : string.Format("{0}({1});", json, jsonString);
+            var responseString = string.IsNullOrEmpty(callback) || !System.Text.RegularExpressions.Regex.IsMatch(callback, "^[A-Za-z_$][A-Za-z0-9_$]*$") ? jsonString : string.Format("{0}({1});", callback, jsonString);
 
             
             HttpContext.Current.Response.ContentType = "application/json";

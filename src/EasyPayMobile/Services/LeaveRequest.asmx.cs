@@ -256,8 +256,8 @@ namespace EasyPayMobile.Services
                     objData.IsSubType = C.Bool(dr["isSubType"]);
                     objData.IsPredefinedReason = C.Bool(dr["ispredefinedreason"]);
                     objData.ReasonLength = C.Int(dr["reasonminchar"]);
-                    objData.RestrictODDayBasis = C.Bool(Users.RestrictODDayBasis);
-                    objData.RestrictODHourBasis = C.Bool(Users.RestrictODHourBasis);
+                    objData.RestrictODDayBasis = Users.RestrictODDayBasis;
+                    objData.RestrictODHourBasis = Users.RestrictODHourBasis;
                     objData.RestrictHourBasis = C.Bool(dr["restrict_hourbasis"]);
                     objData.RestrictDayBasis = C.Bool(dr["restrict_daybasis"]);
                     objData.RestrictHalfDay = C.Bool(dr["restrict_halfday"]);
@@ -274,7 +274,7 @@ namespace EasyPayMobile.Services
 
                 CopensatoryLeaveData objData_comp = null;
 
-                LeaveTypes obj = dataList.Find(abc => abc.LeaveCategoryID == att_categoryid);
+                LeaveTypes obj = dataList.Find(leaveType => leaveType.LeaveCategoryID == att_categoryid);
 
                 DataSet dsCompensatoryData = (DataSet)hdNames["CompensatoryLeaveData"];
                 if (dsCompensatoryData != null)
@@ -351,14 +351,14 @@ namespace EasyPayMobile.Services
                                                 {
                                                     TimeSpan span = currentdate - current_date_count;
                                                     double CalculatedWeeks = span.TotalDays / 7;
-                                                    if (CalculatedWeeks > C.Dbl(RestrictUtilisationValue))
+                                                    if (CalculatedWeeks > RestrictUtilisationValue)
                                                         restricted_compdates_list.Add(current_date_count);
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "months")
                                                 {
                                                     double CalculatedMonths = 0;
                                                     CalculatedMonths = ((currentdate.Year - current_date_count.Year) * 12) + currentdate.Month - current_date_count.Month;
-                                                    if (CalculatedMonths > C.Dbl(RestrictUtilisationValue))
+                                                    if (CalculatedMonths > RestrictUtilisationValue)
                                                         restricted_compdates_list.Add(current_date_count);
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "calendar")
@@ -371,7 +371,7 @@ namespace EasyPayMobile.Services
                                                 }
                                                 else if (RestrictUtilisationType.ToLower() == "payroll")
                                                 {
-                                                    dt_monthval.DefaultView.RowFilter = " monthval = " + C.Int(current_date_count.ToString("yyyyMM")) ?? "";
+                                                    dt_monthval.DefaultView.RowFilter = " monthval = " + C.Int(current_date_count.ToString("yyyyMM"));
                                                     if (dt_monthval.DefaultView.Count > 0)
                                                     {
                                                         DateTime StartDateOfPayroll = C.Date(dt_monthval.DefaultView[0]["monthstartdate"]);
@@ -426,9 +426,9 @@ namespace EasyPayMobile.Services
                                         objData_comp.IsToDateHalf = C.Bool(IsEndHalf);
                                         objData_comp.WorkLeaveID = C.Int(dtCompensatoryWork.Rows[i]["la_pid"]);
                                         bool Isadd = true;
-                                        for (int xxx = 0; xxx < restricted_compdates_list.Count; xxx++)
+                                        for (int k = 0; k < restricted_compdates_list.Count; k++)
                                         {
-                                            if (restricted_compdates_list[xxx] == current_date_count)
+                                            if (restricted_compdates_list[k] == current_date_count)
                                             {
                                                 Isadd = false;
                                                 break;
@@ -587,7 +587,7 @@ namespace EasyPayMobile.Services
                 hdLAData["IsCompensatory"] = "0";
                 hdLAData["DutyBasis"] = C.Str(hdNames["DutyBasis"]);
                 hdLAData["OnDutyBasisMode"] = C.Str(hdNames["HourBasisMode"]);
-                hdLAData["EmployeeName"] = C.Str(Users.LoginEmployeeFName + " " + Users.LoginEmployeeEName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
+                hdLAData["EmployeeName"] = (Users.LoginEmployeeFName + " " + Users.LoginEmployeeEName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
                 hdLAData["EmployeeCode"] = Users.LoginEmployeeCode;
 
                 hdLAData["OtherEmpList"] = "";
@@ -595,11 +595,11 @@ namespace EasyPayMobile.Services
                 hdLAData["IsMssLA_Insert"] = false;
                 hdLAData["CreatedBy_Emp"] = Users.LoginEmployeeId;
                 hdLAData["AttCategoryID"] = C.Str(hdNames["LeaveTypeID"]);
-                DateTime dtLADate = C.Date(hdNames["LeaveFrom"]);
-                DateTime dtLADate1 = C.Date(hdNames["LeaveTo"]);
+                DateTime dtLeaveFrom = C.Date(hdNames["LeaveFrom"]);
+                DateTime dtLeaveTo = C.Date(hdNames["LeaveTo"]);
 
                 double TmpTotalDays = 0;
-                TmpTotalDays = dtLADate1.Subtract(dtLADate).Days + 1;
+                TmpTotalDays = dtLeaveTo.Subtract(dtLeaveFrom).Days + 1;
                 if (C.Bool(hdNames["FromDateHalf"]))
                     TmpTotalDays -= 0.5;
                 if (C.Bool(hdNames["ToDateHalf"]))
@@ -626,7 +626,7 @@ namespace EasyPayMobile.Services
                 hdLAData["Type"] = "ValidateLeaveApplication";
                 hdLAData["ValidationType"] = "Apply";
                 hdLAData["level"] = 1;
-                hdLAData["FromDateHalf"] = C.Bool(C.Bool(hdNames["FromDateFirstHalf"]) || C.Bool(hdNames["FromDateSecondHalf"]) ? 1 : 0);
+                hdLAData["FromDateHalf"] = C.Bool(hdNames["FromDateFirstHalf"]) || C.Bool(hdNames["FromDateSecondHalf"]);
                 hdLAData["IsFrom1stHalf"] = C.Bool(hdNames["FromDateFirstHalf"]);
                 hdLAData["IsFrom2ndHalf"] = C.Bool(hdNames["FromDateSecondHalf"]);
                 hdLAData["ToDateHalf"] = C.Bool(hdNames["ToDateHalf"]);
@@ -636,7 +636,7 @@ namespace EasyPayMobile.Services
                 hdLAData["EnableDateAttendance"] = Users.EnableDateAttendance;
                 hdLAData["dtLeaveFrom"] = C.Date(hdNames["LeaveFrom"]);
                 hdLAData["dtLeaveTo"] = C.Date(hdNames["LeaveTo"]);
-                hdLAData["dtLADate"] = C.Date(DateTime.Now).ToString("yyyy-MM-dd");
+                hdLAData["dtLADate"] = DateTime.Now.ToString("yyyy-MM-dd");
                 hdLAData["ApplicationID"] = 0;
                 hdLAData["CheckAttPolicy"] = false;
                 hdLAData["TmpEmpID"] = Users.LoginEmployeeId;
@@ -679,7 +679,7 @@ namespace EasyPayMobile.Services
                         if (C.IsBlank(compenstory[i]))
                             continue;
 
-                        string[] start_end = C.Str(compenstory[i]).Split('|');
+                        string[] start_end = compenstory[i].Split('|');
 
                         dtOriginalAttendanceRemark.Add(C.Date(start_end[0]), C.Int(start_end[1]));
 
@@ -773,11 +773,11 @@ namespace EasyPayMobile.Services
                         Leaveconfig.Create(hdLAData);
                         log.LogWrite("leave - after apply");
 
-                        string err = "Leave applied successfully.";
+                        string successMsg = "Leave applied successfully.";
                         if (C.Str(hdNames["RequestType"]).ToLower() == "Attendance".ToLower())
-                            err = "Attendance regularisation submitted successfully.";
+                            successMsg = "Attendance regularisation submitted successfully.";
                         result.IsSuccess = ((Leaveconfig.ResultType == Enums.Result.Success));
-                        result.Message = ((Leaveconfig.ResultType == Enums.Result.Success) ? err : C.IsBlank(Leaveconfig.ExceptionMsg) ? Leaveconfig.Message : Leaveconfig.ExceptionMsg);
+                        result.Message = ((Leaveconfig.ResultType == Enums.Result.Success) ? successMsg : C.IsBlank(Leaveconfig.ExceptionMsg) ? Leaveconfig.Message : Leaveconfig.ExceptionMsg);
                     }
                 }
             }
@@ -844,7 +844,7 @@ namespace EasyPayMobile.Services
                                     int toMonth = C.Date(todate).Month;
                                     int selectedToYear = C.Date(todate).Year;
 
-                                    DataRow[] drr = dtResult.Tables["tbl_monthvalpart"].Select("monthvalpartno ='" + C.Int(fromMonth) + "' and company_fid=" + Users.CompanyID);
+                                    DataRow[] drr = dtResult.Tables["tbl_monthvalpart"].Select("monthvalpartno ='" + fromMonth + "' and company_fid=" + Users.CompanyID);
                                     if (drr.Length != 0)
                                     {
                                         string startdt = C.Str(drr[0]["monthvalpartstartdate"]);
@@ -1506,9 +1506,7 @@ namespace EasyPayMobile.Services
                         if (filename != "")
                         {
                             string filetype = Path.GetExtension(filename);
-                            string strholder = "";
-                            string paths = HttpRuntime.AppDomainAppPath + "view/temp/" + Path.GetFileNameWithoutExtension(filename) + Guid.NewGuid().ToString().Replace("-","") + filetype;
-                            strholder = paths;
+                            string strholder = HttpRuntime.AppDomainAppPath + "view/temp/" + Path.GetFileNameWithoutExtension(filename) + Guid.NewGuid().ToString().Replace("-","") + filetype;
                             System.IO.File.WriteAllBytes(strholder, bytes);
                             strholder = Path.GetFileName(strholder);
                             result.Success = true;

@@ -174,10 +174,10 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string username = "";
-            string userperent = "";
+            string employeeName = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(Info["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -199,10 +199,10 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
-                userperent = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
+                employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
             }
             if (result)
             {
@@ -500,8 +500,6 @@ namespace EasyPayMobile.Services
         {
             JavaScriptSerializer js = new JavaScriptSerializer();
             HybridDictionary htOut = js.Deserialize<HybridDictionary>(expInfo);
-            string addd = System.Web.HttpUtility.UrlEncode(expInfo);
-            string json = System.Web.HttpUtility.UrlDecode(expInfo);
             DataTable RemExpDetails = null;
             if (SessionValue.GetSessionValue("RemExpDetails") is DataTable)
                 RemExpDetails = (DataTable)SessionValue.GetSessionValue("RemExpDetails");
@@ -675,10 +673,10 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string username = "";
-            string userperent = "";
+            string employeeName = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(htOut["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(htOut["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -700,10 +698,10 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
-                userperent = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
+                employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
             }
             if (result)
             {
@@ -711,13 +709,13 @@ namespace EasyPayMobile.Services
                 htOut["CompanyID"] = companyId;
                 htOut["EmployeeID"] = userId;
                 htOut["CompanyGroup"] = COMPANYGROUP;
-                htOut["UserID"] = loginUserRoleId;
+                htOut["UserID"] = loginUserId;
                 htOut["ClaimDate"] = "'" + DateTime.Now.ToString(AppManager.DbDateTimeFormat) + "'";
                 htOut["SanAmount"] = 0;
                 if (!Conversion.C.IsBlank(htOut["ExpenditureDate"])) htOut["ExpenditureDate"] = "'" + Conversion.C.Str(htOut["ExpenditureDate"]).Replace("'", "''") + "'"; else htOut["ExpenditureDate"] = "null";
                 if (!Conversion.C.IsBlank(htOut["PeriodFrom"])) htOut["PeriodFrom"] = "'" + Conversion.C.Str(htOut["PeriodFrom"]).Replace("'", "''") + "'"; else htOut["PeriodFrom"] = "null";
                 if (!Conversion.C.IsBlank(htOut["PeriodTo"])) htOut["PeriodTo"] = "'" + Conversion.C.Str(htOut["PeriodTo"]).Replace("'", "''") + "'"; else htOut["PeriodTo"] = "null";
-                htOut["EmployeeName"] = userperent;
+                htOut["EmployeeName"] = employeeName;
                 htOut["EmployeeCode"] = username;
                 htOut["DtRemDetail"] = "";
 
@@ -797,12 +795,12 @@ namespace EasyPayMobile.Services
             Dictionary<string, object> result = js.Deserialize<Dictionary<string, object>>(AttachmentData);
             HybridDictionary htOut = new HybridDictionary();
             int ReimID = Conversion.C.Int(result["ReimID"]);
-            var dtDataTable = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
+            var attachData = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
             string failMsg = "";
-            for (int i = 0; i < dtDataTable.Count; i++)
+            for (int i = 0; i < attachData.Count; i++)
             {
                 htOut.Clear();
-                var resO = (Dictionary<string, object>)dtDataTable[Conversion.C.Str(i)];
+                var resO = (Dictionary<string, object>)attachData[Conversion.C.Str(i)];
                 htOut["AttachmentPid"] = Conversion.C.Str(resO["AttachmentPid"]);
                 htOut["ResultType"] = "Action";
                 string action = Conversion.C.Str(resO["Action"]).ToLower();
@@ -857,7 +855,7 @@ namespace EasyPayMobile.Services
             bool g_result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(result["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(result["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -879,16 +877,16 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)objU.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
             }
             if (g_result)
             {
                 HybridDictionary htOut = new HybridDictionary();
-                var dtDataTable = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
-                for (int i = 0; i < dtDataTable.Count; i++)
+                var attachData = (Dictionary<string, object>)result[Conversion.C.Str(ReimID)];
+                for (int i = 0; i < attachData.Count; i++)
                 {
                     htOut.Clear();
-                    var resO = (Dictionary<string, object>)dtDataTable[Conversion.C.Str(i)];
+                    var resO = (Dictionary<string, object>)attachData[Conversion.C.Str(i)];
                     htOut["AttachmentPid"] = Conversion.C.Str(resO["AttachmentPid"]);
                     htOut["ResultType"] = "Action";
                     string action = Conversion.C.Str(resO["Action"]).ToLower();
@@ -1014,10 +1012,10 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string username = "";
-            string userperent = "";
+            string employeeName = "";
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(htOut["DBName"]);
             connectionString = AppManager.ConnectionStringOf(Conversion.C.Str(htOut["DBName"]));
             DAL.MSDataTier dt = new DAL.MSDataTier(connectionString);
@@ -1039,10 +1037,10 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
                 username = Conversion.C.Str(dtDetails.Rows[0]["employeecode"]);
-                userperent = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
+                employeeName = Conversion.C.Str(dtDetails.Rows[0]["employeename"]);
             }
             ReimbursementResult objResult = new ReimbursementResult();
             IModel objU = new M_WF_Reimbursement();
@@ -1061,7 +1059,7 @@ namespace EasyPayMobile.Services
                     CheckHash["TmpReimID"] = Conversion.C.Str(htOut["ID"]);
                     CheckHash["EmployeeID"] = userId;
                     CheckHash["CompanyID"] = companyId;
-                    CheckHash["UserID"] = loginUserRoleId;
+                    CheckHash["UserID"] = loginUserId;
                     objU.Update(CheckHash);
                     if (objU.ResultType == Enums.Result.Success)
                     {
@@ -1071,10 +1069,10 @@ namespace EasyPayMobile.Services
                         htOut["Type"] = "AcceptREMWithoutSession";
                         htOut["EmployeeID"] = userId;
                         htOut["CompanyID"] = companyId;
-                        htOut["UserID"] = loginUserRoleId;
+                        htOut["UserID"] = loginUserId;
                         htOut["CompanyGroup"] = COMPANYGROUP;
                         htOut["EmployeeCode"] = username;
-                        htOut["EmployeeName"] = userperent;
+                        htOut["EmployeeName"] = employeeName;
                         objU.Update(htOut);
                         successMsg = "Reimbursement application accepted successfully.";
                         if (!Conversion.C.IsBlank(htOut["ErrorMSG"]))
@@ -1099,10 +1097,10 @@ namespace EasyPayMobile.Services
                     htOut["Type"] = "RejectREMWithoutSession";
                     htOut["EmployeeID"] = userId;
                     htOut["CompanyID"] = companyId;
-                    htOut["UserID"] = loginUserRoleId;
+                    htOut["UserID"] = loginUserId;
                     htOut["CompanyGroup"] = COMPANYGROUP;
                     htOut["EmployeeCode"] = username;
-                    htOut["EmployeeName"] = userperent;
+                    htOut["EmployeeName"] = employeeName;
                     objU.Update(htOut);
                     successMsg = "Reimbursement application rejected successfully.";
                     objResult.IsSuccess = (objU.ResultType == Enums.Result.Success);
@@ -1200,7 +1198,7 @@ namespace EasyPayMobile.Services
             bool result = false;
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string COMPANYGROUP = "";
             string pending = "[]"; 
             string approved = "[]"; 
@@ -1228,7 +1226,7 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
                 COMPANYGROUP = Conversion.C.Str(dtDetails.Rows[0]["companygroup"]);
             }
             if (result)
@@ -1240,7 +1238,7 @@ namespace EasyPayMobile.Services
                 htOut["RGCODE"] = "";
                 htOut["employee_pid"] = userId;
                 htOut["company_fid"] = companyId;
-                htOut["user_pid"] = loginUserRoleId;
+                htOut["user_pid"] = loginUserId;
                 htOut["companygroup"] = COMPANYGROUP;
                 EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
                 string ex = "";
@@ -1391,7 +1389,7 @@ namespace EasyPayMobile.Services
             htOut["ReimID"] = Info["ID"];
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string connectionString = "";
             bool result = false;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
@@ -1416,11 +1414,11 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
             }
             if (result)
             {
-                htOut["UserID"] = loginUserRoleId;
+                htOut["UserID"] = loginUserId;
                 htOut["CompanyID"] = companyId;
                 EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
                 string ex = "";
@@ -1475,7 +1473,7 @@ namespace EasyPayMobile.Services
                 et.AttachmentID = Conversion.C.Int(dr["reimbursement_document_pid"]);
                 et.AttachName = Conversion.C.Str(dr["documentname"]);
                 et.Description = Conversion.C.Str(dr["documentdescription"]);
-                et.Approved = (ActionBool ? (Conversion.C.Int(dr["myapproved"]) == 0 ? 0 : 1) : 0) != 0;
+                et.Approved = ActionBool && Conversion.C.Int(dr["myapproved"]) != 0;
                 if (Conversion.C.Int(dr["myapproved"]) == 0) et.Status = "Submitted";
                 if (Conversion.C.Int(dr["myapproved"]) == 1) et.Status = "Accepted";
                 if (Conversion.C.Int(dr["myapproved"]) == 2) et.Status = "Rejected";
@@ -1506,7 +1504,7 @@ namespace EasyPayMobile.Services
             htOut["ID"] = Info["ID"];
             int userId = 0;
             int companyId = 0;
-            int loginUserRoleId = 0;
+            int loginUserId = 0;
             string connectionString = "";
             bool result = false;
             if (AppManager.MultiDatabase) AppManager.CurrentDatabase = Conversion.C.Str(Info["DBName"]);
@@ -1531,11 +1529,11 @@ namespace EasyPayMobile.Services
                 DataTable dtDetails = (DataTable)obj.DataSource;
                 userId = Conversion.C.Int(dtDetails.Rows[0]["employee_pid"]);
                 companyId = Conversion.C.Int(dtDetails.Rows[0]["company_fid"]);
-                loginUserRoleId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
+                loginUserId = Conversion.C.Int(dtDetails.Rows[0]["user_pid"]);
             }
             if (result)
             {
-                htOut["UserID"] = loginUserRoleId;
+                htOut["UserID"] = loginUserId;
                 htOut["CompanyID"] = companyId;
                 EasyPay.Model.DAO.IDao objDao = new EasyPay.Model.DAO.MsSql.WF_Reimbursement();
                 string ex = "";
@@ -1551,7 +1549,7 @@ namespace EasyPayMobile.Services
                     et.AttachmentID = Conversion.C.Int(dr["reimbursement_document_pid"]);
                     et.AttachName = Conversion.C.Str(dr["documentname"]);
                     et.Description = Conversion.C.Str(dr["documentdescription"]);
-                    et.Approved = (ActionBool ? (Conversion.C.Int(dr["myapproved"]) == 0 ? 0 : 1) : 0) != 0;
+                    et.Approved = ActionBool && Conversion.C.Int(dr["myapproved"]) != 0;
                     if (Conversion.C.Int(dr["myapproved"]) == 0) et.Status = "Submitted";
                     if (Conversion.C.Int(dr["myapproved"]) == 1) et.Status = "Accepted";
                     if (Conversion.C.Int(dr["myapproved"]) == 2) et.Status = "Rejected";
