@@ -9,6 +9,7 @@ using System.Web.Script.Services;
 using System.Text;
 using System.Collections.Specialized;
 using System.Web.Script.Serialization;
+using EasyPayMobile.Compute;
 using Conversion;
 using System.Drawing;
 using System.Drawing.Imaging;
