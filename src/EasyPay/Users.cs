@@ -29,7 +29,7 @@ namespace EasyPay
         public static string LoginEmployeeFullName { get { return Get<string>("LoginEmployeeFullName") ?? ""; } set { Set("LoginEmployeeFullName", value); } }
         public static string LoginEmployeeCode { get { return Get<string>("LoginEmployeeCode") ?? ""; } set { Set("LoginEmployeeCode", value); } }
         public static string LoginEmployeeFName { get { return Get<string>("LoginEmployeeFName") ?? ""; } set { Set("LoginEmployeeFName", value); } }
-        public static string LoginEmployeeEName { get { return Get<string>("LoginEmployeeEName") ?? ""; } set { Set("LoginEmployeeEName", value); } }
+        public static string LoginEmployeeMName { get { return Get<string>("LoginEmployeeMName") ?? ""; } set { Set("LoginEmployeeMName", value); } }
         public static string LoginEmployeeLName { get { return Get<string>("LoginEmployeeLName") ?? ""; } set { Set("LoginEmployeeLName", value); } }
         public static string QuerySortStatement { get { return Get<string>("QuerySortStatement") ?? ""; } set { Set("QuerySortStatement", value); } }
 

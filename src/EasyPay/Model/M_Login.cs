@@ -159,7 +159,7 @@ namespace EasyPay.Model
             Users.LoginEmployeeCode = C.Str(employee["employeecode"]);
             Users.LoginEmployeeFullName = C.Str(employee["employeename"]).Trim();
             Users.LoginEmployeeFName = C.Str(employee["fname"]);
-            Users.LoginEmployeeEName = C.Str(employee["mname"]);
+            Users.LoginEmployeeMName = C.Str(employee["mname"]);
             Users.LoginEmployeeLName = C.Str(employee["lname"]);
             Users.ESSManager = C.Int(employee["reporteecount"]) > 0;
             Users.LoginTried = 0;

@@ -587,7 +587,7 @@ namespace EasyPayMobile.Services
                 hdLAData["IsCompensatory"] = "0";
                 hdLAData["DutyBasis"] = C.Str(hdNames["DutyBasis"]);
                 hdLAData["OnDutyBasisMode"] = C.Str(hdNames["HourBasisMode"]);
-                hdLAData["EmployeeName"] = (Users.LoginEmployeeFName + " " + Users.LoginEmployeeEName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
+                hdLAData["EmployeeName"] = (Users.LoginEmployeeFName + " " + Users.LoginEmployeeMName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
                 hdLAData["EmployeeCode"] = Users.LoginEmployeeCode;
 
                 hdLAData["OtherEmpList"] = "";

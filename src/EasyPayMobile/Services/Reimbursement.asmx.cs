@@ -594,7 +594,7 @@ namespace EasyPayMobile.Services
             if (!Conversion.C.IsBlank(htOut["ExpenditureDate"])) htOut["ExpenditureDate"] = "'" + Conversion.C.Str(htOut["ExpenditureDate"]).Replace("'", "''") + "'"; else htOut["ExpenditureDate"] = "null";
             if (!Conversion.C.IsBlank(htOut["PeriodFrom"])) htOut["PeriodFrom"] = "'" + Conversion.C.Str(htOut["PeriodFrom"]).Replace("'", "''") + "'"; else htOut["PeriodFrom"] = "null";
             if (!Conversion.C.IsBlank(htOut["PeriodTo"])) htOut["PeriodTo"] = "'" + Conversion.C.Str(htOut["PeriodTo"]).Replace("'", "''") + "'"; else htOut["PeriodTo"] = "null";
-            htOut["EmployeeName"] = Conversion.C.Str(Users.LoginEmployeeFName + " " + Users.LoginEmployeeEName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
+            htOut["EmployeeName"] = (Users.LoginEmployeeFName + " " + Users.LoginEmployeeMName + " " + Users.LoginEmployeeLName).Replace("  ", " ");
             htOut["EmployeeCode"] = Users.LoginEmployeeCode;
             htOut["DtRemDetail"] = "";
 
